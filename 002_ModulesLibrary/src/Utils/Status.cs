@@ -1,0 +1,17 @@
+namespace ModulesLibrary.utils
+{
+    /// <summary>
+    /// Result and message states reported by operations.
+    /// </summary>
+    public enum Status
+    {
+        Default,
+        OperationSuccess,
+        OperationFailed,
+        ExportInProgress,
+        Error,
+        Warning,
+        SpecialWarning,
+        Normal
+    }
+}
