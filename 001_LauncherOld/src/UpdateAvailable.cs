@@ -30,7 +30,10 @@ namespace LauncherOld
 
 			VersionNameLabel.Text = updateAvailableCB.AvailableVersion;
 			// Загружаем список изменений
-			try{ ChangeLogRichTextBox.LoadFile(updateAvailableCB.ChangeLog, RichTextBoxStreamType.RichText); }
+			// Mono's RichTextBox reads any stream as RTF without throwing, so a stream without the RTF
+			// signature is sent to the plain-text branch, as LoadFile does on Windows.
+			try{ if (!Encoding.ASCII.GetString(updateAvailableCB.ChangeLog.ToArray()).StartsWith("{\\rtf")) throw new ArgumentException();
+				ChangeLogRichTextBox.LoadFile(updateAvailableCB.ChangeLog, RichTextBoxStreamType.RichText); }
 			catch(Exception)
 			{
 				// LoadFile throws when the stream is not valid RTF; the changelog is then shown as

@@ -10,7 +10,6 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using ModulesLibrary.DWG;
 using ModulesLibrary.Interfaces;
 using ModulesLibrary.Items.Equip;
-using ModulesLibrary.Items.Fitting;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;

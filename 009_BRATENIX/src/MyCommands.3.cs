@@ -17,7 +17,7 @@ using utils = ModulesLibrary.utils;
 
 namespace BRATENIX
 {
-    public class MyCommands
+    public partial class MyCommands
     {
         /// <summary>
         /// Takes an AKP flag, a first line name and a second line name or handle. Returns Ok,

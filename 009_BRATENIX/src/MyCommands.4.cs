@@ -12,8 +12,6 @@ using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 
-using ModulesLibrary.template;
-using ModulesLibrary.models;
 using ModulesLibrary.utils;
 using ModulesLibrary.Names;
 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using ModulesLibrary;
 using ModulesLibrary.Names;
 using ModulesLibrary.StructSchema;
@@ -227,8 +228,8 @@ namespace BRATENIX
             }
 
             var powerLines = structSchemaLsItems.Where(x => x.LsType == "power12").ToList();
-            var powerLinesEquips = powerLines.SelectMany(x => x.EquipInfos).Where(x => x.IsPowerSource).ToList();
-            var otherPowerEquips = structSchemaLsItems.Where(x => x.LsType != "power12").SelectMany(x => x.EquipInfos).Where(x => x.IsPowerSource).ToList();
+            var powerLinesEquips = powerLines.SelectMany(x => x.EquipInfos).Where(x => x.IsPowerSourse).ToList();
+            var otherPowerEquips = structSchemaLsItems.Where(x => x.LsType != "power12").SelectMany(x => x.EquipInfos).Where(x => x.IsPowerSourse).ToList();
             // A power source on a power12 line copies the break text from the same source, matched
             // by Handle, on another line. It does so only while its own break text is empty, and
             // only from the first match found.
@@ -256,7 +257,7 @@ namespace BRATENIX
                 .Where(x => lsTypesAlarmSchema.Contains(x.LsType))
                 .Where(x => x.LsType != "power12")
                 .SelectMany(x => x.EquipInfos)
-                .Where(x => !x.IsPowerSource)
+                .Where(x => !x.IsPowerSourse)
                 .GroupBy(x => x.Handle)
                 .ToDictionary(x => x.Key, x => x.Count());
               // The parent device is taken out first so that a power line does not keep its own
@@ -290,7 +291,7 @@ namespace BRATENIX
             {
               // This is a lazy query. Each time it is enumerated, new StructSchemaEquip objects
               // are created, and here it is enumerated only once, by ToList.
-              autonomEquips = autonomTreeXml.Elements("dev").Select(devXml => new StructSchemaEquip(devXml));
+              autonomEquips = autonomTreeXml.Elements("dev").Select(devXml => devXml.ToStructSchemaEquip());
             }
 
             //создаем условное отображение месторасположения
@@ -300,7 +301,7 @@ namespace BRATENIX
               .Concat(autonomEquips)
               .ToList();
             // Each distinct location of auto-placed or autonomous equipment becomes one "none2"
-            // group. The devices are ordered by type, then symbol, then position name in
+            // group. The devices are ordered by catalog category, then symbol, then position name in
             // descending order.
             foreach (var position in notAssignedEquips.Select(x => x.Location).Distinct())
             {
@@ -308,7 +309,7 @@ namespace BRATENIX
               if (nesseccaryEquips.Any())
               {
                 structSchemaLsItems.Add(new StructSchemaLsItem(null, String.Empty, String.Empty, "none2", nesseccaryEquips
-                  .OrderBy(x => x.Type)
+                  .OrderBy(x => x.IdCat)
                   .ThenBy(x => x.UgoName)
                   .ThenByDescending(x => x, new SsEquipPosnameComparer())
                   .ToList()));
@@ -318,7 +319,7 @@ namespace BRATENIX
             var structSchemaLsItemsForPower = structSchemaLsItems.Where(x => x.LsType == "power12").ToList();
             // A backup power box on the same power line as a main alarm unit is rejected before
             // any power lines are dissolved into breaks.
-            var wrongPowerLsItems = structSchemaLsItemsForPower.Where(x => x.EquipInfos.Any(e => e.IsBackupPowerBox) && x.EquipInfos.Any(e => e.IsSonarMainEquip));
+            var wrongPowerLsItems = structSchemaLsItemsForPower.Where(x => x.EquipInfos.Any(e => e.IsPowerBr) && x.EquipInfos.Any(e => e.IsSonarMainEquip));
             if (wrongPowerLsItems.Any())
             {
               MessageBox.Show("Некорректное подключение бокса резервного электропитания (БР) в линиях связи " +
@@ -337,10 +338,10 @@ namespace BRATENIX
             for (int i = structSchemaLsItemsForPower.Count - 1; i >= 0; i--)
             {
               var pwLs = structSchemaLsItemsForPower.ElementAt(i);
-              var pwSourse = pwLs.EquipInfos.FirstOrDefault(x => x.IsPowerSource);
+              var pwSourse = pwLs.EquipInfos.FirstOrDefault(x => x.IsPowerSourse);
               if (pwSourse != null)
               {
-                if (!pwLs.EquipInfos.Any(x => x.IsBackupPowerBox))
+                if (!pwLs.EquipInfos.Any(x => x.IsPowerBr))
                 {
                   // A source that cannot connect to an addressed loop gets its own "none3" group.
                   // The group is inserted before another power line that uses the same source, or
@@ -531,7 +532,7 @@ namespace BRATENIX
               StructSchemaEquips = alarmSchemaLsItems.SelectMany(x => x.EquipInfos).ToList();
               // The file is written in code page 1251. Each line is written with the whole
               // filtered list, so an item can refer to other items.
-              File.WriteAllLines(fileFullPath, filterLsItems.Select(x => x.ToSsString(ssType, filterLsItems)).ToArray(), System.Text.Encoding.GetEncoding(1251));
+              File.WriteAllLines(fileFullPath, filterLsItems.Select(x => x.ToString(ssType, filterLsItems)).ToArray(), System.Text.Encoding.GetEncoding(1251));
               Utils.ChangeFileExtension(fullPath, "rdt");
             }
           }

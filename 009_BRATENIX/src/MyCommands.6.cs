@@ -3,6 +3,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 
 using System;
 using System.Collections.Generic;
@@ -11,7 +12,6 @@ using System.Linq;
 using ModulesLibrary.DWG;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
-using ModulesLibrary.Blocks;
 using ModulesLibrary.Items;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.LsItems;
@@ -318,7 +318,7 @@ namespace BRATENIX
             {
                 try
                 {
-                    GenEquipHelper.UpdateProjectLibs(updateExisting: true);
+                    GenEquipHelper.UpdateProjectLibs(isUpdateAnyWay: true);
                 }
                 catch (Exception ex)
                 {
@@ -403,7 +403,7 @@ namespace BRATENIX
                 AcDbHelper.EraseBadObjDwg();
                 string dwgId = DwgHelper.GetDwgId();
                 //удаление объектов в проекте только на этой 1 машине, чтобы не было проблем с открытыми dwg у других пользователей
-                AcDbHelper.EraseBadObjDb(groundJunctionTopLevels: null, allEquipIds: null, dwgIDs: new List<string> {dwgId}, lsDatas: null);
+                AcDbHelper.EraseBadObjDb(new List<string> {dwgId});
             }
         }
 

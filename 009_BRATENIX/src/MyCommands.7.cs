@@ -4,22 +4,18 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using ModulesLibrary;
 using ModulesLibrary.DWG;
-using ModulesLibrary.forms;
-using ModulesLibrary.forms.settingsTabControl;
 using ModulesLibrary.Items;
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
-using ModulesLibrary.Xls;
 using BRATENIX.ViewModels;
 using BRATENIX.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Windows = ModulesLibrary.forms.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.Colors;
@@ -307,7 +303,7 @@ namespace BRATENIX
 							var dictUgoPath = dictUgo[ugo].GroupBy(x => x.DwgId).ToDictionary(x => x.Key, x => x.ToList());
 							foreach(var dwgp in dictUgoPath)
 							{
-								var dwg = dwgp.Key.GetDwgPathById();
+								var dwg = DwgHelper.GetDwgPathById(dwgp.Key);
 								var db = AcDbHelper.GetDb(dwg);
 								if(db != null)
 								{

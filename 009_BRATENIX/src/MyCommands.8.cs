@@ -22,7 +22,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace BRATENIX
 {
-    public class MyCommands
+    public partial class MyCommands
     {
 
 
@@ -51,7 +51,7 @@ namespace BRATENIX
                                 // Cable lines are loaded in one query covering only the distinct
                                 // drawings that hold group members, then shared out to each member
                                 // below.
-                                var projectLeadSegments = GenXmlHelper.GetLsList(dwgs: groupMembers.Select(x => x.DwgId).Distinct().ToList())
+                                var projectLeadSegments = GenXmlHelper.GetLsList(dwgIds: groupMembers.Select(x => x.DwgId).Distinct().ToList())
                                     .SelectMany(x => x.Segments).ToList();
                                 foreach (var itgrp in groupMembers)
                                 {
@@ -338,7 +338,7 @@ namespace BRATENIX
             {
                 DwgHelper.SaveProjectDwgs();
                 // The backup is made after the drawings are saved, so it matches what is on disk.
-                BackupHelper.CreateBackup(force: false, params_changed: true);
+                BackupHelper.CreateBackup(isFullBackup: false, isNewState: true);
                 BackupHelper.Stopwatch.Restart();//Утановить "время последнего сохранения" равным текущему времени.
             }
             catch (System.Exception e)

@@ -20,7 +20,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace BRATENIX
 {
-    public class MyCommands
+    public partial class MyCommands
     {
         /// <summary>
         /// Чтобы не создавать спецификацию в Опсе вручную
@@ -201,7 +201,7 @@ namespace BRATENIX
                     List<Floor> projFloors = new List<Floor>();
                     foreach (var dwg in dwgList)
                     {
-                        projFloors.AddRange(AcDbHelper.GetDwgAreas(dwg.Path, ItemTypes.Floor, "").OfType<Floor>());
+                        projFloors.AddRange(AcDbHelper.GetDwgAreas(dwg.Path, ItemTypes.Floor).OfType<Floor>());
                     }
                     if (!projFloors.Any())
                     {

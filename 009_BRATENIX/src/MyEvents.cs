@@ -73,7 +73,7 @@ namespace BRATENIX
             var db = HostApplicationServices.WorkingDatabase;
             try
             {
-                if (!doc.Name.IsDwgInProject()) return;
+                if (!DwgHelper.IsDwgInProject(doc.Name)) return;
                 if (!(sender is Autodesk.Internal.Windows.ToolTip tt)) return;
                 var toolTip = string.Empty;
                 var layersStr = string.Empty;
@@ -88,15 +88,15 @@ namespace BRATENIX
                             if (!handle.IsHandleValid(out var id, db, false)) continue;
                             var ent = t.GetObject(id, OpenMode.ForRead) as Entity;
                             if (ent == null) continue;
-                            var xDataList2 = ent.Get(XDataTypeCode.XdAppName, "rubezh");
-                            if (xDataList2 == null || xDataList2.ToLower().Trim() != "rubezh")
+                            var xDataList2 = XData.Get(ent, XDataTypeCode.ProjectInfo, "selvetra");
+                            if (string.IsNullOrEmpty(xDataList2) || xDataList2.ToLower().Trim() != "selvetra")
                                 continue;
-                            var xDataList3 = ent.Get(XDataTypeCode.String, "");
-                            if (xDataList3 == null)
+                            var xDataList3 = XData.Get(ent, XDataTypeCode.SomeXdata);
+                            if (string.IsNullOrEmpty(xDataList3))
                                 continue;
                             var itemType = xDataList3.ToLower().Trim();
-                            var xDataList4 = ent.Get(XDataTypeCode.XdSyncHandle, "");
-                            if (xDataList4 == null)
+                            var xDataList4 = XData.Get(ent, XDataTypeCode.TimeFirstInsert);
+                            if (string.IsNullOrEmpty(xDataList4))
                                 continue;
                             // The database key joins the entity handle and its sync-handle xdata
                             // with '#'.
@@ -117,7 +117,7 @@ namespace BRATENIX
                                 var dbPath = itemType.StartsWith(ItemTypes.Cabinet) || itemType == "ugo"
                                     ? GlobalNames.EquipDbFilePath
                                     : GlobalNames.FittingsDbFilePath;
-                                if (!(gluedHandle.GetItemByHandle(dbPath, true) is BaseItemDb item)) continue;
+                                if (!(GenXmlHelper.GetItemByHandle(gluedHandle, dbPath, true) is BaseItemDb item)) continue;
                                 toolTip = item.ToolTipDescription();
                             }
                             else if (itemType.StartsWith("cable"))
@@ -143,7 +143,7 @@ namespace BRATENIX
                                     // decimal separator works in any locale.
                                     if (double.TryParse(param[4], NumberStyles.Any, CultureInfo.InvariantCulture,
                                             out var alt) && int.TryParse(param[3], out var floorType))
-                                        toolTip += new Floor(floorType, alt, name, addData, docName.GetDwgId())
+                                        toolTip += new Floor(floorType, alt, name, addData, DwgHelper.GetDwgId(docName))
                                             .ToolTipDescription();
                                 }
                             }
@@ -215,23 +215,23 @@ namespace BRATENIX
                                 // проверяем из нашего ли приложения отбираемый примитив
                                 var layer = (obj as Entity)?.Layer.ToLower();
                                 if (layer == null || !layer.StartsWith("rc-")) continue;
-                                var xDataList1 = obj.Get(XDataTypeCode.XdAppName, "rubezh");
-                                if (xDataList1 == null)
+                                var xDataList1 = XData.Get(obj, XDataTypeCode.ProjectInfo, "selvetra");
+                                if (string.IsNullOrEmpty(xDataList1))
                                     continue;
                                 // Unsubscribe first so the handler is attached only once, even if
                                 // the object is selected again.
                                 obj.Erased -= AcDbHelper.EntOnErased;
                                 obj.Erased += AcDbHelper.EntOnErased;
-                                if (xDataList1.ToLower().Trim() != "rubezh") continue;
-                                var xDataList2 = obj.Get(XDataTypeCode.String, "");
-                                if (xDataList2 == null)
+                                if (xDataList1.ToLower().Trim() != "selvetra") continue;
+                                var xDataList2 = XData.Get(obj, XDataTypeCode.SomeXdata);
+                                if (string.IsNullOrEmpty(xDataList2))
                                     continue;
                                 var itemType = xDataList2.ToLower().Trim();
                                 if (itemType != "ugo" && itemType != ItemTypes.Box &&
                                     !itemType.StartsWith(ItemTypes.Riser) && itemType != ItemTypes.Break &&
                                     !itemType.StartsWith("cable") && !itemType.StartsWith(ItemTypes.Unit) &&
                                     !itemType.StartsWith(ItemTypes.Cabinet)) continue;
-                                // Runs only for the listed item types; other rubezh objects keep
+                                // Runs only for the listed item types; other selvetra objects keep
                                 // undo recording.
                                 obj.DisableUndoRecording(
                                     true); // позволяет очистить действие выбранной команды из таблицы последних действий
@@ -286,11 +286,11 @@ namespace BRATENIX
                                 var layer = (obj as Entity)?.Layer.ToLower();
                                 if (layer != null && layer.StartsWith("rc-"))
                                 {
-                                    var xDataList1 = obj.Get(XDataTypeCode.XdAppName, "rubezh");
-                                    if (xDataList1 != null && xDataList1.ToLower().Trim() == "rubezh")
+                                    var xDataList1 = XData.Get(obj, XDataTypeCode.ProjectInfo, "selvetra");
+                                    if (!string.IsNullOrEmpty(xDataList1) && xDataList1.ToLower().Trim() == "selvetra")
                                     {
                                         // Undo recording is switched off at most once per
-                                        // selection, on the first rubezh line seen during COPY; it
+                                        // selection, on the first selvetra line seen during COPY; it
                                         // is switched back on in doc_CommanEnded or
                                         // doc_CommandCancelled.
                                         if (!isDisabledUndorecord && cmdName.StartsWith("COPY") &&
@@ -301,8 +301,8 @@ namespace BRATENIX
                                             isDisabledUndorecord = true;
                                         }
 
-                                        var xDataList2 = obj.Get(XDataTypeCode.String, "");
-                                        if (xDataList2 != null)
+                                        var xDataList2 = XData.Get(obj, XDataTypeCode.SomeXdata);
+                                        if (!string.IsNullOrEmpty(xDataList2))
                                         {
                                             var itemType = xDataList2.ToLower().Trim();
                                             var isCopyItem = !cmdName.StartsWith("CUTCLIP") &&
@@ -319,7 +319,7 @@ namespace BRATENIX
                                                                selectedObject.ObjectId.ObjectClass ==
                                                                RXObject.GetClass(typeof(BlockReference))));
                                             // CUTCLIP never marks an item as copyable, so every
-                                            // rubezh object on an rc- layer is removed from a cut
+                                            // selvetra object on an rc- layer is removed from a cut
                                             // selection.
                                             if (!isCopyItem)
                                                 indexesToDelete.Insert(0, indexInSelected);
@@ -348,8 +348,8 @@ namespace BRATENIX
                                                          itemType == ItemTypes.Break ||
                                                          itemType.StartsWith(ItemTypes.Riser))
                                                 {
-                                                    var gluedHandle = obj.Get(XDataTypeCode.XdSyncHandle, "");
-                                                    if (gluedHandle != null)
+                                                    var gluedHandle = XData.Get(obj, XDataTypeCode.TimeFirstInsert);
+                                                    if (!string.IsNullOrEmpty(gluedHandle))
                                                     {
                                                         gluedHandle = $@"{obj.Handle}#{gluedHandle}";
                                                         var dbPath = itemType.StartsWith(ItemTypes.Cabinet)
@@ -358,7 +358,7 @@ namespace BRATENIX
                                                         // A unit, cabinet, break or riser without a teleport
                                                         // record in the database is removed and the drawing
                                                         // is flagged for cleanup of bad objects.
-                                                        if (gluedHandle.GetItemByHandle(dbPath, false) is Teleport tel)
+                                                        if (GenXmlHelper.GetItemByHandle(gluedHandle, dbPath, false) is Teleport tel)
                                                         {
                                                             tel.SelectionIndex = indexInSelected;
                                                             teleports.Add(tel);
@@ -460,7 +460,7 @@ namespace BRATENIX
                     curDwgName == GlobalNames.CloseWithoutSaveDocName)
                 {
                     GlobalNames.CloseWithoutSaveDocName = string.Empty;
-                    GenXmlHelper.SaveDbMemToDisk(keepDocLocked: true);
+                    GenXmlHelper.SaveDbMemToDisk();
                     foreach (var dbPath in GlobalNames.DbForBakList())
                         GenXmlHelper.SynkBakDbIfCloseDwgWithoutSave(dbPath);
                     GenXmlHelper.LoadDbInMemory();
@@ -486,7 +486,7 @@ namespace BRATENIX
                     //сохраняем dwgs, которые закрылись, когда работал менеджер
                     var docsToSave = DwgHelper.GetProjectDwgsInfo().Select(x => x.Path).ToList()
                         .Except(Application.DocumentManager.OfType<Document>().Select(x => x.Name).ToList());
-                    if (docsToSave.Any()) GenXmlHelper.SaveDbMemToDisk(keepDocLocked: true);
+                    if (docsToSave.Any()) GenXmlHelper.SaveDbMemToDisk();
                     foreach (var dwgName in docsToSave)
                     {
                         var dwgId = DwgHelper.GetDwgId(dwgName);
@@ -543,7 +543,7 @@ namespace BRATENIX
                     Logger.Info($@"Событие сохранения чертежа {Path.GetFileName(e.FileName)}");
                     // Memory is flushed to disk before changes are saved per drawing, then loaded
                     // again so memory matches the saved files.
-                    GenXmlHelper.SaveDbMemToDisk(keepDocLocked: true);
+                    GenXmlHelper.SaveDbMemToDisk();
                     var dwgId = DwgHelper.GetDwgId(doc.Name);
                     foreach (var dbPath in GlobalNames.DbForBakList())
                     {
@@ -620,12 +620,12 @@ namespace BRATENIX
                         if (isGenerToDelete || !DwgHelper.IsDwgInProject()) return;
                         var doc = Application.DocumentManager.MdiActiveDocument;
                         var db = HostApplicationServices.WorkingDatabase;
-                        var xDataList1 = obj.Get(XDataTypeCode.XdAppName, "rubezh");
-                        if (xDataList1 != null && xDataList1.ToLower().Trim() == "rubezh")
+                        var xDataList1 = XData.Get(obj, XDataTypeCode.ProjectInfo, "selvetra");
+                        if (!string.IsNullOrEmpty(xDataList1) && xDataList1.ToLower().Trim() == "selvetra")
                         {
                             db.DisableUndoRecording(false);
-                            var xDataList2 = obj.Get(XDataTypeCode.String, "");
-                            if (xDataList2 != null)
+                            var xDataList2 = XData.Get(obj, XDataTypeCode.SomeXdata);
+                            if (!string.IsNullOrEmpty(xDataList2))
                             {
                                 var param = xDataList2.ToLower().Trim().Split(new[] {"##"}, StringSplitOptions.None);
                                 var itemType = param[0];

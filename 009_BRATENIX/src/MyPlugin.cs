@@ -45,7 +45,7 @@ namespace BRATENIX
                     var logFiles = Directory.GetFiles(Names.GlobalNames.LogsDirectoryPath, "*.log", SearchOption.TopDirectoryOnly);
                     // A missing, non-numeric or zero setting leaves 0, which the next line turns
                     // into the default of 15.
-                    _ = int.TryParse(XmlConfigWorker.Read("LogFileMaxCnt", Names.SettingsNames.SectionCommon),
+                    _ = int.TryParse(XmlConfigWorker.Read(Names.SettingsNames.KeyLogFileCnt, Names.SettingsNames.SectionCommon),
                         out int maxLogCnt);
                     if (maxLogCnt == 0) maxLogCnt = 15;
                     if (logFiles.Length > maxLogCnt)
@@ -210,7 +210,7 @@ namespace BRATENIX
                     GenXmlHelper.LoadDbInMemory();
                     // Collects segment handles that occur more than once across all cable lines.
                     // The in-memory database loaded above must be current for this.
-                    var duplicatedLsSegHandles = GenXmlHelper.GetLsList(calcLsLengths: true, changeAttrs: false).SelectMany(x => x.Segments)
+                    var duplicatedLsSegHandles = GenXmlHelper.GetLsList(isReadSegments: true, isInitSegments: false).SelectMany(x => x.Segments)
                         .Select(x => x.Handle).GroupBy(x => x).ToDictionary(x => x.Key, y => y.Count())
                         .Where(x => x.Value > 1).Select(x => x.Key).ToList();
                     if (duplicatedLsSegHandles.Any())
@@ -465,7 +465,7 @@ namespace BRATENIX
 
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\n ---- Проверка завершена ---- \n");
                 // Regenerates the drawing so that changes written above show on screen.
-                _ = Application.DocumentManager.MdiActiveDocument.Editor.Regen();
+                Application.DocumentManager.MdiActiveDocument.Editor.Regen();
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {

@@ -170,6 +170,8 @@ namespace RP_OPS_RAM
 			// "05.03.2024 14:07:09" becomes "TEMP_05032024140709.rct". The format follows the
 			// current culture, and two confirmations in the same second write the same file.
 			string text = this.path + "\\TEMP_" + System.DateTime.Now.ToString().Replace(":", "").Replace(".", "").Replace(" ", "").Replace("\\", "").Replace("/", "") + ".rct";
+			// The folder does not exist until the first template is written for this user.
+			Directory.CreateDirectory(this.path);
 			using (StreamWriter streamWriter = new StreamWriter(File.Open(text, FileMode.Create), Encoding.Default))
 			{
 				for (int i = 0; i < this.TBS.Count; i++)
@@ -975,7 +977,7 @@ namespace RP_OPS_RAM
         	/// Templates are saved and loaded under the user's local application data folder. That
         	/// folder is only the dialogs' starting directory.
         	/// </summary>
-        	private string path = Convert.ToString(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData))+"\\SelvetraCAD\\Templates";
+        	private string path = Convert.ToString(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData))+"\\SelvetraCad\\Templates";
         	/// <summary>
         	/// The order of this list is the line order of every template file, and import relies
         	/// on it by position. Each entry must equal a control's Name. Controls.Find is called

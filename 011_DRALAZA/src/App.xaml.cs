@@ -20,9 +20,10 @@ namespace DRALAZA
                 return;
             }
 
-            // StartupUri is assigned here, inside Startup, so the main window opens only if the
-            // "AcadRunning" command succeeds; otherwise no window is shown.
-            if (AutocadCommand.Execute("AcadRunning")) StartupUri = new System.Uri("Views/MainWindow.xaml", System.UriKind.Relative);
+            // StartupUri is assigned here, inside Startup, so the main window opens only while
+            // AutoCAD is running; otherwise the application shuts down without a window.
+            if (AcadInstance.AcadRunning) StartupUri = new System.Uri("Views/MainWindow.xaml", System.UriKind.Relative);
+            else Current.Shutdown();
         }
     }
 }

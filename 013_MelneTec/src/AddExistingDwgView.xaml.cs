@@ -19,5 +19,16 @@ namespace MelneTec
             ((AddExistingDwgViewModel) Current.DataContext).CreateCommand.Execute();
         }
 
+        // Picking the first value of a scale rebuilds the list of its second value.
+        private void DrawingRatioFrom_OnDropDownClosed(object sender, System.EventArgs e)
+        {
+            ((AddExistingDwgViewModel) DataContext).SetListCommand.Execute();
+        }
+
+        private void PrintRatioFrom_OnDropDownClosed(object sender, System.EventArgs e)
+        {
+            ((AddExistingDwgViewModel) DataContext).SetListPrintCommand.Execute();
+        }
+
     }
 }

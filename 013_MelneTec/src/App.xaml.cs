@@ -45,7 +45,7 @@ namespace MelneTec
 
                 // StartupUri is set only on this path, so no main window is created when the
                 // application shuts down.
-                StartupUri = new Uri("Views/MergedModuleManager.xaml", UriKind.Relative);
+                StartupUri = new Uri("MergedModuleManager.xaml", UriKind.Relative);
                 Logger.Info("Запуск менеджера проекта");
             }
             else

@@ -22,6 +22,17 @@ namespace MelneTec
             (Current.DataContext as CreateEditDwgFileViewModel)?.CreateSaveCommand.Execute();
         }
 
+        // Picking the first value of a scale rebuilds the list of its second value.
+        private void DrawingRatioFrom_OnDropDownClosed(object sender, System.EventArgs e)
+        {
+            ((CreateEditDwgFileViewModel)DataContext).SetListCommand.Execute();
+        }
+
+        private void PrintRatioFrom_OnDropDownClosed(object sender, System.EventArgs e)
+        {
+            ((CreateEditDwgFileViewModel)DataContext).SetListPrintCommand.Execute();
+        }
+
 
     }
 }

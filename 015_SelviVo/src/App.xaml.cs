@@ -17,8 +17,8 @@ namespace SelviVo
     public partial class App
     {
         /// <summary>
-        /// Built from the startup arguments before any project is opened, so it is set even when
-        /// the app shuts down right after.
+        /// Built from the startup arguments once the chosen project folder is found valid; the rule
+        /// reads that project's databases.
         /// </summary>
         public ItemsReadRule ReadRule { get; set; }
 
@@ -26,14 +26,13 @@ namespace SelviVo
         {
             if (AcadInstance.AcadRunning)
             {
-                ReadRule = new ItemsReadRule(e.Args);
                 // The string "none" is the marker for no current project; any other value is taken
                 // as a project folder.
                 string projPath = ModulesLibrary.utils.XmlConfigWorker.Read(SettingsNames.KeyCurrentProject, ModulesLibrary.Names.SettingsNames.SectionPaths);
 
                 if (projPath != "none")
                 {
-                    OpenSpecification(projPath);
+                    OpenSpecification(projPath, e.Args);
                 }
                 else
                 {
@@ -47,7 +46,7 @@ namespace SelviVo
 
                         if (!string.IsNullOrEmpty(dlg.SelectedPath))
                         {
-                            OpenSpecification(dlg.SelectedPath);
+                            OpenSpecification(dlg.SelectedPath, e.Args);
                         }
                         else // не указали директорию
                         {
@@ -65,10 +64,10 @@ namespace SelviVo
         }
 
         /// <summary>
-        /// Only sets StartupUri and the static project path; the main window is created after
+        /// Only sets the read rule, StartupUri and the static project path; the main window is created after
         /// Startup returns, and only when error stays false.
         /// </summary>
-        private void OpenSpecification(string path)
+        private void OpenSpecification(string path, string[] args)
         {
             bool error = false;
             try
@@ -95,6 +94,7 @@ namespace SelviVo
             if (!error)
             {
                 Logger.Info("Открытие программы спецификации");
+                ReadRule = new ItemsReadRule(args, path);
                 StartupUri = new System.Uri("Views/MainWindowView.xaml", UriKind.Relative);
                 // Must be set before the main window loads, because MainWindowViewModel's
                 // constructor combines this path with "Docs".

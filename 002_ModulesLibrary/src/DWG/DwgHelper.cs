@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
-using ModulesLibrary.Logger;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using static System.String;

@@ -3,10 +3,7 @@ using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.Items;
 using ModulesLibrary.LsItems;
 using System.Collections.Generic;
-using Ent = ModulesLibrary.utils.AcDbHelper.AutocadEntitiesHelpers.AcadEntityGenHelper;
-using g = ModulesLibrary.Names.PositionNames;
 using N = ModulesLibrary.Names.GlobalNames;
-using Oed = ModulesLibrary.OutsideEditable.OutSideEditDataHelpers;
 using X = ModulesLibrary.utils.GenXmlHelper;
 
 namespace ModulesLibrary.Interfaces

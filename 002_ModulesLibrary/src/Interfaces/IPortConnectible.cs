@@ -1,7 +1,5 @@
 using ModulesLibrary.Items.Equip;
 using System.Collections.Generic;
-using Acad = ModulesLibrary.utils.AcDbHelper.AutocadVisualHelpers.AcadVisualHelper;
-using Msgs = ModulesLibrary.utils.AcDbHelper.AutocadVisualHelpers.AcadVisualHelper.MessagesHelper;
 using N = ModulesLibrary.Names.GlobalNames;
 
 namespace ModulesLibrary.Interfaces

@@ -1,8 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using ModulesLibrary.DWG;
-using ModulesLibrary.Items.Adrm;
 using ModulesLibrary.Items.Equip;
-using ModulesLibrary.Items.Support;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using ModulesLibrary.DWG;
-using ModulesLibrary.Forms;
 using ModulesLibrary.utils;
 
 namespace ModulesLibrary.Items

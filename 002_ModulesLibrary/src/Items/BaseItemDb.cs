@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using ModulesLibrary.DWG;
-using ModulesLibrary.Forms;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;

@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using ModulesLibrary.DWG;
 using ModulesLibrary.utils;
-using ModulesLibrary.Forms;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 

@@ -6,7 +6,7 @@ using ModulesLibrary.Items;
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.Names;
-using ModulesLibrary.Names.TypicalFloorsData;
+using static ModulesLibrary.Names.TypicalFloorsData;
 using ModulesLibrary.utils;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Names;
-using Bh  = ModulesLibrary.utils.LegendBlockHelpers.BlockHelper;
-using ModulesLibrary.Items.Equip.Cabinets;
 
 namespace ModulesLibrary.LsItems
 {

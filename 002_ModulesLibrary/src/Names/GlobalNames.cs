@@ -245,7 +245,7 @@ namespace ModulesLibrary.Names
         public static string KeyCatalogAplication = "RC_main";
         public static string KeyCurrentProject = "CurrentProject";
         public static string KeyIsManagerOpen = "IsManagerOpen";
-        public static string KeyLogFileCnt = "LogFileCnt";
+        public static string KeyLogFileCnt = "LogFileMaxCnt";
         public static string KeyIsAutoUpdateLead = "IsAutoUpdateLead";
         public static string KeyIsCalcAndShowLsLengths = "IsCalcAndShowLsLengths";
         public static string KeyFavourList = "favourList";
@@ -267,6 +267,22 @@ namespace ModulesLibrary.Names
         public static string TabTextIndex = "4";
         public static string TabOtherIndex = "5";
 
+        /// <summary>
+        /// Index of a value inside an entry of the UGO section (Layer, InstallHeight, CableHeight,
+        /// PositText, ...), as read by XmlConfigWorker.ReadValueDict.
+        /// </summary>
+        public enum UgoProp
+        {
+            InnerPosText = 3
+        }
+
+        /// <summary>
+        /// Index of a value inside an entry of the communication-line section (Name, Prefix, ...).
+        /// </summary>
+        public enum CommlinesProp
+        {
+            InnerPosText = 1
+        }
     }
     /// <summary>
     /// Position numbering modes stored as strings.

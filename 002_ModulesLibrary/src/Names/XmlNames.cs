@@ -2,16 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.utils;
-using ModulesLibrary.utils.GenLibrary;
-using ModulesLibrary.utils.Guids;
-using ModulesLibrary.utils.WindowsApiHelpers;
-using Mcs = ModulesLibrary.utils.LegendBlockHelpers.McsHelper;
-using Mk = ModulesLibrary.utils.MyKeys;
-using Msgs = ModulesLibrary.utils.AcDbHelper.AutocadVisualHelpers.AcadVisualHelper.MessagesHelper;
 using N = ModulesLibrary.Names.GlobalNames;
-using Ncms = ModulesLibrary.Names.ConstsNames;
-using Oed = ModulesLibrary.OutsideEditable.OutSideEditDataHelpers;
-using Pio = ModulesLibrary.utils.ExcelHelpers.NpoiHelpers.Excel.NpoiIo;
 using Xh = ModulesLibrary.utils.GenXmlHelper;
 
 namespace ModulesLibrary.Names

@@ -125,6 +125,11 @@ namespace ModulesLibrary.StructSchema
         public List<LsBreakInfo> BeginBreakInfo { get; set; }
         public LsBreakInfo EndBreakInfo { get; set; }
 
+        /// <summary>
+        /// Здание линии: здание ее первого устройства.
+        /// </summary>
+        public string BuildingName => EquipInfos.First().Location.BuildingName;
+
         public string GroupingKey(SsType ssType)
         {
             var builder = string.Empty;

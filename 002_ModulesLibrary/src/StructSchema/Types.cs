@@ -1,5 +1,3 @@
-using CSerializer = ModulesLibrary.utils.GenXmlHelper.CommonFilesSerializerHelper;
-using I18n = ModulesLibrary.i18n.I18nHelper;
 using X = ModulesLibrary.utils.GenXmlHelper;
 
 namespace ModulesLibrary.StructSchema
@@ -11,7 +9,11 @@ namespace ModulesLibrary.StructSchema
     {
         Full,
         Middle,
-        Small
+        Small,
+        /// <summary>
+        /// No size variant given (the argument is not a number).
+        /// </summary>
+        None
     }
     /// <summary>
     /// Filter of which systems a scheme includes.
@@ -19,6 +21,14 @@ namespace ModulesLibrary.StructSchema
     public enum SsFilterSystemsType
     {
         All,
-        Notification
+        Notification,
+        /// <summary>
+        /// Only the fire alarm system: RS-485 and power lines are left out of the scheme.
+        /// </summary>
+        OnlyOps,
+        /// <summary>
+        /// Only the complex (every line type of the scheme), the default when no filter is given.
+        /// </summary>
+        OnlyKom
     }
 }

@@ -841,14 +841,14 @@ namespace ModulesLibrary.utils
 
                                     if (id != null)
                                     {
+                                        string name = string.Empty;
                                         string brand = string.Empty;
-                                        string manufacter = string.Empty;
 
                                         string ugoName = reader.GetAttribute("ugoName") ?? string.Empty;
                                         string article = reader.GetAttribute("article") ?? string.Empty;
 
                                         double distance = 0;
-                                        string parentId = string.Empty;
+                                        string positText = reader.GetAttribute("positText") ?? string.Empty;
                                         string copyGroupId = reader.GetAttribute("copyGroupId") ?? string.Empty;
 
                                         if (type == ItemTypes.Riser)
@@ -858,27 +858,27 @@ namespace ModulesLibrary.utils
                                             // units and cabinets without a parsable isBorder, are
                                             // skipped silently.
                                             if (distStr != null && double.TryParse(distStr, NumberStyles.Any, CultureInfo.InvariantCulture, out distance))
-                                                equipInfoList.Add(new Riser(handle, dwgId, brand, distance, id, manufacter, article, ugoName, parentId));
+                                                equipInfoList.Add(new Riser(handle, dwgId, name, distance, id, brand, article, ugoName, positText));
                                         }
                                         else if (type == ItemTypes.Break)
                                         {
                                             string distStr = reader.GetAttribute("distance");
                                             if (distStr != null && double.TryParse(distStr, NumberStyles.Any, CultureInfo.InvariantCulture, out distance))
-                                                equipInfoList.Add(new Break(handle, dwgId, brand, distance, id, manufacter, article, ugoName, parentId));
+                                                equipInfoList.Add(new Break(handle, dwgId, name, distance, id, brand, article, ugoName, positText));
                                         }
                                         else if (type == ItemTypes.Unit)
                                         {
                                             string borderStr = reader.GetAttribute("isBorder");
                                             bool isBorder;
                                             if (borderStr != null && bool.TryParse(borderStr, out isBorder))
-                                                equipInfoList.Add(new Unit(handle, dwgId, brand, id, manufacter, isBorder, parentId, copyGroupId, ugoName, article));
+                                                equipInfoList.Add(new Unit(handle, dwgId, name, id, brand, isBorder, positText, copyGroupId, ugoName, article));
                                         }
                                         else if (type == ItemTypes.Cabinet)
                                         {
                                             string borderStr = reader.GetAttribute("isBorder");
                                             bool isBorder;
                                             if (borderStr != null && bool.TryParse(borderStr, out isBorder))
-                                                equipInfoList.Add(new Cupboard(handle, dwgId, brand, id, manufacter, isBorder, parentId, copyGroupId, ugoName, article));
+                                                equipInfoList.Add(new Cupboard(handle, dwgId, name, id, brand, isBorder, positText, copyGroupId, ugoName, article));
                                         }
                                     }
                                 }
@@ -1112,10 +1112,6 @@ namespace ModulesLibrary.utils
 
                                         if (distanceStr != null && double.TryParse(distanceStr, NumberStyles.Any, CultureInfo.InvariantCulture, out distance))
                                         {
-                                            // The argument order differs from GetTeleports: name
-                                            // goes in the brand position and brand in the
-                                            // manufacturer position, and posText is passed as the
-                                            // parent id.
                                             outItem = new Riser(handle, dwgId, name, distance, id, brand, article, ugoName, posText);
                                             return outItem;
                                         }

@@ -474,6 +474,20 @@ namespace ModulesLibrary.utils
 
 
         /// <summary>
+        /// Лежит ли точка на отрезке: расстояние до ближайшей точки отрезка в пределах той же
+        /// толерантности, что у IsToleranEqualTo.
+        /// </summary>
+        public static bool IsPointOnLine(this LineSegment3d line, Point3d point)
+        {
+            Point3d a = line.StartPoint, b = line.EndPoint;
+            double dx = b.X - a.X, dy = b.Y - a.Y, dz = b.Z - a.Z;
+            double lengthSq = dx * dx + dy * dy + dz * dz;
+            double t = lengthSq == 0 ? 0 : ((point.X - a.X) * dx + (point.Y - a.Y) * dy + (point.Z - a.Z) * dz) / lengthSq;
+            t = Math.Max(0, Math.Min(1, t));
+            return new Point3d(a.X + t * dx, a.Y + t * dy, a.Z + t * dz).IsToleranEqualTo(point);
+        }
+
+        /// <summary>
         /// Проверка для IEnumerable что одна из точек хоть одного из отрезков  совпадает с конечными точками линий
         /// </summary>
         /// <param name="lines"></param>

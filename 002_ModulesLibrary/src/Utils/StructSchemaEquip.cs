@@ -182,6 +182,21 @@ namespace ModulesLibrary.utils
             UgoName.StartsWith("RC-UGO-IRR-") || UgoName.StartsWith("RC-UGO-OS-") ||
             UgoName.StartsWith("RC-UGO-OZ-") || UgoName.StartsWith("RC-UGO-OK-"));
 
+        /// <summary>
+        /// Оборудование стойки Sonar (главный блок и блоки стойки).
+        /// </summary>
+        public bool IsSonarRack => UgoName.StartsWith("RC-UGO-SNR");
+
+        /// <summary>
+        /// Оборудование вне рамок этажей: место установки не задано (вне здания, этаж -100).
+        /// </summary>
+        public bool IsOutOfFloorFrames => Location.Equals(new BuildingLocation());
+
+        /// <summary>
+        /// Автоматика здания (клапаны, собранные шкафы): показывается на схеме по месту установки.
+        /// </summary>
+        public bool IsBuildingAuto => IsFlap || IsCupboardAssembled;
+
         public bool IsPowerSourse => UgoName == "RC-UGO-IP12-01" || UgoName == "RC-UGO-IP24-01";
 
         public bool IsPowerBr => UgoName == "RC-UGO-BRP-01";

@@ -1,12 +1,9 @@
 using Autodesk.AutoCAD.DatabaseServices;
-using Ncons = ModulesLibrary.Names.ConstsNames;
 using N = ModulesLibrary.Names.GlobalNames;
 using X = ModulesLibrary.utils.GenXmlHelper;
-using b = ModulesLibrary.Names.BlockNames;
 using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Items;
-using ModulesLibrary.OutsideEditable;
 using ModulesLibrary.LsItems;
 
 namespace ModulesLibrary.utils

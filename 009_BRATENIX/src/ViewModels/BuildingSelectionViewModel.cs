@@ -1,4 +1,3 @@
-using Common.Extensions;
 using Common.WPF;
 using ModulesLibrary.Items;
 using ModulesLibrary.utils;

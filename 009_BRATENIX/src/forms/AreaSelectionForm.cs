@@ -64,7 +64,7 @@ namespace BRATENIX.forms
                 chLtBxDwgs.Items.Add(Path.GetFileName(dwgInfo.Path));
                 // Areas are gathered from every remaining drawing; if none has any, the area
                 // option stays disabled.
-                areasInfo.AddRange(AcDbHelper.GetDwgAreas(dwgInfo.Path, "area", "").OfType<Area>());
+                areasInfo.AddRange(AcDbHelper.GetDwgAreas(dwgInfo.Path, "area").OfType<Area>());
             }
 
 

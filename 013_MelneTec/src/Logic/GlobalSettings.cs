@@ -28,6 +28,7 @@ namespace MelneTec.Logic
         public GlobalSettings()
         {
             DefaultProjectFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            Projects = new List<Project>();
         }
 
         /// <summary>

@@ -105,8 +105,7 @@ namespace MelneTec.ViewModels
 		}
 
 		/// <summary>
-		/// The setter raises a change for FileName, not DisplayFileName, and the getter returns the
-		/// name without ".dwg".
+		/// The getter returns the name without ".dwg".
 		/// </summary>
 		public string DisplayFileName
 		{
@@ -114,7 +113,7 @@ namespace MelneTec.ViewModels
 			set
 			{
 				_filename = value;
-				OnPropertyChanged(() => FileName);
+				OnPropertyChanged(() => DisplayFileName);
 			}
 		}
 

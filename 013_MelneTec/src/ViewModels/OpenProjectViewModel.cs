@@ -79,6 +79,7 @@ namespace MelneTec.ViewModels
                     // string.
                     AutocadCommand.Execute($"(DeleteDwgFromDbs \"{fileName.Replace("\\", "\\\\")}\") ");
                     GlobalSettings.Save();
+                    GlobalSettings.Project.Save();
                     ProjectFiles = new ObservableCollection<ProjectFile>(GlobalSettings.Project.DwgFiles);
                 }
             }

@@ -57,7 +57,7 @@ namespace SelviVo.Helpers
         /// The input is "||"-separated cabinet entries, each "$$"-separated with the cabinet handle
         /// first. The cabinet handle itself is among the permitted handles.
         /// </summary>
-        public ItemsReadRule(string cupboardInfo)
+        public ItemsReadRule(string cupboardInfo, string projectPath)
         {
             var dataArr = cupboardInfo.Split(new[] { $"||" }, StringSplitOptions.None).ToList();
             foreach (var data in dataArr)
@@ -68,7 +68,7 @@ namespace SelviVo.Helpers
                 // listed under one cabinet only.
                 var handles = cabinetDataArr.Where(x => !UnicHandles.Contains(x)).ToList();
                 UnicHandles.AddRange(handles);
-                var cabinetId = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipDbFilePath, new KeyValuePair<string, string>("handle", cabinetHandle), "id", @"EquipmentList", @"Equipment");
+                var cabinetId = GenXmlHelper.GetAttrValueByKeyAttr(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), new KeyValuePair<string, string>("handle", cabinetHandle), "id", @"EquipmentList", @"Equipment");
                 var categoryName = "Щит металлический " + cabinetId;
                 // If two entries share a cabinet id, only the first keeps its category. The later
                 // entry's handles are still marked as used, so they are dropped.
@@ -80,11 +80,11 @@ namespace SelviVo.Helpers
             KeyName = "handle";
         }
 
-        public ItemsReadRule(string[] cmdPrms)
+        public ItemsReadRule(string[] cmdPrms, string projectPath)
         {
             SelectArea = SelectionArea.AllProject;
             CurrentCategory = "defCateg";
-            if (cmdPrms != null)
+            if (cmdPrms != null && cmdPrms.Length > 0)
             {
                 // The parameter is "##"-separated: the selection type, then the file path, or the
                 // group flag then the file path. An unparsable type leaves AllProject.
@@ -116,16 +116,16 @@ namespace SelviVo.Helpers
 
                         foreach (var dwgId in dwgParamsAr)
                         {
-                            equipmentHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(GlobalNames.EquipDbFilePath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
-                            commLinesHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(GlobalNames.LsDbFilePath, @"CommunicLines", @"CommunicLine", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
-                            fittingsHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(GlobalNames.FittingsDbFilePath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            equipmentHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            commLinesHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_ls.xml"), @"CommunicLines", @"CommunicLine", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            fittingsHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_fittings.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
                         }
                     }
                     else
                     {
-                        equipmentHandles = GenXmlHelper.GetAttrListTag(GlobalNames.EquipDbFilePath, @"EquipmentList", @"Equipment", @"handle");
-                        commLinesHandles = GenXmlHelper.GetAttrListTag(GlobalNames.LsDbFilePath, @"CommunicLines", @"CommunicLine", @"handle");
-                        fittingsHandles = GenXmlHelper.GetAttrListTag(GlobalNames.FittingsDbFilePath, @"EquipmentList", @"Equipment", @"handle");
+                        equipmentHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", @"handle");
+                        commLinesHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_ls.xml"), @"CommunicLines", @"CommunicLine", @"handle");
+                        fittingsHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_fittings.xml"), @"EquipmentList", @"Equipment", @"handle");
                     }
                     var eqpCommFittingsHandles = equipmentHandles.Concat(commLinesHandles).Concat(fittingsHandles).ToList();
                     var cupboardReadRule = new ItemsReadRule();
@@ -134,7 +134,7 @@ namespace SelviVo.Helpers
                     if (cabinetSelect.Count != 0)
                     {
                         cabinetSelect.RemoveAt(0);
-                        cupboardReadRule = new ItemsReadRule(String.Join(@"||", cabinetSelect.ToArray()));
+                        cupboardReadRule = new ItemsReadRule(String.Join(@"||", cabinetSelect.ToArray()), projectPath);
 
                         // Everything belonging to a selected cabinet is removed from the default
                         // category so it appears only under its cabinet. That covers other records
@@ -144,10 +144,10 @@ namespace SelviVo.Helpers
                         foreach (var x in cabinetSelect)
                         {
                             var xar = x.Split(new[] { @"$$" }, StringSplitOptions.None).ToList();
-                            var cupboardId = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipDbFilePath, new KeyValuePair<string, string>("handle", xar.First()), "id", @"EquipmentList", @"Equipment");
+                            var cupboardId = GenXmlHelper.GetAttrValueByKeyAttr(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), new KeyValuePair<string, string>("handle", xar.First()), "id", @"EquipmentList", @"Equipment");
                             if (cupboardId == string.Empty)
                                 continue;
-                            var handles = GenXmlHelper.GetAttrListTagByKey(GlobalNames.EquipDbFilePath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("id", cupboardId), "handle", false);
+                            var handles = GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("id", cupboardId), "handle", false);
                             // This applies only when other records share the id. The cabinet's own
                             // handle is removed here and excluded below along with the entry.
                             if (handles.Count >= 2)
@@ -192,7 +192,7 @@ namespace SelviVo.Helpers
                             if (!selectionGuids.Contains(cupbGuid))
                             {
                                 selectionGuids.Add(cupbGuid);
-                                cupboardReadRule = new ItemsReadRule(String.Join(@"||", cupboardPlusCabinetsParam.ToArray()));
+                                cupboardReadRule = new ItemsReadRule(String.Join(@"||", cupboardPlusCabinetsParam.ToArray()), projectPath);
                             }
                         }
                         // Without "||" the whole part is the handle list. With it, the first field

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing.Text;
 using System.Linq;
 using Novacode;
+using ModulesLibrary.utils;
 
 namespace SelviVo.Helpers
 {
@@ -90,7 +91,7 @@ namespace SelviVo.Helpers
                         xl.AddRow();   //emptyRow
                     }
 
-                    xl.AddRow("", specificationItem.Name + @"###"); //categoriRow
+                    xl.AddRow("", specificationItem.Name); //categoriRow
 
                     xl.AddRow();   //emptyRow
 

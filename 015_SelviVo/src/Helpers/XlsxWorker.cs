@@ -1,6 +1,7 @@
 using SelviVo.ViewModels;
 using System.Collections.Generic;
 using System.IO;
+using ModulesLibrary.utils;
 
 namespace SelviVo.Helpers
 {

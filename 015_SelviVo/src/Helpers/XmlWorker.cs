@@ -285,7 +285,7 @@ namespace SelviVo.Helpers
 			{
 				// The backup path is used when one exists. Any load failure makes this group
 				// return null, and the caller then skips it.
-				xmlFile.Load(GenXmlHelper.GetPathToBakupIfExist(GlobalNames.EquipDbFilePath));
+				xmlFile.Load(GenXmlHelper.GetPathToBakupIfExist(Path.Combine(pathToProject, "RCPD", "db_proj_equip.xml")));
 			}
 			catch (Exception ex)
 			{
@@ -403,7 +403,7 @@ namespace SelviVo.Helpers
 			var devicesResult = new SpecificationViewModel { Name = "Кабели и провода", IsCategory = true };
 			try
 			{
-				lsFile.Load(GenXmlHelper.GetPathToBakupIfExist(GlobalNames.LsDbFilePath));
+				lsFile.Load(GenXmlHelper.GetPathToBakupIfExist(Path.Combine(pathToProject, "RCPD", "db_proj_ls.xml")));
 			}
 			catch (Exception ex)
 			{
@@ -548,7 +548,7 @@ namespace SelviVo.Helpers
 			var devicesResult = new SpecificationViewModel { Name = "Кабеленесущие системы и монтажные изделия", IsCategory = true };
 			try
 			{
-				ugoFile.Load(GenXmlHelper.GetPathToBakupIfExist(GlobalNames.FittingsDbFilePath));
+				ugoFile.Load(GenXmlHelper.GetPathToBakupIfExist(Path.Combine(pathToProject, "RCPD", "db_proj_fittings.xml")));
 			}
 			catch (Exception ex)
 			{

@@ -66,12 +66,12 @@ namespace SelviVo.ViewModels
 
         public void Remove()
         {
-            // Selection is used to compute which row becomes selected after removal; nothing
-            // happens when no row is selected.
+            // The row's own position picks the row selected after removal; nothing happens when no
+            // row is selected.
             if (SpecificationsViewModel.Current.SelectedSpecificationViewModel == null)
                 return;
 
-            var index = SpecificationsViewModel.Current.SelectedSpecificationViewModel.VisualIndex;
+            var index = Parent != null ? VisualIndex : SpecificationsViewModel.Current.Specifications.IndexOf(this);
             if (Parent != null)
             {
                 var parent = Parent;

@@ -418,7 +418,7 @@ namespace SelviVo.ViewModels
                 if (item.Parent == null)
                     MoveItem(Specifications, item, 1);
                 else
-                    MoveItem(((TreeNodeViewModel)SelectedSpecificationViewModel.Parent).Nodes, item, 1);
+                    MoveItem(((TreeNodeViewModel)item.Parent).Nodes, item, 1);
             }
         }
 
@@ -450,7 +450,7 @@ namespace SelviVo.ViewModels
                 if (item.Parent == null)
                     MoveItem(Specifications, item, -1);
                 else
-                    MoveItem(((TreeNodeViewModel)SelectedSpecificationViewModel.Parent).Nodes, item, -1);
+                    MoveItem(((TreeNodeViewModel)item.Parent).Nodes, item, -1);
             }
         }
         /// <summary>

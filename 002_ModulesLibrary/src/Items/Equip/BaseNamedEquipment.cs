@@ -139,7 +139,7 @@ namespace ModulesLibrary.Items.Equip
 				{
 					var imageIds = GenXmlHelper.GetAttrListTag(DbSourseFilePath, "EquipmentList", "Equipment", "ImageId");
 					// The first ImageId not yet used in this database, searched below 10000.
-					ImageId = Utils.GetFirstFreeName(10000, imageIds);
+					ImageId = utils.Utils.GetFirstFreeName(10000, imageIds);
 					UpdateInDb("ImageId", ImageId);
 				}
 
@@ -168,7 +168,7 @@ namespace ModulesLibrary.Items.Equip
 					var copyGroupIdsFit = GenXmlHelper.GetAttrListTag(GlobalNames.FittingsDbFilePath, "EquipmentList", "Equipment", "copyGroupId");
 					// Group ids must be unique across both the equipment and the fittings
 					// databases, so free ids are searched in their union.
-					CopyGroupId = Utils.GetFirstFreeName(10000, copyGroupIdsEqp.Concat(copyGroupIdsFit).ToList());
+					CopyGroupId = utils.Utils.GetFirstFreeName(10000, copyGroupIdsEqp.Concat(copyGroupIdsFit).ToList());
 					UpdateInDb("copyGroupId", CopyGroupId);
 				}
 
@@ -276,7 +276,7 @@ namespace ModulesLibrary.Items.Equip
 
 			// First free name with the same prefix as the current first name, searched below
 			// 500000.
-			retVal = Utils.GetFirstFreeName(500000, busyPositNums, PositionNames().First().PrefixPosName());
+			retVal = utils.Utils.GetFirstFreeName(500000, busyPositNums, PositionNames().First().PrefixPosName());
 			if (!isCheck)
 			{
 				ErrorInfo.Add($"ПО {telpName} занято, устройству на {TypicalFloorsData.CurTypicalFloor.Location.FloorNum} этаже было назначено ПО {retVal}");

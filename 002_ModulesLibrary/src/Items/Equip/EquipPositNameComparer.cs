@@ -13,7 +13,7 @@ namespace ModulesLibrary.Items.Equip
             if (equip1 == null || equip2 == null)
                 return 0;
             else
-                return Utils.CompareEquipPosname(equip1.FirstPositionName, equip2.FirstPositionName);
+                return utils.Utils.CompareEquipPosname(equip1.FirstPositionName, equip2.FirstPositionName);
         }
     }
 }

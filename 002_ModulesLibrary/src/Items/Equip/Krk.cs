@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using ModulesLibrary.Builders;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using ModulesLibrary.LsItems;
@@ -231,7 +230,7 @@ namespace ModulesLibrary.Items.Equip
             {
                 // A master takes the first id below 10000 that no master uses, and its name gets
                 // that id as a suffix.
-                var freeTelp = Utils.GetFirstFreeName(10000, busyTelepId);
+                var freeTelp = utils.Utils.GetFirstFreeName(10000, busyTelepId);
                 posit = GetDefaultPositName() + "." + freeTelp;
                 telepId = freeTelp;
             }

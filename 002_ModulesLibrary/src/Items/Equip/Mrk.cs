@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using ModulesLibrary.Builders;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using ModulesLibrary.LsItems;
@@ -199,7 +198,7 @@ namespace ModulesLibrary.Items.Equip
             var busyTelepId = GenXmlHelper.GetAttrListTagByKey(DbSourseFilePath, "EquipmentList", "Equipment",
                 new KeyValuePair<string, string>("type", ItemTypes.Mrk), "handle", false)
                 .Select(handle => GenXmlHelper.GetItemByHandle(handle, DbSourseFilePath)).OfType<Mrk>().Where(mrk => mrk.IsMaster).Select(mrk => mrk.TelepId).ToList();
-            telepId = IsMaster? Utils.GetFirstFreeName(10000, busyTelepId) : NoGroupNum;
+            telepId = IsMaster? utils.Utils.GetFirstFreeName(10000, busyTelepId) : NoGroupNum;
             return GetDefaultPositName();
         }
     }

@@ -129,7 +129,7 @@ namespace ModulesLibrary.Items.Teleport
       public override void Delete()
       {
          // получить все Id группы
-         var tlpIds = GenXmlHelper.GetAttrListTagByKey(DbSourseFilePath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", TelepId));
+         var tlpIds = GenXmlHelper.GetAttrListTagByKey(DbSourseFilePath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", TelepId), "handle");
          // удалить текущий Id
          tlpIds.Remove(this.Handle);
 

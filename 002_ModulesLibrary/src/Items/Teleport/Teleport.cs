@@ -1,11 +1,9 @@
 using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.DWG;
-using ModulesLibrary.Forms.FormSelection;
 using ModulesLibrary.Interfaces;
 using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
-using ModulesLibrary.xml_reader.cable;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -154,7 +152,7 @@ namespace ModulesLibrary.Items.Teleport
                   var busyGroupIdFitt = GenXmlHelper.GetAttrListTag(GlobalNames.FittingsDbFilePath, "EquipmentList", "Equipment", "copyGroupId");
                   // The copy group id must be unique across both the equipment and fittings
                   // databases, so taken ids from both are merged.
-                  this.CopyGroupId = Utils.GetFirstFreeName(10000, busyGroupId.Concat(busyGroupIdFitt).ToList());
+                  this.CopyGroupId = utils.Utils.GetFirstFreeName(10000, busyGroupId.Concat(busyGroupIdFitt).ToList());
                   // задать copyGroupId
                   UpdateInDb("copyGroupId", CopyGroupId);
                }
@@ -219,7 +217,7 @@ namespace ModulesLibrary.Items.Teleport
                _groupmate = new List<BaseItemDb>();
 
                // Получить все Id совпадающие с id данного телепорта
-               var tlpHandles = GenXmlHelper.GetAttrListTagByKey(DbSourseFilePath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", TelepId));
+               var tlpHandles = GenXmlHelper.GetAttrListTagByKey(DbSourseFilePath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", TelepId), "handle");
 
                // Если все хорошо
                if (tlpHandles.Count() > 1)
@@ -366,7 +364,7 @@ namespace ModulesLibrary.Items.Teleport
             busyTelepIds = busyTelepIds.Concat(busyTelepId).ToList();
 
          // получить свободный Id
-         return Utils.GetFirstFreeName(10000, busyTelepIds, PositionText);
+         return utils.Utils.GetFirstFreeName(10000, busyTelepIds, PositionText);
       }
    }
 

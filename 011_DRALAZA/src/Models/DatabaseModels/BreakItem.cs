@@ -132,9 +132,8 @@ namespace DRALAZA.Models.DatabaseModels {
       condition.FittingsComboBox?.Clear();
 
       // Entries are ordered by insert time, latest first, and the free name has an empty time, so
-      // it sorts last. Split on '#' puts the time at index 1 because "###" leaves empty parts at 2
-      // and 3.
-      foreach (string s in prevItemNames.OrderByDescending(x => x.Split(new[] {'#'})[1])
+      // it sorts last. The time is the part after "###".
+      foreach (string s in prevItemNames.OrderByDescending(x => x.Split(new[] {"###"}, StringSplitOptions.None)[1])
                                         .Select(x => x.Split(new[] {'#'})[0])
                                         .Distinct()) {
         condition.FittingsComboBox?.Add(s);

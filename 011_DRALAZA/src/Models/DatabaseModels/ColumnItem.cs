@@ -132,12 +132,12 @@ namespace DRALAZA.Models.DatabaseModels
                 sw.WriteLine(this.UgoName);
                 // The label line adds the selected power and the unit "Вт" after a backslash. The
                 // next line repeats the plain label.
-                sw.WriteLine(this.GetPositName() + "\\" + condition.CurrentPowerValue + "Вт");
-                sw.WriteLine(this.GetPositName());
+                sw.WriteLine(Methods.GetPositName(this) + "\\" + condition.CurrentPowerValue + "Вт");
+                sw.WriteLine(Methods.GetPositName(this));
                 sw.WriteLine(this.Type.ToLower());
 
                 // Записываем свойства оборудования
-                sw.WriteLine(cableHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + mountingHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + this.Article + "###" + this.GetPrefix() + "###" + db2Path + "###" + this.PositType + "###" + condition.PositionText + "###" + false.ToString() + "###" + condition.CurrentPowerValue + "###" + this.UgoName + "###" + heightValue);
+                sw.WriteLine(cableHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + mountingHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + this.Article + "###" + Methods.GetPrefix(this) + "###" + db2Path + "###" + this.PositType + "###" + condition.PositionText + "###" + false.ToString() + "###" + condition.CurrentPowerValue + "###" + this.UgoName + "###" + heightValue);
                 sw.WriteLine("0");
             }
         }
@@ -147,11 +147,11 @@ namespace DRALAZA.Models.DatabaseModels
         {
             base.SetCondition(condition);
             condition.PowerValues = this.PowerValues ?? new List<string>();
-            var posPrefix = this.GetPrefix();
+            var posPrefix = Methods.GetPrefix(this);
 
             // Takes the next free name for this prefix from the names already in the project. Then
             // it removes the prefix to leave only the number.
-            condition.PositionLastNum = (condition.ProjectEquip.Select(x => x.PositName).GetNextName(posPrefix));
+            condition.PositionLastNum = (Methods.GetNextName(condition.ProjectEquip.Select(x => x.PositName), posPrefix));
             if (!string.IsNullOrEmpty(posPrefix))
             {
                 condition.PositionLastNum = condition.PositionLastNum.Replace(posPrefix, string.Empty);

@@ -136,7 +136,7 @@ namespace DRALAZA.Models.DatabaseModels
                 {
                     // The search is by substring, so a name that contains the new name also blocks
                     // it.
-                    if (GenXmlHelper.SearchAttrInfoListTagBySubstring(GlobalNames.EquipDbFilePath, "EquipmentList", new List<string>() { "positName" }, this.GetPositName(), true).Any())
+                    if (GenXmlHelper.SearchAttrInfoListTagBySubstring(GlobalNames.EquipDbFilePath, "EquipmentList", new List<string>() { "positName" }, Methods.GetPositName(this), true).Any())
                     {
                         condition.PositTextErrorVisibility = Visibility.Visible;
                         condition.PositTextToolTip = "Оборудование с таким позиционным обозначением уже вставлено";
@@ -169,7 +169,7 @@ namespace DRALAZA.Models.DatabaseModels
             var db2Path = GlobalNames.EquipLibFilePath.Replace("\\", "\\\\");
             using (var sw = new StreamWriter(new FileStream(MainWindowViewModel.UgoTempFilePath, FileMode.CreateNew, FileAccess.Write), System.Text.Encoding.Default))
             {
-                var posName = this.GetPositName();
+                var posName = Methods.GetPositName(this);
                 // Terminal equipment gets a shorter file: "0" stands in for the second label, and
                 // the properties line holds only the article and the library path.
                 if (this.Type.ToLower() == ItemTypes.TermEquipment)
@@ -208,12 +208,12 @@ namespace DRALAZA.Models.DatabaseModels
                     sw.WriteLine(this.UgoName);
                     // Both label lines are the same here. Only the column variant adds the power
                     // to the first one.
-                    sw.WriteLine(this.GetPositName());
-                    sw.WriteLine(this.GetPositName());
+                    sw.WriteLine(Methods.GetPositName(this));
+                    sw.WriteLine(Methods.GetPositName(this));
                     sw.WriteLine(this.Type.ToLower());
 
                     // Записываем свойства оборудования
-                    sw.WriteLine(cableHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + mountingHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + this.Article + "###" + this.GetPrefix() + "###" + db2Path + "###" + this.PositType + "###" + condition.PositionText + "###" + (this.PortsCount == "0").ToString() + "###" + condition.CurrentPowerValue + "###" + this.UgoName + "###" + heightValue);
+                    sw.WriteLine(cableHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + mountingHeight.ToString(NumberFormatInfo.InvariantInfo) + "###" + this.Article + "###" + Methods.GetPrefix(this) + "###" + db2Path + "###" + this.PositType + "###" + condition.PositionText + "###" + (this.PortsCount == "0").ToString() + "###" + condition.CurrentPowerValue + "###" + this.UgoName + "###" + heightValue);
                     sw.WriteLine("0");
                 }
             }
@@ -236,8 +236,8 @@ namespace DRALAZA.Models.DatabaseModels
             condition.RemoveFromFavoriteEnabled = this.IsFavorite;
             condition.Description = this.GetDescription();
 
-            var posPrefix = this.GetPrefix();
-            condition.PositionLastNum = condition.ProjectEquip.Select(x => x.PositName).GetNextName(posPrefix);
+            var posPrefix = Methods.GetPrefix(this);
+            condition.PositionLastNum = Methods.GetNextName(condition.ProjectEquip.Select(x => x.PositName), posPrefix);
             if (!string.IsNullOrEmpty(posPrefix))
             {
                 condition.PositionLastNum = condition.PositionLastNum.Replace(posPrefix, string.Empty);

@@ -1,7 +1,9 @@
 namespace DRALAZA.Models.DatabaseModels
 {
     using System.ComponentModel;
+    using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Windows;
     using System.Xml.Linq;
     using Common.WPF;
@@ -29,15 +31,15 @@ namespace DRALAZA.Models.DatabaseModels
         {
             if (this.Type == ItemTypes.Box)
             {
-                // This value is always overwritten by the settings lookup below, which gives null
-                // when no settings entry matches.
+                // A box keeps its own position text; the settings lookup below fills it only when
+                // the element has none.
                 this.PositText = element.Attribute("positText")?.Value;
             }
 
             this.FittingsComboBox = new ObservableCollectionAdv<string>();
             // The match ignores the difference between '_' and '-'. SingleOrDefault throws if more
             // than one entry matches.
-            this.PositText = BaseEquipmentItem.UgoSettingsList.SingleOrDefault(o => o.UgoName.Replace("_", "-") == this.UgoName.Replace("_", "-"))?.PositText;
+            this.PositText = this.PositText ?? BaseEquipmentItem.UgoSettingsList.SingleOrDefault(o => o.UgoName.Replace("_", "-") == this.UgoName.Replace("_", "-"))?.PositText;
         }
 
         /// <summary>
@@ -108,9 +110,18 @@ namespace DRALAZA.Models.DatabaseModels
         /// <inheritdoc/>
         public override void WriteInsertFile(ViewConditionModel condition)
         {
-            // This uses the equipment file layout, in which the fitting's notes and text are not
-            // written.
-            base.WriteInsertFile(condition);
+            // The fittings layout: the box's name is given on the drawing side, so line 3 is "0".
+            var argBias = GlobalNames.FittingsLibFilePath.Replace("\\", "\\\\");
+            using (var file = new StreamWriter(new FileStream(MainWindowViewModel.UgoTempFilePath, FileMode.CreateNew, FileAccess.Write), Encoding.Default))
+            {
+                file.WriteLine(this.IdCat);
+                file.WriteLine(this.UgoName);
+                file.WriteLine("0");
+                file.WriteLine(condition.UpperNote + "###" + condition.LowerNote);
+                file.WriteLine(this.Type.ToLower());
+                file.WriteLine(this.Article + "###" + argBias + "###" + condition.FittingsLowerText + "###" + this.PositText);
+                file.WriteLine("0");
+            }
         }
 
         /// <inheritdoc/>

@@ -82,7 +82,7 @@ namespace DRALAZA.Models.DatabaseModels
       if (IsMaster)
       {
         // A master gets exactly one proposal: the next free id after the addressed ones.
-        var masterNumList = Methods.GetNextName(positNameList);
+        var masterNumList = Methods.GetNextName(positNameList, "");
         condition.GroupNumbers.Add(masterNumList);
       }
       else
@@ -114,7 +114,7 @@ namespace DRALAZA.Models.DatabaseModels
               condition.GroupNumbers.Add(item);
             }
             // The next unused id always closes the list, so a new group can be started.
-            var lastitem = Methods.GetNextName(allSlaveList.Distinct());
+            var lastitem = Methods.GetNextName(allSlaveList.Distinct(), "");
             condition.GroupNumbers.Add(lastitem);
           }
         }
@@ -128,7 +128,7 @@ namespace DRALAZA.Models.DatabaseModels
             }
             // The next name is taken from the list just filled, which at this point holds only
             // addressed ids.
-            var lastitem = Methods.GetNextName(condition.GroupNumbers);
+            var lastitem = Methods.GetNextName(condition.GroupNumbers, "");
             condition.GroupNumbers.Add(lastitem);
           }
           else
@@ -148,7 +148,7 @@ namespace DRALAZA.Models.DatabaseModels
               }
             }
             condition.GroupNumbers.InsertRange(0, slaveItemList.OrderBy(x => x.TryGetInt()));
-            var lastitem = Methods.GetNextName(allCratesNameList.Distinct());
+            var lastitem = Methods.GetNextName(allCratesNameList.Distinct(), "");
             condition.GroupNumbers.Add(lastitem);
           }
         }

@@ -89,7 +89,7 @@ namespace DRALAZA.Models.DatabaseModels
       {
         var itemList = condition.ProjectEquip.OfType<MrkProjectItem>().Where(x => x.IsMaster).Select(x => x.Id);
         // A master gets the next free id among the masters already placed.
-        var masterId = Methods.GetNextName(itemList.Distinct());
+        var masterId = Methods.GetNextName(itemList.Distinct(), "");
         condition.CurrentGroupNumber = masterId;
       }
 

@@ -57,7 +57,7 @@ namespace DRALAZA.Models.DatabaseModels
       // The ids are ordered numerically. The new id is appended last, so the list is never empty
       // and index 0 is safe.
       var positNameList = condition.ProjectEquip.OfType<MsrProjectItem>().Select(x => x.Id).Distinct().OrderBy(x => x.TryGetInt()).ToList();
-      var newGName = Methods.GetNextName(positNameList);
+      var newGName = Methods.GetNextName(positNameList, "");
       positNameList.Add(newGName);
       foreach (var item in positNameList)
       {

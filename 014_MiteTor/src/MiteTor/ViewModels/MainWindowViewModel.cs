@@ -8,10 +8,6 @@ using Common.WPF;
 using ModulesLibrary.utils;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ModulesLibrary.equipmentUgo.OPS;
-using ModulesLibrary.lines;
-using ModulesLibrary.utils.XML;
-using ModulesLibrary.Zone;
 using MessageBox = System.Windows.MessageBox;
 
 namespace MiteTor.ViewModels
@@ -91,6 +87,7 @@ namespace MiteTor.ViewModels
                     // UI matches what was imported.
                     OtherSettingsViewModel.Current.ReadSettings();
                     LayersSettingsViewModel.Current.ReadLayers();
+                    DocsSettingsViewModel.Current.ReadSettings();
                     UgoEquipSettingsViewModel.Current.ReadLayers();
                     UgoEquipSettingsViewModel.Current.LoadEquipmentTree();
                     LinesSettingsViewModel.Current.ReadLayers();
@@ -185,6 +182,7 @@ namespace MiteTor.ViewModels
                 LinesSettingsViewModel.Current.WriteSettings();
                 TextSettingsViewModel.Current.WriteSettings();
                 OtherSettingsViewModel.Current.WriteSettings();
+                DocsSettingsViewModel.Current.WriteSettings();
                 ApplyButtonActive = false;       
                 
                 // The drawing-side command is sent only when at least one tab changed. With
@@ -242,6 +240,7 @@ namespace MiteTor.ViewModels
 
                 OtherSettingsViewModel.Current.ReadSettings();
                 LayersSettingsViewModel.Current.ReadLayers();
+                DocsSettingsViewModel.Current.ReadSettings();
                 UgoEquipSettingsViewModel.Current.ReadLayers();
                 UgoEquipSettingsViewModel.Current.LoadEquipmentTree();
                 LinesSettingsViewModel.Current.ReadLayers();

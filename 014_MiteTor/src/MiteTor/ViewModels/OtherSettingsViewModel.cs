@@ -8,7 +8,6 @@ using Common.Helpers.AutoCad;
 using Common.WPF;
 using Microsoft.CSharp.RuntimeBinder;
 using ModulesLibrary.utils;
-using ModulesLibrary.utils.XML;
 
 namespace MiteTor.ViewModels
 {

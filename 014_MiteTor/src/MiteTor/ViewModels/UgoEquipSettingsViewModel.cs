@@ -73,6 +73,7 @@ namespace MiteTor.ViewModels
 
         public void ReadLayers()
         {
+            Layers.Clear();
             foreach (var tmp in XmlConfigWorker.ReadSectionLayers())
             {
                 Layers.Add(new LayerViewModel(tmp.Key, tmp.Value));

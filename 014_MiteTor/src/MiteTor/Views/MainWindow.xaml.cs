@@ -15,7 +15,6 @@ using System.Diagnostics;
 using Common.Helpers.AutoCad;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ModulesLibrary.Names;
-using ModulesLibrary.dto;
 using ModulesLibrary.utils;
 using Application = System.Windows.Application;
 using Point = System.Drawing.Point;

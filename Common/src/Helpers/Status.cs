@@ -12,6 +12,16 @@ namespace ModulesLibrary.utils
         Error,
         Warning,
         SpecialWarning,
-        Normal
+        Normal,
+        Ok,
+        Rechecked,
+        Unnecessary,
+        Info,
+        Working,
+        Cancelled,
+        Complete,
+        None,
+        InProgress,
+        InComplete
     }
 }

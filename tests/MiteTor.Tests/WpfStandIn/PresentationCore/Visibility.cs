@@ -1,0 +1,10 @@
+// Stand-in for WPF's PresentationCore (System.Windows.Visibility), which Mono lacks; only for the tests.
+namespace System.Windows
+{
+    public enum Visibility
+    {
+        Visible,
+        Hidden,
+        Collapsed
+    }
+}
