@@ -9,7 +9,6 @@ using ModulesLibrary.LsItems;
 using System.Windows.Forms;
 using ModulesLibrary.Items;
 using ModulesLibrary.Items.Equip;
-using ModulesLibrary.Helpers;
 using ModulesLibrary.Interfaces;
 using ModulesLibrary.utils;
 using ModulesLibrary.Names;
@@ -195,11 +194,11 @@ namespace CYDATRO
                             var firstPoint = (Point3d)args.AsArray()[1].Value;
                             var secondPoint = (Point3d)args.AsArray()[2].Value;
                             string dwgName = Application.DocumentManager.MdiActiveDocument.Name;
-                            var ls = GenXmlHelper.Read(lsHandle, true, true);
+                            var ls = GenXmlHelper.Read(lsName, true, true);
                             // Both endpoints are tied to the active drawing's id, so the segment
                             // search only matches blocks in the current drawing.
                             string dwgId = DwgHelper.GetDwgId(dwgName);
-                            res = ls.GetLsSegmBetwBlocks(lsName, new KeyValuePair<Point3d, string>(firstPoint, dwgId), new KeyValuePair<Point3d, string>(secondPoint, dwgId), dwgName);
+                            res = ls.GetLsSegmBetwBlocks(lsHandle, new KeyValuePair<Point3d, string>(firstPoint, dwgId), new KeyValuePair<Point3d, string>(secondPoint, dwgId), dwgName);
                             if (UserOptions.IsAutoUpdateLead)
                             {
                                 // When leaders auto-update, every segment line of the read line is
@@ -242,7 +241,7 @@ namespace CYDATRO
                         if (type != "address")
                             return;
 
-                        GenXmlHelper.SetHandleMainEquip(GlobalNames.EquipDbFilePath, GlobalNames.LsDbFilePath, lsHandle, type, portHandle);
+                        GenXmlHelper.SetHandleMainEquip(GlobalNames.EquipDbFilePath, GlobalNames.LsDbFilePath, portHandle, type, lsHandle);
                     }
                 }
                 catch (Exception ex)
@@ -675,15 +674,15 @@ namespace CYDATRO
                             string name = thirdArg.Value.ToString();
                             string newPortHandle = fourthArg.Value.ToString();
 
-                            GenXmlHelper.SplitCable(GlobalNames.LsDbFilePath, sourceHandle, userName, new List<string> { name, newPortHandle });
+                            GenXmlHelper.SplitCable(GlobalNames.LsDbFilePath, name, sourceHandle, new List<string> { sourceHandle, newPortHandle });
                             var dwgId = DwgHelper.GetDwgId("");
                             // The split is recorded for undo only if this drawing already has an
-                            // entry. Dictionary.Add throws if userName is already recorded for
+                            // entry. Dictionary.Add throws if sourceHandle is already recorded for
                             // this drawing. The split is already saved by then, and only the log
                             // shows the error.
                             if (UndoHelper.ReplaceCabDict.ContainsKey(dwgId))
                             {
-                                UndoHelper.ReplaceCabDict[dwgId].Add(userName, new List<string> { name, newPortHandle });
+                                UndoHelper.ReplaceCabDict[dwgId].Add(sourceHandle, new List<string> { sourceHandle, newPortHandle });
                             }
                         }
                     }
@@ -714,7 +713,7 @@ namespace CYDATRO
                         if (firstArg.TypeCode == (int)LispDataType.Text)
                         {
                             string lsName = firstArg.Value.ToString();
-                            res = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.LsDbFilePath, new KeyValuePair<string, string>("lsName", lsName), "userLsName", "Cables", "Cable");
+                            res = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.LsDbFilePath, new KeyValuePair<string, string>("lsName", lsName), "userLsName", "CommunicLines", "CommunicLine");
                         }
                     }
                 }

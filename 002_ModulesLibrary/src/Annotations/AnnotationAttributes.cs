@@ -78,6 +78,14 @@ namespace ModulesLibrary.Annotations
   [AttributeUsage(
     AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.Delegate)]
   public sealed class ItemCanBeNullAttribute : Attribute { }
+
+  /// <summary>
+  /// Indicates that the method is contained in a type that implements
+  /// <see cref="System.ComponentModel.INotifyPropertyChanged"/> and that this method
+  /// is used to notify that some property value changed
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Method)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }
   
   /// <summary>
   /// Indicates that the marked parameter is a value provider (e.g. when it is a name of a property)

@@ -186,6 +186,34 @@ namespace ModulesLibrary.utils
             return RunOnDwg(dwgPath, false, (db, tr) => GetEntity<BlockReference>(tr, db, handle, OpenMode.ForRead)?.Position ?? new Point3d());
         }
 
+        /// <summary>
+        /// Имена блоков УГО по ключам объектов; ключи сгруппированы по id чертежа, каждый чертеж
+        /// (из dwgInfos) читается один раз. Блоки, которых нет на чертеже, в ответ не попадают.
+        /// </summary>
+        public static Dictionary<string, string> GetBlocksUgoName(Dictionary<string, List<string>> dwgHandles, List<DwgInfo> dwgInfos)
+        {
+            var result = new Dictionary<string, string>();
+            foreach (var dwgHandle in dwgHandles)
+            {
+                var dwgInfo = dwgInfos.FirstOrDefault(x => x.Id == dwgHandle.Key);
+                if (dwgInfo == null)
+                    continue;
+                RunOnDwg(dwgInfo.Path, false, (db, tr) =>
+                {
+                    foreach (var handle in dwgHandle.Value)
+                    {
+                        var block = GetEntity<BlockReference>(tr, db, handle, OpenMode.ForRead);
+                        if (block != null)
+                            result[handle] = block.Name;
+                    }
+
+                    return true;
+                });
+            }
+
+            return result;
+        }
+
         public static void SetBlockAttr(string handle, string attrName, string value, string dwgPath)
         {
             SetBlocksAttr(attrName, dwgPath, new Dictionary<string, string> { { handle, value } });
@@ -681,6 +709,35 @@ namespace ModulesLibrary.utils
             }
 
             return teleps;
+        }
+
+        /// <summary>
+        /// Точки вставки устройств текущего чертежа, подключенных к линии связи, которой
+        /// принадлежит кабель с этим хэндлом; пусто, если кабеля нет в базе линий.
+        /// </summary>
+        public static List<Point3d> GetEquipInsertPoints(string lsHandle)
+        {
+            var segment = GenXmlHelper.GetLsSegmByCableHandle(GlobalNames.LsDbFilePath, lsHandle);
+            if (segment == null)
+                return new List<Point3d>();
+            var dwgId = DwgHelper.GetDwgId("");
+            return GenXmlHelper.GetEquipmentByLsName(segment.LsName).Where(x => x.DwgId == dwgId).Select(x => x.InsertPoint).ToList();
+        }
+
+        /// <summary>
+        /// Точки вставки телепортов (стояков, разрывов, узлов, шкафов) текущего чертежа.
+        /// </summary>
+        public static List<Point3d> GetTelepInsertPoints()
+        {
+            return GenFittingHelper.GetAllTeleports(new List<string> { DwgHelper.GetDwgId("") }).Select(x => x.InsertPoint).ToList();
+        }
+
+        /// <summary>
+        /// Точки вставки коробок текущего чертежа.
+        /// </summary>
+        public static List<Point3d> GetBoxInsertPoints()
+        {
+            return GenXmlHelper.GetBoxPositionInfos(GlobalNames.FittingsDbFilePath, DwgHelper.GetDwgId("")).Select(x => x.InsertPoint).ToList();
         }
 
         #endregion

@@ -257,7 +257,7 @@ namespace CYDATRO.forms {
         private void combo_SelectionChangeCommitted(object sender, EventArgs e) {
             if (((DataGridViewComboBoxEditingControl) sender).SelectedItem != null) {
                 var comboBox = dgvLsList.CurrentCell as DataGridViewComboBoxCell;
-                if (dgvLsList.CurrentCell != null) {
+                if (comboBox != null) {
                     int index = comboBox.Items.IndexOf(comboBox.EditedFormattedValue);
                     var typeCable = CablesLib[index].Id;
 

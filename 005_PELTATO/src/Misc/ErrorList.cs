@@ -87,6 +87,9 @@ namespace PELTATO.Misc
         /// </summary>
         public void GetAllErrors()
         {
+            // Must run before anything reads StaticHelper state (the check count, the drawing list
+            // and the loaders below), because it replaces that state with the saved choices.
+            StaticHelper.Load();
             SetCheckCount();
             // The flag is set here, so the check just below can only fail if another thread clears
             // the flag in between.
@@ -105,9 +108,6 @@ namespace PELTATO.Misc
 
             //создаем общий список для всех ошибок
             var errors = new List<TypError>();
-
-            // Must run before the loaders below, because they read StaticHelper state.
-            StaticHelper.Load();
 
             // Twenty is a starting range for the loading phase. Counts added after each load, and
             // Inc calls with maxAdd, widen it as the real amount of work becomes known.
@@ -166,7 +166,7 @@ namespace PELTATO.Misc
 
                 foreach (var teleport in allTeleports)
                 {
-                    if (IsThreadStillRunning)
+                    if (!IsThreadStillRunning)
                         break;
 
                     ProgressBarViewModel.Current.ProgressBar.Value++;
@@ -1232,6 +1232,8 @@ namespace PELTATO.Misc
                 // fallback used for the other equipment files.
                 var eqTypeFile = XDocument.Load(
                     Path.Combine(Path.Combine(GlobalNames.CurrentProjectDirPath, "RCL"), "db_equip.xml"));
+                // Position names (the error titles) are looked up by handle in the project base.
+                var dbFile = XDocument.Load(GenXmlHelper.GetPathToBakupIfExist(GlobalNames.EquipDbFilePath));
                 // The property pattern matches only when the attribute exists and its value is one
                 // of the two names. A missing attribute is skipped without a null check.
                 var iveprList = eqTypeFile.Root?.Elements()
@@ -1310,7 +1312,7 @@ namespace PELTATO.Misc
                                                 ErrorText =
                                                     "На одной линии связи с боксом резервного питания (БР) не должно быть устойств помимо БР и источников питания",
                                                 DwgId = equip.DwgId,
-                                                Title = eqTypeFile.Root?.Elements().Where(element =>
+                                                Title = dbFile.Root?.Elements().Where(element =>
                                                             element.Attribute("handle")?.Value == equip.Handle)
                                                         .Select(element =>
                                                             element.Attribute("positName") != null
@@ -1344,7 +1346,7 @@ namespace PELTATO.Misc
                                             ErrorText =
                                                 "Величина напряжения устройства не соответствует величине напряжения подключенного источника питания",
                                             DwgId = baseDbItem.DwgId,
-                                            Title = eqTypeFile.Root?.Elements().Where(element =>
+                                            Title = dbFile.Root?.Elements().Where(element =>
                                                         element.Attribute("handle")?.Value == baseDbItem.Handle)
                                                     .Select(element =>
                                                         element.Attribute("positName") != null

@@ -6,7 +6,6 @@ using Point = System.Drawing.Point;
 using System.Linq;
 using PELTATO.Properties;
 using ModulesLibrary.utils;
-using ModulesLibrary.AcadUtils;
 
 namespace PELTATO.Views
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using PELTATO.Properties;
 using ModulesLibrary.utils;
-using ModulesLibrary.AcadUtils;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Point = System.Drawing.Point;
 

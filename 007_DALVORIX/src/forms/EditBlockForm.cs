@@ -84,7 +84,7 @@ namespace DALVORIX.forms
 					// Power values arrive in the reverse of display order, so "10;20;40" is listed
 					// as 40, 20, 10. Selecting a stored value that is not in the list leaves
 					// nothing selected.
-					string[] powerVals = SpeachColInfo[1].Split(';').Reverse().ToArray();
+					string[] powerVals = SpeachColInfo[1].Split(';').AsEnumerable().Reverse().ToArray();
 
 					cbPowerValues.Items.AddRange(powerVals);
 					string speachColVal = SpeachColInfo[0];

@@ -1,11 +1,7 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Common.WPF;
 using ModulesLibrary;
-using ModulesLibrary.editor;
 using ModulesLibrary.Items;
-using ModulesLibrary.Items.Base;
-using ModulesLibrary.Items.Elements;
-using ModulesLibrary.Items.Legacy;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
@@ -20,13 +16,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media.Imaging;
 using Path = System.IO.Path;
-using FENDEVEL_FLOOR_MANAGER.Utils;
-using FENDEVEL_FLOOR_MANAGER.wpf.Models;
-using FENDEVEL_FLOOR_MANAGER.UI2.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using MessageBox = System.Windows.Forms.MessageBox;
-using ModulesLibrary.Items.Actions.Elements;
-using ModulesLibrary.Items.Actions.Base;
 
 namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 {
@@ -94,11 +85,11 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
                     {
                         riser.LowerLeadText = lowerLeadText;
                         riser.TopLeadText = topLeadText;
-                        riser.Locaton = new BuildingLocation(agpName, string.Empty, floorN);
+                        riser.Location = new BuildingLocation(agpName, string.Empty, floorN);
                         _risers.Add(riser);
                         // Re-sorting on every add keeps _risers ordered by floor; the grid order
                         // is decided separately below.
-                        _risers = _risers.OrderBy(x => x.Locaton.FloorNum).ToList();
+                        _risers = _risers.OrderBy(x => x.Location.FloorNum).ToList();
                     }
                 }
                 _riserBrands = GenXmlHelper.GetAttrListTagByKey(GlobalNames.FittingsLibFilePath, "EquipmentList",
@@ -107,15 +98,15 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 
                 // Rows are grouped by the last number of the riser id, then by floor, then by
                 // height, so one riser's floors sit next to each other.
-                foreach (Riser riser in _risers.OrderBy(x => x.TelepId.LastNum()).ThenBy(x => x.Locaton.FloorNum).ThenBy(x => x.Distance))
+                foreach (Riser riser in _risers.OrderBy(x => x.TelepId.LastNum()).ThenBy(x => x.Location.FloorNum).ThenBy(x => x.Distance))
                 {
                     RiserViewModel risVm = new RiserViewModel()
                     {
-                        FloorNum = riser.Locaton.FloorNum.ToString(),
+                        FloorNum = riser.Location.FloorNum.ToString(),
                         RiserId = riser.TelepId,
                         RisHeight = riser.Distance.ToString(CultureInfo.InvariantCulture),
-                        LowerLeadText = isRunAfterMultipl ? "С " + (riser.Locaton.FloorNum - 1) + " этажа" : riser.LowerLeadText,
-                        TopLeadText = isRunAfterMultipl ? "На " + (riser.Locaton.FloorNum + 1) + " этаж" : riser.TopLeadText,
+                        LowerLeadText = isRunAfterMultipl ? "С " + (riser.Location.FloorNum - 1) + " этажа" : riser.LowerLeadText,
+                        TopLeadText = isRunAfterMultipl ? "На " + (riser.Location.FloorNum + 1) + " этаж" : riser.TopLeadText,
                         Handle = riser.Handle,
                         RiserBrands =new ObservableCollectionAdv<string>()
                     };
@@ -168,14 +159,14 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
                 var replacedString = (riser.RisHeight ?? string.Empty).Replace(',', '.');
                 if (replacedString == string.Empty)
                 {
-                    MessageBox.Show(string.Format("Высота стояка на этаже № {0}. \n не может быть пустой", curRiser.Locaton.FloorNum), 
+                    MessageBox.Show(string.Format("Высота стояка на этаже № {0}. \n не может быть пустой", curRiser.Location.FloorNum), 
                         "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }
                 double height;
                 if (!double.TryParse(replacedString,NumberStyles.Any, CultureInfo.InvariantCulture, out height))
                 {
-                    MessageBox.Show(string.Format("Высота стояка на этаже № {0}. \n введена некорректно", curRiser.Locaton.FloorNum), 
+                    MessageBox.Show(string.Format("Высота стояка на этаже № {0}. \n введена некорректно", curRiser.Location.FloorNum), 
                         "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }

@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Common.WPF;
 using ModulesLibrary;
-using ModulesLibrary.Exceptions;
 using ModulesLibrary.Items;
 using ModulesLibrary.Items.Teleport;
 using ModulesLibrary.utils;

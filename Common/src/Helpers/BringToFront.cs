@@ -29,8 +29,20 @@ namespace Common.Helpers
         [DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
 
-        /// <summary> Первое видимое окно, в заголовке которого есть title, разворачивается и становится активным </summary>
+        /// <summary> Первое видимое окно, в заголовке которого есть title, разворачивается и становится активным;
+        /// где нет оконного API Windows (Mono на Linux), окно не находится </summary>
         public static void ToFront(string title)
+        {
+            try
+            {
+                ToFrontWindows(title);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+            }
+        }
+
+        private static void ToFrontWindows(string title)
         {
             var found = IntPtr.Zero;
             EnumWindows((hWnd, lParam) =>

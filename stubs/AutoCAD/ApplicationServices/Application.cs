@@ -130,7 +130,6 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             SystemVariableWillChange?.Invoke(null, new SystemVariableChangingEventArgs(key));
             bool changed = SystemVariables.Set(key, value);
             SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(key, changed));
-            if (changed) AcadApplication.Instance.RaiseSysVarChanged(key, SystemVariables.Get(key));
         }
 
         public static bool? ShowModalWindow(System.Windows.Window window) => window.ShowDialog();

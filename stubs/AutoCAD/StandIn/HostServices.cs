@@ -165,7 +165,6 @@ namespace AcadStandIn
             ClearPending();
             HostApplicationServices.WorkingDatabase = null;
             _atLineStart = true;
-            BeginSession();
         }
 
         /// <summary>Opens a drawing file as a document (made active).</summary>

@@ -40,6 +40,11 @@ namespace System.Windows
             return Show(messageBoxText, string.Empty, MessageBoxButton.OK, MessageBoxImage.None);
         }
 
+        public static MessageBoxResult Show(string messageBoxText, string caption)
+        {
+            return Show(messageBoxText, caption, MessageBoxButton.OK, MessageBoxImage.None);
+        }
+
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             Console.Out.WriteLine(caption + ": " + messageBoxText + " [" + button + "]");

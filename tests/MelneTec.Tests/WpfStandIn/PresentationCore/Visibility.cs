@@ -1,5 +1,0 @@
-// Stand-in for WPF's System.Windows.Visibility (PresentationCore), which Mono lacks.
-namespace System.Windows
-{
-    public enum Visibility : byte { Visible = 0, Hidden = 1, Collapsed = 2 }
-}
