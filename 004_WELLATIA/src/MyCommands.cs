@@ -12,6 +12,7 @@ using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using System.Windows.Forms;
+using Exception = System.Exception;
 
 namespace WELLATIA
 {
@@ -39,7 +40,7 @@ namespace WELLATIA
                     // the shown value.
                     MainWindowViewModel.LsNamesDict = GenXmlHelper.GetLsList(arg.Value.ToString().Trim() != string.Empty
                             ? arg.Value.ToString().Split(new[] { "||" }, StringSplitOptions.None).ToList()
-                            : GlobalNames.LsDbFilePath.GetAttrListTagByKey("CommunicLines", "CommunicLine", new KeyValuePair<string, string>("type", "notif_voice"), "lsName", false),
+                            : GenXmlHelper.GetAttrListTagByKey(GlobalNames.LsDbFilePath, "CommunicLines", "CommunicLine", new KeyValuePair<string, string>("type", "notif_voice"), "lsName", false),
                             true, true, null, null)
                         .Where(x => x.Type == "notif_voice")
                         .Where(x => x.GetEquipments("", false).Any(y => y.IsSonarMainEquip))

@@ -88,9 +88,9 @@ namespace ALVENIX
 
 				Dictionary<string, List<string>> ugoArtList = new Dictionary<string, List<string>>();
 
-				var remoteDevices = new List<string> { "TORVATIA-UGO-BRP-01", "TORVATIA-UGO-IP12-01", "TORVATIA-UGO-IP24-01", "TORVATIA-TSP-RUBEZH-BR-12", "TORVATIA-UGO-SHUNV-01", "TORVATIA-UGO-SHUZ-01" };
+				var remoteDevices = new List<string> { "RC-UGO-BRP-01", "RC-UGO-IP12-01", "RC-UGO-IP24-01", "RC-TSP-RUBEZH-BR-12", "RC-UGO-SHUNV-01", "RC-UGO-SHUZ-01" };
 
-				var soundeDevices = new List<string> { "TORVATIA-UGO-OR-01", "TORVATIA-UGO-OR-03" };
+				var soundeDevices = new List<string> { "RC-UGO-OR-01", "RC-UGO-OR-03" };
 
 
 				foreach (var ugoName in ugoList.Keys)
@@ -197,7 +197,7 @@ namespace ALVENIX
 				"PPK", "PUU", "BKI", "UDPD", "UDPP", "IDTA", "IDTA-PP", "IOM", "IKN", "ITTA", "IKA", "IKN-PP", "IRA", "IOPPA", "IOZ", "IOPO", "IDTN", "IDTN-PP",
 				"IDLNI", "IDLNP", "IDNA", "ITTN", "IPN", "IRN", "IOAI", "IOAP", "IOPP", "IOPL", "IOK", "IOTR", "IOTN", "IOUK", "IOUZ", "IORI", "IORP", "OR", "OZ", "OS",
 				"OK", "MKD", "IM", "CONTR", "SCH", "DOV", "ZAM", "ZSH", "SBTN", "SHL", "TUR", "MDU", "VENT", "KLAP", "BTN", "MUP", "EDU", "SHUNV", "SHUZ", "SHS", "AM",
-				"RM", "IZ", "PRU", "IP12", "IP24", "AVR", "RNP", "BRP", "MS", "UOO", "UOSH", "MPP", "MPG", "MPW", "SNR", "MIC", "PC", "BS", "VP", "MRK", "КRK", "UPI",
+				"RM", "IZ", "PRU", "IP12", "IP24", "AVR", "RNP", "BRP", "MS", "UOO", "UOSH", "MPP", "MPG", "MPW", "SNR", "MIC", "PC", "BS", "VP", "MRK", "KRK", "UPI",
 				"CAM", "COM", "CCR", "MON", "PR"
 			};
 
@@ -225,7 +225,7 @@ namespace ALVENIX
 				// written last in ordinal string order.
 				foreach (var item in ugoInfoList)
 				{
-					char[] nameChars = (item.Split(new[] { "###" }, StringSplitOptions.None)[0]).Replace("TORVATIA-UGO-", "").ToCharArray();
+					char[] nameChars = (item.Split(new[] { "###" }, StringSplitOptions.None)[0]).Replace("RC-UGO-", "").ToCharArray();
 
 					string name = "";
 

@@ -420,7 +420,7 @@ namespace DALVORIX
                                                cameras.Select(x => x.Tilt).First().ToString(CultureInfo.InvariantCulture);
                                         string recogn = cameras.Select(x => x.Recognition).Distinct().Skip(1).Any() ? DifferentValues :
                                          cameras.Select(x => x.Recognition).First().ToString(CultureInfo.InvariantCulture);
-                                        var resols = cameras.First().Resolutions;
+                                        var resols = cameras.First().Resolutions.ToList();
                                         resols.Reverse();
                                         // The format is
                                         // "resolution##res1$$res2...##focal##range##tilt##recognition".

@@ -171,7 +171,7 @@ namespace RP_OPS_RAM
 			// current culture, and two confirmations in the same second write the same file.
 			string text = this.path + "\\TEMP_" + System.DateTime.Now.ToString().Replace(":", "").Replace(".", "").Replace(" ", "").Replace("\\", "").Replace("/", "") + ".rct";
 			// The folder does not exist until the first template is written for this user.
-//X
+			Directory.CreateDirectory(this.path);
 			using (StreamWriter streamWriter = new StreamWriter(File.Open(text, FileMode.Create), Encoding.Default))
 			{
 				for (int i = 0; i < this.TBS.Count; i++)

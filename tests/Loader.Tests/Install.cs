@@ -18,9 +18,13 @@ namespace Loader.Tests
             return dir;
         }
 
+        // each run's folders replace the last run's
+        static readonly string TempRoot = Path.Combine(Path.GetTempPath(), "loader-tests");
+        static Install() { if (Directory.Exists(TempRoot)) Directory.Delete(TempRoot, true); }
+
         public static string TempDir()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "loader-tests-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(TempRoot, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using AcadHost;
 using Xunit;
@@ -16,7 +15,17 @@ namespace Loader.Tests
     {
         static Control Find(Form f, string name) => f.Controls.Find(name, true)[0];
 
-        static void Click(Form f, string name) => f.BeginInvoke((Action)((Button)Find(f, name)).PerformClick);
+        static Exception fault;
+
+        static void Click(Form f, string name) => Later(f, ((Button)Find(f, name)).PerformClick);
+
+        // run from the message loop (a running timer does not tick again under Mono); an exception
+        // there, otherwise lost with the dialog left up, closes the forms and fails the test
+        static void Later(Form f, Action a) => f.BeginInvoke((Action)(() =>
+        {
+            try { a(); }
+            catch (Exception e) { fault = e; Application.OpenForms.Cast<Form>().ToList().ForEach(x => x.Close()); }
+        }));
 
         // Runs (RC-OPS-RAM) after the setup input; each step runs on the dialog once no file dialog is up,
         // a file dialog gets the given file name and is confirmed. Returns USERS5 after the dialog.
@@ -30,7 +39,7 @@ namespace Loader.Tests
                 Host host = Host.Start(Install.Out, Path.Combine(home, "a.dwg"));
                 var pending = new Queue<Action<Form>>(steps);
                 var handled = new HashSet<Form>();
-                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                var timer = new Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
                     Form main = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainForm");
@@ -38,22 +47,18 @@ namespace Loader.Tests
                     if (dialog != null && handled.Add(dialog))
                     {
                         dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
-                        dialog.BeginInvoke((Action)((Button)dialog.AcceptButton).PerformClick);
+                        Later(dialog, ((Button)dialog.AcceptButton).PerformClick);
                     }
                     else if (dialog == null && main != null && pending.Count > 0)
                         pending.Dequeue()(main);
                 };
-                // an exception in the dialog fails the test instead of leaving an error window up
-                Exception fault = null;
-                ThreadExceptionEventHandler onFault = (s, e) => { fault = fault ?? e.Exception; Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close()); };
-                Application.ThreadException += onFault;
+                fault = null;
                 timer.Start();
                 host.Run(setup + "(RC-OPS-RAM)\n");
                 timer.Dispose();
-                Application.ThreadException -= onFault;
-                if (fault != null) throw fault;
                 users5 = (string)AcApp.GetSystemVariable("USERS5");
                 host.Stop();
+                if (fault != null) throw fault;
             });
             return users5;
         }

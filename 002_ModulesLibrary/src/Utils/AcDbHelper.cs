@@ -565,9 +565,10 @@ namespace ModulesLibrary.utils
         #region Области, этажи, телепорты
 
         /// <summary>
-        /// Области (Area) или этажи (Floor) чертежа: полилинии программы с типом itemType.
+        /// Области (Area) или этажи (Floor) чертежа: полилинии программы с типом itemType; с
+        /// непустым areaName - только с этим именем (у этажа - имя здания).
         /// </summary>
-        public static List<BaseItemDwg> GetDwgAreas(string dwgPath, string itemType)
+        public static List<BaseItemDwg> GetDwgAreas(string dwgPath, string itemType, string areaName = "")
         {
             var dwgId = DwgHelper.GetDwgId(dwgPath);
             return RunOnDwg(dwgPath, false, (db, tr) =>
@@ -581,6 +582,8 @@ namespace ModulesLibrary.utils
                     // The type string is stored lower-cased, so names are taken from the original.
                     param = XData.Get(pline, XDataTypeCode.SomeXdata).Trim().Split(new[] { "##" }, StringSplitOptions.None);
                     string Param(int i) => param.Length > i ? param[i] : string.Empty;
+                    if (!string.IsNullOrEmpty(areaName) && Param(1) != areaName)
+                        continue;
 
                     if (itemType == ItemTypes.Area && param.Length >= 2)
                         areas.Add(new Area(param[1], dwgPath, pline.Handle.ToString()));

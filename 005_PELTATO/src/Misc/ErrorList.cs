@@ -120,7 +120,7 @@ namespace PELTATO.Misc
             var equips = GenXmlHelper
                 .GetEquipments(new List<SearchCondit>
                 {
-                    new SearchCondit("dwgId", dwgIds)
+                    new SearchCondit("dwgId", dwgIds, true, false, false)
                 }, false, reportProgress);
 
             // One step for each item the block-preparation loop below may walk.

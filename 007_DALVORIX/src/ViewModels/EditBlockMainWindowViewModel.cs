@@ -106,6 +106,7 @@ namespace DALVORIX.ViewModels
       MinimizeCommand = new RelayCommand(OnMinimized);
       OkCommand = new RelayCommand<Window>(OnOk);
       ApplyCommand = new RelayCommand(OnApply);
+      SaveCommand = new RelayCommand(OnApply);
 
       Thickness = new Thickness(10, 10, 10, 10);
       MountingHeight = new ParameterString("MountingHeight", "0");
@@ -273,16 +274,16 @@ namespace DALVORIX.ViewModels
           break;
         case "PosNamePrefix":
           string prefix = PosNamePrefix.Value.Replace(" ", "").ReplaceManySequenCharToOne('.').Trim('.');
-          // The pattern in effect accepts only digits and dots, after spaces are removed and
-          // repeated dots collapsed.
-          if (!new Regex(@"^*[0-9\.]+$").IsMatch(prefix) && prefix != MyCommands.DifferentValues && prefix != string.Empty)
+          // Only digits and dots are accepted, after spaces are removed and repeated dots
+          // collapsed.
+          if (!new Regex(@"^[0-9\.]+$").IsMatch(prefix) && prefix != MyCommands.DifferentValues && prefix != string.Empty)
           {
             PosNamePrefix.SetErrInfo("Некорректное значение в поле с перфиксом позиционного обозначения");
           }
           break;
         case "PosNameSuffix":
           string suffix = PosNameSuffix.Value.Replace(" ", "").ReplaceManySequenCharToOne('.').Trim('.');
-          if (!new Regex(@"^*[0-9\.]+$").IsMatch(suffix) && suffix != MyCommands.DifferentValues && suffix != string.Empty)
+          if (!new Regex(@"^[0-9\.]+$").IsMatch(suffix) && suffix != MyCommands.DifferentValues && suffix != string.Empty)
           {
             PosNameSuffix.SetErrInfo("Некорректное значение в поле с суффиксом позиционного обозначения");
           }
@@ -648,7 +649,7 @@ namespace DALVORIX.ViewModels
             }
             // The combo shows recognition text, but the project data stores its integer key, so
             // the text is mapped back to its key before comparing with CamInfo[5].
-            if ((Recognition.Value != MyCommands.DifferentValues && Recognition.Value != string.Empty && Recognition.Value != GlobalData.RecognitionCoeffiDict[int.Parse(CamInfo[5])]) || RecognConfirmed)
+            if ((Recognition.Value != MyCommands.DifferentValues && Recognition.Value != string.Empty && (CamInfo[5] == MyCommands.DifferentValues || Recognition.Value != GlobalData.RecognitionCoeffiDict[int.Parse(CamInfo[5])])) || RecognConfirmed)
             {
               // FirstOrDefault on a dictionary returns key 0 when no text matches.
               int newReconition = GlobalData.RecognitionCoeffiDict.FirstOrDefault(x => x.Value == Recognition.Value).Key;

@@ -361,8 +361,7 @@ namespace DALVORIX.forms
                                 return;
                         }
                     }
-                    // This always targets row 0, whatever row was clicked.
-                    dgvLsList.Rows[0].Cells["UserLsName"].ReadOnly = (bool)cell.Value;
+                    dgvLsList.Rows[dgvLsList.CurrentCell.RowIndex].Cells["UserLsName"].ReadOnly = (bool)cell.Value;
                     cell.Value = !(bool)cell.Value;
                 }
             }
@@ -433,7 +432,7 @@ namespace DALVORIX.forms
                     dgvLsList[e.ColumnIndex, e.RowIndex].Value = _oldUserLsName;
                     return;
                 }
-                var usedUserLsNamesFromDb = GenXmlHelper.GetAttrListTag(GlobalNames.LsDbFilePath, "CommunicLine", "CommunicLines", "userLsName");
+                var usedUserLsNamesFromDb = GenXmlHelper.GetAttrListTag(GlobalNames.LsDbFilePath, "CommunicLines", "CommunicLine", "userLsName");
                 if (usedUserLsNamesFromDb.Contains(newUserLsName))
                 {
                     MessageBox.Show($"ЛС с именем {newUserLsName} уже существует", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -17,6 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
+using Exception = System.Exception;
 
 namespace FENDEVEL_FLOOR_MANAGER
 {
@@ -113,7 +114,7 @@ namespace FENDEVEL_FLOOR_MANAGER
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("Ошибка метода ShowTypicalFloorWindow: " + ex, args.ToStringExtended());
+                    Logger.Error(ex, "Ошибка метода ShowTypicalFloorWindow:", args.ToStringExtended());
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода ShowTypicalFloorWindow: " + ex.Message + "\n");
                 }
             }

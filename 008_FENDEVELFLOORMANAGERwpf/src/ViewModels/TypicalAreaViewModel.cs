@@ -94,10 +94,9 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
             BuildingNames.InsertRange(0, buildingNames);
             CurrentBuildingName = buildingNames[0];
 
-            // This fills floors for the default building without a typical area being chosen yet,
-            // so only floors whose TypicalAreaName equals the current value (null at this point)
-            // match.
-            OnTypicalAreaNamesSelectionChanged();
+            // This fills the typical areas of the default building, selects the first one and then
+            // its floors.
+            OnBuildingNamesSelectionChanged();
         }
 
         private void OnCloseWindow(Window window)

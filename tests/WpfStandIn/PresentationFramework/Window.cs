@@ -12,5 +12,10 @@ namespace System.Windows
     public class Window
     {
         public WindowState WindowState { get; set; }
+
+        /// <summary>Nothing is on screen, so closing has nothing to do.</summary>
+        public void Close()
+        {
+        }
     }
 }

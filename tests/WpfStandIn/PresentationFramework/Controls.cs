@@ -1,0 +1,29 @@
+// Stand-in for WPF's PresentationFramework (the controls XAML windows hold as named fields, and
+// IStyleConnector), which Mono lacks; only for the tests: the window classes load, nothing draws.
+namespace System.Windows.Controls
+{
+    public class Button
+    {
+    }
+
+    public class Grid
+    {
+    }
+
+    public class ListView
+    {
+    }
+
+    public class StackPanel
+    {
+    }
+}
+
+namespace System.Windows.Markup
+{
+    /// <summary>Hooks up events set in a window's styles (EventSetter).</summary>
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for WPF's PresentationFramework (System.Windows.Thickness), which Mono lacks; only for the tests.
+namespace System.Windows
+{
+    /// <summary>The four sides of a frame (margins, borders).</summary>
+    public struct Thickness
+    {
+        public Thickness(double left, double top, double right, double bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public double Left { get; set; }
+        public double Top { get; set; }
+        public double Right { get; set; }
+        public double Bottom { get; set; }
+    }
+}
