@@ -874,14 +874,7 @@ namespace CYDATRO
                         }
                         else
                         {
-                            StartCablingGroupCabView startCablingGroupCabView = new StartCablingGroupCabView();
-                            StartCablingGroupCabViewModel windowVm = startCablingGroupCabView.DataContext as StartCablingGroupCabViewModel;
-                            if (windowVm != null)
-                            {
-                                windowVm.Initialize(existedLineInfos);
-                                Application.ShowModalWindow(Application.MainWindow.Handle, startCablingGroupCabView, false);
-                                res = windowVm.Result;
-                            }
+                            res = ShowGroupCabView(existedLineInfos, res);
                         }
                     }
                 }
@@ -907,14 +900,7 @@ namespace CYDATRO
                         }
                         else if (supportCode == SelectedVariant.RouteCablesFrom)
                         {
-                            StartCablingGroupCabView startCablingGroupCabView = new StartCablingGroupCabView();
-                            StartCablingGroupCabViewModel windowVm = startCablingGroupCabView.DataContext as StartCablingGroupCabViewModel;
-                            if (windowVm != null)
-                            {
-                                windowVm.Initialize(existedLineInfos);
-                                Application.ShowModalWindow(Application.MainWindow.Handle, startCablingGroupCabView, false);
-                                res = windowVm.Result;
-                            }
+                            res = ShowGroupCabView(existedLineInfos, res);
                         }
                     }
                 }
@@ -1174,6 +1160,25 @@ namespace CYDATRO
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода StartCabling: " + ex.Message + "\n");
             }
 
+            return res;
+        }
+
+        /// <summary>
+        /// The group window has a method of its own, so the WPF types load only when it is shown and
+        /// the other modes of StartCabling run where WPF is absent. Without a view model res is
+        /// returned as it came.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string ShowGroupCabView(List<LsSegment> existedLineInfos, string res)
+        {
+            StartCablingGroupCabView startCablingGroupCabView = new StartCablingGroupCabView();
+            StartCablingGroupCabViewModel windowVm = startCablingGroupCabView.DataContext as StartCablingGroupCabViewModel;
+            if (windowVm != null)
+            {
+                windowVm.Initialize(existedLineInfos);
+                Application.ShowModalWindow(Application.MainWindow.Handle, startCablingGroupCabView, false);
+                res = windowVm.Result;
+            }
             return res;
         }
 

@@ -253,10 +253,9 @@ namespace BRATENIX
                                 string[] strr = Application.GetSystemVariable("USERS4")
                                     .ToString().Split(new string[1] { "###" }, StringSplitOptions.None);
 
-                                // The field count must be 8 to 10. For Mrk, index 9 is read
-                                // unconditionally, so an Mrk record with only 8 or 9 fields throws
-                                // and ends up in the catch block.
-                                if (strr.Length < 8 || strr.Length > 10)
+                                // The field count must be 8 to 10: an Msr reads 8, a Krk also its
+                                // master flag (index 8) and an Mrk also its ceiling height (index 9).
+                                if (strr.Length < (itemType == ItemTypes.Msr ? 8 : itemType == ItemTypes.Mrk ? 10 : 9) || strr.Length > 10)
                                 {
                                     return 0;
                                 }

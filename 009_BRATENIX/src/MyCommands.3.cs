@@ -269,8 +269,9 @@ namespace BRATENIX
                 var progress = new utils.ProgressMeterWrapper(30, "Формирование дерева устройств:", true);
                 string errLsItems = utils.DocsHelper.CreateEquipTreeFile(progress);
 
-                // The success message is written only when the helper returns an empty string.
-                if (errLsItems == string.Empty)
+                // The success message is written only when the helper returns a path; an empty
+                // string means the file was not made.
+                if (errLsItems != string.Empty)
                 {
                     DocumentManager.MdiActiveDocument.Editor.WriteMessage("Файл с деревом устройств успешно сформирован: " + errLsItems);
                 }

@@ -341,9 +341,9 @@ namespace BRATENIX
                     if (arg.TypeCode != (short)(LispDataType.Text))
                         return false;
                     string handle = arg.Value.ToString();
-                    // This is true only when the handle is listed for more than one drawing in the
-                    // lines database.
-                    var dwgIdList = GenXmlHelper.GetDwgIdList(GlobalNames.LsDbFilePath, handle);
+                    // This is true only when the line of the cable with this handle has segments on
+                    // more than one drawing in the lines database.
+                    var dwgIdList = GenXmlHelper.GetDwgIdList(GlobalNames.LsDbFilePath, GenXmlHelper.GetAttrValueByCableHandle(GlobalNames.LsDbFilePath, handle, "lsName"));
                     return dwgIdList.Count > 1;
                 }
                 catch (Exception ex)

@@ -358,7 +358,7 @@ namespace BRATENIX
 											else if(ff.PositionText == positionText)
 											{
 												// Также как и вышестоящие, игнорируем дывайсы...
-												break;
+												continue;
 											}
 										}
 									}
@@ -497,8 +497,7 @@ namespace BRATENIX
 							case "error":
 								Logger.Error(str);
 								break;
-							// The script must pass "warm", not "warn", to log a warning.
-							case "warm":
+							case "warn":
 								Logger.Warn(str);
 								break;
 							default:

@@ -553,7 +553,7 @@ namespace BRATENIX
                             if (typedValue3.TypeCode == (int)LispDataType.Int16 ||
                                 typedValue3.TypeCode == (int)LispDataType.Int32)
                             {
-                                var lsHandle = typedValue1.Value.ToString();
+                                var lsName = GenXmlHelper.GetAttrValueByCableHandle(GlobalNames.LsDbFilePath, typedValue1.Value.ToString(), "lsName");
                                 var arg3Value = 0.0;
                                 // The third argument has already been checked to be an integer, so
                                 // this parse does not fail with the current culture. It still
@@ -563,10 +563,10 @@ namespace BRATENIX
                                 var projectDwgsInfo = DwgHelper.GetProjectDwgsInfo(new List<string> { DwgHelper.GetDwgId("") });
                                 // Only "1" in the second argument recalculates this line's length
                                 // before the addition. Any other integer keeps the cached total,
-                                // and a handle not yet in the cache then returns 0.
+                                // and a line not yet in the cache then returns 0.
                                 if (arg2Value == "1")
-                                    GenLsHelper.CalcLsLength(GlobalNames.LsDbFilePath, new List<string> { lsHandle }, true);
-                                if (GenLsHelper.LsLengths.ContainsKey(lsHandle))
+                                    GenLsHelper.CalcLsLength(GlobalNames.LsDbFilePath, new List<string> { lsName }, true);
+                                if (GenLsHelper.LsLengths.ContainsKey(lsName))
                                 {
                                     // The picked length is converted with the current drawing's
                                     // scale. For example, 250 drawing units at scale 100 add 25000
@@ -577,8 +577,8 @@ namespace BRATENIX
                                     // every call with a nonzero third argument grows the cache.
                                     // When the second argument is not "1", the length is added to
                                     // whatever total earlier calls left behind.
-                                    GenLsHelper.LsLengths[lsHandle] += arg3Value;
-                                    arg3Value = GenLsHelper.LsLengths[lsHandle];
+                                    GenLsHelper.LsLengths[lsName] += arg3Value;
+                                    arg3Value = GenLsHelper.LsLengths[lsName];
                                     // The stored total is divided by 1000 and rounded to the
                                     // nearest integer. For example, 25499 gives 25 and 25500 gives
                                     // 26; Math.Round uses banker's rounding, so exact halves go to

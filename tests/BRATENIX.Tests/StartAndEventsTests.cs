@@ -21,7 +21,7 @@ namespace BRATENIX.Tests
                 var zip = Assert.Single(Directory.GetFiles(Path.Combine(p.Dir, "RCPD"), "bak_*.zip"));
                 using (var archive = Ionic.Zip.ZipFile.Read(zip))
                     Assert.EndsWith("/db_proj_equip.bak", Assert.Single(archive.Entries).FileName);
-                Assert.Equal(new[] { p.FullHandle }, p.Handles(p.DbPath("db_proj_equip.bak")));
+                Assert.Equal(new[] { p.Ppk, p.Detector, p.Detector2 }, p.Handles(p.DbPath("db_proj_equip.bak")));
             }
         }
 
@@ -52,13 +52,13 @@ namespace BRATENIX.Tests
         {
             using (var p = new TestProject())
             {
-                Assert.Single(GenXmlHelper.GetEquipments());
+                Assert.Equal(3, GenXmlHelper.GetEquipments().Count);
                 p.Host.Run("ERASE\n" + p.BlockHandle + "\n\n");
-                Assert.Empty(GenXmlHelper.GetEquipments());
+                Assert.Equal(2, GenXmlHelper.GetEquipments().Count);
                 Assert.Contains(p.FullHandle, p.Handles(p.DbPath("db_proj_equip.xml")));
 
                 p.Host.Run("QSAVE\n");
-                Assert.Empty(p.Handles(p.DbPath("db_proj_equip.xml")));
+                Assert.DoesNotContain(p.FullHandle, p.Handles(p.DbPath("db_proj_equip.xml")));
             }
         }
 
@@ -67,9 +67,9 @@ namespace BRATENIX.Tests
         {
             using (var p = new TestProject())
             {
-                Assert.Equal(1, ((BaseEquipment)GenXmlHelper.GetEquipments().Single()).Location.FloorNum);
+                Assert.All(GenXmlHelper.GetEquipments(), x => Assert.Equal(1, ((BaseEquipment)x).Location.FloorNum));
                 p.Host.Run("ERASE\n" + p.FloorHandle + "\n\n");
-                Assert.Equal(-100, ((BaseEquipment)GenXmlHelper.GetEquipments().Single()).Location.FloorNum);
+                Assert.All(GenXmlHelper.GetEquipments(), x => Assert.Equal(-100, ((BaseEquipment)x).Location.FloorNum));
             }
         }
 

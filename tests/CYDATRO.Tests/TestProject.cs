@@ -21,15 +21,15 @@ namespace CYDATRO.Tests
     /// A project as the program reads it (RCP.rcad with DWG/plan.dwg as drawing "1", RCPD, RCL, SETTINGS;
     /// per-user settings under a temporary XDG_DATA_HOME naming it current) whose drawing holds a panel
     /// (ППК1, ports ШС1 ШС2 RS-485 Питание) at 0,0, detectors at 10,0 and 20,0, a sounder at 0,10, a box at
-    /// 15,5 and a riser at 30,0; cables C1 (0,0-10,0) and C2 (10,0-20,0) make line ШС1.1 "КЛ1" (panel ШС1
-    /// and both detectors), C3 (0,0-0,10) line ЛО1 (sounder). The host runs on the drawing.
+    /// 15,5 and a riser at 30,0; cables c1 (0,0-10,0), c2 (10,0-15,0) and c4 (15,0-20,0) make line ШС1.1
+    /// "КЛ1" (panel ШС1 and both detectors), c3 (0,0-0,10) line ЛО1 (sounder); c5 (20,0-25,0) is in no
+    /// line. The host runs on the drawing.
     /// </summary>
     public sealed class TestProject : IDisposable
     {
         public static string InstallDir => Path.GetDirectoryName(Path.GetDirectoryName(typeof(TestProject).Assembly.Location));
         private readonly string _root;
         public string Dir { get; }
-        public string DwgPath => Path.Combine(Dir, "DWG", "plan.dwg");
         public Dictionary<string, string> H { get; } = new Dictionary<string, string>();
         public Host Host { get; }
 
@@ -55,87 +55,78 @@ namespace CYDATRO.Tests
             settings.Save(GlobalNames.RcSettingsGlobPath);
             XmlConfigWorker.AddEmptySettings(GlobalNames.RcSettingsLocalPath);
 
-            CreateDrawing();
-            var lib = XDocument.Load(Path.Combine(Dir, "RCL", "db_equip.xml")).Root.Elements("Equipment").ToList();
-            var fitLib = XDocument.Load(Path.Combine(Dir, "RCL", "db_fittings.xml")).Root.Elements("Equipment").ToList();
-            XElement Item(List<XElement> from, string article, string key, string positName, params (string port, string ls)[] ports)
+            CreateDrawing(Path.Combine(Dir, "DWG", "plan.dwg"));
+            XElement Item(string lib, string article, string key, string positName, params (string port, string ls)[] ports)
             {
-                var x = new XElement(from.First(e => (string)e.Attribute("article") == article));
+                var x = new XElement(XDocument.Load(Path.Combine(Dir, "RCL", lib)).Root.Elements().First(e => (string)e.Attribute("article") == article));
                 x.Add(new XAttribute("handle", H[key]), new XAttribute("dwgId", "1"), new XAttribute("positName", positName));
                 foreach (var (port, ls) in ports)
-                    x.Descendants("port").First(p => (string)p.Attribute("name") == port).SetAttributeValue("lsName", ls);
+                    x.Descendants("port").First(e => (string)e.Attribute("name") == port).SetAttributeValue("lsName", ls);
                 return x;
             }
-            Db("db_proj_equip.xml").Root.Add(Item(lib, "PPK-01", "ppk", "ППК1", ("ШС1", "ШС1.1")),
-                Item(lib, "IDT-01", "d1", "1.1", ("ШС", "ШС1.1")), Item(lib, "IDT-01", "d2", "1.2", ("ШС", "ШС1.1")),
-                Item(lib, "OZ-01", "oz", "НА1", ("Вход", "ЛО1")));
-            var riser = Item(fitLib, "RISER-01", "riser", "Ст1");
-            riser.Add(new XAttribute("id", "1"));
-            Db("db_proj_fittings.xml").Root.Add(Item(fitLib, "BOX-01", "box", "XD1"), riser);
             XElement Line(string name, string user, string type, string id, params string[] cables) =>
-                new XElement("CommunicLine", new XAttribute("lsName", name), new XAttribute("userLsName", user),
-                    new XAttribute("type", type), new XAttribute("handleMainEqip", ""), new XAttribute("addressReserve", type == "address" ? "1-3" : ""),
-                    new XAttribute("isSaved", "true"), cables.Select(c => new XElement("CableSegment", new XAttribute("handle", H[c]),
-                        new XAttribute("id", id), new XAttribute("length", "0"), new XAttribute("dwgId", "1"))));
-            Db("db_proj_ls.xml").Root.Add(Line("ШС1.1", "КЛ1", "address", "1", "c1", "c2"), Line("ЛО1", "ЛО1", "notif_sound", "2", "c3"));
-            _dbs.ForEach(x => x.Value.Save(DbPath(x.Key)));
+                new XElement("CommunicLine", new XAttribute("lsName", name), new XAttribute("userLsName", user), new XAttribute("type", type),
+                    new XAttribute("handleMainEqip", ""), new XAttribute("addressReserve", type == "address" ? "1-3" : ""), new XAttribute("isSaved", "true"),
+                    cables.Select(c => new XElement("CableSegment", new XAttribute("handle", H[c]), new XAttribute("id", id), new XAttribute("length", "0"), new XAttribute("dwgId", "1"))));
+            void AddTo(string db, params XElement[] items)
+            {
+                var doc = XDocument.Load(DbPath(db));
+                doc.Root.Add(items);
+                doc.Save(DbPath(db));
+            }
+            var ppk = Item("db_equip.xml", "PPK-01", "ppk", "ППК1", ("ШС1", "ШС1.1"));
+            ppk.SetAttributeValue("masterLsTypes", "address");
+            AddTo("db_proj_equip.xml", ppk, Item("db_equip.xml", "IDT-01", "d1", "1.1", ("ШС", "ШС1.1")),
+                Item("db_equip.xml", "IDT-01", "d2", "1.2", ("ШС", "ШС1.1")), Item("db_equip.xml", "OZ-01", "oz", "НА1", ("Вход", "ЛО1")));
+            var riser = Item("db_fittings.xml", "RISER-01", "riser", "Ст1");
+            riser.Add(new XAttribute("id", "1"));
+            AddTo("db_proj_fittings.xml", Item("db_fittings.xml", "BOX-01", "box", "XD1"), riser);
+            AddTo("db_proj_ls.xml", Line("ШС1.1", "КЛ1", "address", "1", "c1", "c2", "c4"), Line("ЛО1", "ЛО1", "notif_sound", "2", "c3"));
 
-            Host = Host.Start(InstallDir, DwgPath);
-        }
-
-        private readonly List<KeyValuePair<string, XDocument>> _dbs = new List<KeyValuePair<string, XDocument>>();
-
-        private XDocument Db(string name)
-        {
-            var doc = XDocument.Load(DbPath(name));
-            _dbs.Add(new KeyValuePair<string, XDocument>(name, doc));
-            return doc;
+            Host = Host.Start(InstallDir, Path.Combine(Dir, "DWG", "plan.dwg"));
         }
 
         public string DbPath(string name) => Path.Combine(Dir, "RCPD", name);
 
-        /// <summary>The record of an item in a project database on disk.</summary>
+        /// <summary>A project database as the program reads it (its working copy while edits are unsaved).</summary>
+        public XElement Read(string name) => XDocument.Load(GenXmlHelper.GetPathToBakupIfExist(DbPath(name))).Root;
+
+        /// <summary>The record of an item in the equipment (or another) database.</summary>
         public XElement Item(string key, string db = "db_proj_equip.xml") =>
-            XDocument.Load(DbPath(db)).Root.Elements().First(x => (string)x.Attribute("handle") == H[key]);
+            Read(db).Elements().First(x => (string)x.Attribute("handle") == H[key]);
 
-        /// <summary>The record of a line in the line database on disk.</summary>
+        /// <summary>The record of a line in the line database, null if there is none.</summary>
         public XElement Ls(string lsName) =>
-            XDocument.Load(DbPath("db_proj_ls.xml")).Root.Elements().FirstOrDefault(x => (string)x.Attribute("lsName") == lsName);
+            Read("db_proj_ls.xml").Elements().FirstOrDefault(x => (string)x.Attribute("lsName") == lsName);
 
-        public string Seg(string type, string name, string user, string id) => $"{type}##{name}##{user}##{id}";
-
-        private void CreateDrawing()
+        private void CreateDrawing(string path)
         {
             var db = new Database(true, true);
             using (var tr = db.TransactionManager.StartTransaction())
             {
                 var modelSpace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-                var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
                 var app = new RegAppTableRecord { Name = "selvetra" };
                 ((RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForWrite)).Add(app);
                 tr.AddNewlyCreatedDBObject(app, true);
-                int time = 100;
                 void Add(string key, Entity ent)
                 {
                     modelSpace.AppendEntity(ent);
                     tr.AddNewlyCreatedDBObject(ent, true);
-                    ent.XData = new ResultBuffer(new TypedValue(1001, "selvetra"), new TypedValue(1000, ent is Line ? "cable" : "ugo"), new TypedValue(1071, ++time));
-                    H[key] = ent.Handle + "#" + time;
+                    ent.XData = new ResultBuffer(new TypedValue(1001, "selvetra"), new TypedValue(1000, ent is Line ? "cable" : "ugo"), new TypedValue(1071, 100 + H.Count));
+                    H[key] = ent.Handle + "#" + (100 + H.Count);
                 }
-                foreach (var (key, ugo, x, y) in new[] { ("ppk", "PPK-01", 0, 0), ("d1", "IDT-01", 10, 0), ("d2", "IDT-01", 20, 0),
-                             ("oz", "OS-01", 0, 10), ("box", "BOX-01", 15, 5), ("riser", "RISER-01", 30, 0) })
+                foreach (var (key, x, y) in new[] { ("ppk", 0, 0), ("d1", 10, 0), ("d2", 20, 0), ("oz", 0, 10), ("box", 15, 5), ("riser", 30, 0) })
                 {
-                    var block = new BlockTableRecord { Name = "RC-UGO-" + ugo + "-" + key };
-                    var blockId = blocks.Add(block);
+                    var block = new BlockTableRecord { Name = "RC-UGO-" + key };
+                    var blockId = ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(block);
                     tr.AddNewlyCreatedDBObject(block, true);
                     Add(key, new BlockReference(new Point3d(x, y, 0), blockId));
                 }
-                Add("c1", new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)));
-                Add("c2", new Line(new Point3d(10, 0, 0), new Point3d(20, 0, 0)));
-                Add("c3", new Line(new Point3d(0, 0, 0), new Point3d(0, 10, 0)));
+                foreach (var (key, x1, y1, x2, y2) in new[] { ("c1", 0, 0, 10, 0), ("c2", 10, 0, 15, 0), ("c4", 15, 0, 20, 0), ("c3", 0, 0, 0, 10), ("c5", 20, 0, 25, 0) })
+                    Add(key, new Line(new Point3d(x1, y1, 0), new Point3d(x2, y2, 0)));
                 tr.Commit();
             }
-            db.SaveAs(DwgPath, DwgVersion.Current);
+            db.SaveAs(path, DwgVersion.Current);
         }
 
         /// <summary>

@@ -10,20 +10,14 @@ using Xunit;
 namespace DRALAZA.Tests
 {
     /// <summary>
-    /// The per-project files of the catalogue (SETTINGS/ugo_user_data.xml, SETTINGS/ExpandedTree.xml) in a
-    /// project made in a temp folder; the global settings are found through XDG_DATA_HOME.
+    /// The per-project files of the catalogue (SETTINGS/ugo_user_data.xml, SETTINGS/ExpandedTree.xml) in the
+    /// test project.
     /// </summary>
     public class UserDataTests
     {
         static UserDataTests()
         {
-            var root = Path.Combine(Path.GetTempPath(), "dralaza-tests-" + Guid.NewGuid().ToString("N"));
-            var project = Path.Combine(root, "project");
-            Directory.CreateDirectory(Path.Combine(project, "SETTINGS"));
-            Directory.CreateDirectory(Path.Combine(root, "SelvetraCad"));
-            File.WriteAllText(Path.Combine(root, "SelvetraCad", "RP_Settings.xml"),
-                $"<Settings><PATHS><CurrentProject>{project}</CurrentProject></PATHS></Settings>");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+            TestProject.Ensure();
         }
 
         [Fact]

@@ -103,6 +103,21 @@ namespace MelneTec.Tests
         }
 
         [Fact]
+        public void DeleteDrawing_WithoutHostToClearDatabases_KeepsIt()
+        {
+            var folder = CreateProject();
+            NewDrawing("План");
+
+            new OpenProjectViewModel();
+            OpenProjectViewModel.ProjectFiles.Single().IsSelected = true;
+            Console.SetIn(new StringReader("Yes\n"));
+            OpenProjectViewModel.Current.DeleteDWGCommand.Execute();
+
+            Assert.Equal(new[] { "План.dwg" }, Files(Path.Combine(folder, "DWG")));
+            Assert.Single(Project.Load(folder).DwgFiles);
+        }
+
+        [Fact]
         public void EditProject_SavesItInPlaceOfTheOldEntry()
         {
             var folder = CreateProject();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -20,7 +19,7 @@ namespace PELTATO.Tests
     /// settings (under a temporary XDG_DATA_HOME), and the host started on the install layout.
     /// The project folder is the same for every test: the check module keeps the path of its
     /// settings file for the life of the process.
-    /// Clean, drawing 1 holds a panel (ППК1) and a detector (1.1) on the address line ШС1.
+    /// Drawing 1 starts with a panel (ППК1) and a detector (1.1); CleanLine joins them on ШС1.
     /// </summary>
     public sealed class TestProject : IDisposable
     {
@@ -72,6 +71,7 @@ namespace PELTATO.Tests
             var oz24 = new XElement(LibItem("OZ-01"));
             oz24.SetAttributeValue("article", "OZ-24");
             oz24.SetAttributeValue("voltage", "24");
+            oz24.Element("ports").Element("port").SetAttributeValue("supportedLsType", "power12");
             _lib.Root.Add(oz24);
 
             Block("ППК1", "PPK-01", 0, 0, "ЛС1");
@@ -97,13 +97,12 @@ namespace PELTATO.Tests
         }
 
         /// <summary>A riser (id "1") in drawing 1 and its record.</summary>
-        public string Riser(double x, double y)
+        public void Riser(double x, double y)
         {
             var handle = Add(new BlockReference(new Point3d(x, y, 0), Symbol("RC-UGO-RISER-01")));
             _fittings.Root.Add(new XElement("Equipment", new XAttribute("article", "RISER-01"), new XAttribute("type", "riser"),
                 new XAttribute("ugoName", "RC-UGO-RISER-01"), new XAttribute("handle", handle), new XAttribute("dwgId", "1"),
                 new XAttribute("id", "1"), new XAttribute("distance", "0")));
-            return handle;
         }
 
         /// <summary>A line of the type on segments (x1, y1, x2, y2, cable id) in drawing 1.</summary>
@@ -165,6 +164,7 @@ namespace PELTATO.Tests
         public void Dispose()
         {
             Host.Current?.Stop();
+            Directory.Delete(Root, true);
         }
     }
 }

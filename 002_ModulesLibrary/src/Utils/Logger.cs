@@ -53,6 +53,15 @@ namespace ModulesLibrary.utils
             Log.Error(message);
         }
 
+        /// <summary>
+        /// The extra values are appended to the message separated by spaces, e.g. an exception's
+        /// message.
+        /// </summary>
+        public static void Error(string message, params object[] args)
+        {
+            Log.Error(args == null || args.Length == 0 ? message : message + " " + string.Join(" ", args));
+        }
+
         public static void Error(Exception exception)
         {
             Log.Error(exception, exception.Message);

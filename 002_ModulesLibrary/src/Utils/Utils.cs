@@ -180,6 +180,30 @@ namespace ModulesLibrary.utils
         }
 
         /// <summary>
+        /// Русские буквы латиницей для имен файлов, например "РЛ1 Этаж" -> "RL1 Etazh"; прочие
+        /// символы без изменений.
+        /// </summary>
+        public static string GetTranslit(string text)
+        {
+            const string ru = "абвгдеёжзийклмнопрстуфхцчшщъыьэюя";
+            string[] lat = { "a", "b", "v", "g", "d", "e", "e", "zh", "z", "i", "y", "k", "l", "m", "n", "o", "p", "r", "s", "t", "u", "f",
+                "kh", "ts", "ch", "sh", "shch", "", "y", "", "e", "yu", "ya" };
+            var result = new System.Text.StringBuilder();
+            foreach (char c in text ?? string.Empty)
+            {
+                int i = ru.IndexOf(char.ToLowerInvariant(c));
+                if (i < 0)
+                    result.Append(c);
+                else if (char.IsUpper(c) && lat[i].Length > 0)
+                    result.Append(char.ToUpperInvariant(lat[i][0]) + lat[i].Substring(1));
+                else
+                    result.Append(lat[i]);
+            }
+
+            return result.ToString();
+        }
+
+        /// <summary>
         /// Загружает LISP-часть программы (vlx) в документ и запускает ее главную функцию: обе
         /// строки ставятся в очередь командной строки документа и выполняются по порядку.
         /// </summary>

@@ -235,6 +235,12 @@ namespace CYDATRO.forms {
 
         private void dgvLsList_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e) {
             if (dgvLsList.Columns[e.ColumnIndex].Name == "UserLsName") {
+                // Mono begins editing the first row as it is added, before its values are set:
+                // that edit is refused, there is nothing to roll back to.
+                if (dgvLsList[e.ColumnIndex, e.RowIndex].Value == null) {
+                    e.Cancel = true;
+                    return;
+                }
                 // The value before editing is saved so a rejected edit can be rolled back.
                 _oldUserLsName = dgvLsList[e.ColumnIndex, e.RowIndex].Value.ToString();
             }

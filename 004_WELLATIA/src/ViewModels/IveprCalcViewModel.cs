@@ -35,8 +35,6 @@ namespace WELLATIA.ViewModels
 			ToggleWindowCommand = new RelayCommand<Window>(OnToggleWindow);
 			AddNewLsCommand = new RelayCommand(OnAddNewLs);
 			IveprItemViews = new List<IveprItemView>();
-			Iveprs = new List<Ivepr>();
-			DevicesLists = new List<List<DeviceViewModel>>();
 		}
 
 		#region Public
@@ -153,12 +151,10 @@ namespace WELLATIA.ViewModels
 
 		private void AddToIveprItemViews(Ivepr ivepr, List<DeviceViewModel> deviceList, string key)
 		{
-			// Iveprs, DevicesLists and IveprItemViews are appended together only here, so their
-			// indexes stay aligned; adding to one without the others breaks that pairing.
+			// Iveprs and DevicesLists are read from the item views' view models, so their indexes
+			// follow IveprItemViews.
 			if (deviceList.Count > 0)
 			{
-				Iveprs.Add(ivepr);
-				DevicesLists.Add(deviceList);
 				var iveprItem = new IveprItemView();
 				var vm = iveprItem.DataContext as IveprItemViewModel;
 				if (vm != null)
@@ -406,8 +402,13 @@ namespace WELLATIA.ViewModels
 		public RelayCommand AddNewLsCommand { get; set; }
 		public RelayCommand UpdateAllValues { get; set; }
 		public List<IveprItemView> IveprItemViews { get; set; }
-		public List<List<DeviceViewModel>> DevicesLists { get; set; }
-		public List<Ivepr> Iveprs { get; set; }
+		/// <summary>
+		/// Current rows and supply of each item view model, so rows added, deleted or moved and a
+		/// replaced supply are what the export and the save on close see.
+		/// </summary>
+		public List<List<DeviceViewModel>> DevicesLists => ItemViewModels.Select(x => x.Devices.ToList()).ToList();
+		public List<Ivepr> Iveprs => ItemViewModels.Select(x => x.Ivepr).ToList();
+		private IEnumerable<IveprItemViewModel> ItemViewModels => IveprItemViews.Select(x => x.DataContext as IveprItemViewModel).Where(x => x != null);
 		public bool Ivepr12AddrIsSelected { get; set; }
 		public bool Ivepr12NoaddrIsSelected { get; set; }
 		public bool Ivepr24IsSelected { get; set; }

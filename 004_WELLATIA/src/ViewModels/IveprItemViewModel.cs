@@ -174,7 +174,7 @@ namespace WELLATIA.ViewModels
             double current = 0d;
             if (Ivepr != null)
             {
-                current = Ivepr.IveprType == IveprType.Addr12 ? 0.07 : 0.04;
+                current = CurrentIveprType == IveprType.Addr12 ? 0.07 : 0.04;
                 if (string.IsNullOrEmpty(CurrentIveprName))
                 {
                     current = 0d;
@@ -380,6 +380,7 @@ namespace WELLATIA.ViewModels
         {
             return new UserParams
             {
+                Key = ParamsSerializeKey,
                 CurrentReserveValue = CurrentReserveValue,
                 TimeReserveValue = TimeReserveValue,
                 Formula24Plus1IsChecked = Formula24Plus1IsChecked,
@@ -504,7 +505,7 @@ namespace WELLATIA.ViewModels
 
         private List<Ivepr> Iveprs { get; set; }
 
-        private Ivepr Ivepr { get; set; }
+        public Ivepr Ivepr { get; private set; }
 
         private IveprType CurrentIveprType { get; set; }
 

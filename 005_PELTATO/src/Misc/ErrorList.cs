@@ -166,7 +166,7 @@ namespace PELTATO.Misc
 
                 foreach (var teleport in allTeleports)
                 {
-                    if (!IsThreadStillRunning)
+                    if (IsThreadStillRunning)
                         break;
 
                     ProgressBarViewModel.Current.ProgressBar.Value++;

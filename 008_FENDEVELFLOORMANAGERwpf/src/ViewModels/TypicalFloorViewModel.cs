@@ -586,10 +586,11 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 				case "NoaddressNamePrefix":
 				case "NoaddressNameSuffix":
 					// The mask is checked only while user-defined enumeration is on, and errors
-					// for either half are attached to the suffix parameter. Spaces are removed
-					// first, matching what SetResult emits.
+					// for either half are attached to the suffix parameter, whose old errors are
+					// cleared here. Spaces are removed first, matching what SetResult emits.
 					if (IsNoaddressEquipmentEnumerationUserDefined.Value)
 					{
+						NoaddressNameSuffix.ResetValidation();
 						var prefixIsEmpty = true;
 						var noaddressNamePrefix = NoaddressNamePrefix.Value.Replace(" ", "");
 						var noaddressNameSuffix = NoaddressNameSuffix.Value.Replace(" ", "");
@@ -624,6 +625,7 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 				case "LinesNameSuffix":
 					if (IsLinesEnumerationUserDefined.Value)
 					{
+						LinesNameSuffix.ResetValidation();
 						var prefixIsEmpty = true;
 						var lineNamePrefix = LinesNamePrefix.Value.Replace(" ", "");
 						var lineNameSuffix = LinesNameSuffix.Value.Replace(" ", "");

@@ -24,9 +24,9 @@ namespace DalraNor.Helpers
         {
             List<string> errors = new List<string>();
             List<CableViewModel> result = new List<CableViewModel>();
-            // An empty document is the fallback when loading fails. The failure is recorded in the
-            // error list instead of being thrown.
-            XDocument db_cabJournals = new XDocument();
+            // An empty journal (a root without lines) is the fallback when loading fails. The
+            // failure is recorded in the error list instead of being thrown.
+            XDocument db_cabJournals = new XDocument(new XElement("CommunicLines"));
             try
             {
                 db_cabJournals = XDocument.Load(СabJournDbPath);
@@ -238,7 +238,7 @@ namespace DalraNor.Helpers
 		{
 			List<string> errors = new List<string>();
 			List<CableViewModel> result = new List<CableViewModel>();
-			XDocument db_cabJournals = new XDocument();
+			XDocument db_cabJournals = new XDocument(new XElement("CommunicLines"));
 			try
 			{
 				db_cabJournals = XDocument.Load(СabJournDbPath);
@@ -343,10 +343,10 @@ namespace DalraNor.Helpers
 									errors.Add("Ошибка чтения id");
 								}
 							}
-							// Only whole numbers are added to the sum. A value that does not parse
-							// as an int adds nothing and logs no error.
-							if (int.TryParse(segBetwBlockTag.Attribute("length").Value,
-								out int len))
+							// A value that does not parse as a number adds nothing and logs no
+							// error.
+							if (double.TryParse(segBetwBlockTag.Attribute("length").Value, System.Globalization.NumberStyles.Float,
+								System.Globalization.CultureInfo.InvariantCulture, out double len))
 							{
 								cableLength += len;
 							}

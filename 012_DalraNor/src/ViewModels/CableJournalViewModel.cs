@@ -186,7 +186,7 @@ namespace DalraNor.ViewModels
             ObservableCollectionAdv<CableViewModel> newCablesCollection = new ObservableCollectionAdv<CableViewModel>();
             ObservableCollectionAdv<CableViewModel> oldCablesCollection = CableJournalItems;
             // Сортировка кабельного журнала
-            var cableTypes = new[] { "address", "interface_pfm", " interface_485", "interface_eth", "interface_usb", "interface_wiegand", "noaddress", "power12", "power220", "power380", "notif_sound", "notif_light", "notif_voice", "control", "video", "mic", "feedback" };
+            var cableTypes = new[] { "address", "interface_pfm", "interface_485", "interface_eth", "interface_usb", "interface_wiegand", "noaddress", "power12", "power220", "power380", "notif_sound", "notif_light", "notif_voice", "control", "video", "mic", "feedback" };
             foreach (var item in cableTypes)
             {
                 ObservableCollectionAdv<CableViewModel> sortedCablesCollection = new ObservableCollectionAdv<CableViewModel>();

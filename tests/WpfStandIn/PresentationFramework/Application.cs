@@ -11,6 +11,17 @@ namespace System.Windows
 
         public static Application Current { get; private set; }
 
+        /// <summary>The program's windows (each one made while it runs).</summary>
+        public WindowCollection Windows { get; } = new WindowCollection();
+
+        /// <summary>
+        /// Mono has no reader for WPF's compiled XAML (BAML): the component keeps only what its
+        /// constructor sets; what its XAML sets (DataContext, named elements, handlers) stays unset.
+        /// </summary>
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+        }
+
         public void Shutdown()
         {
             Current = null;

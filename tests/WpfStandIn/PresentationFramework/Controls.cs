@@ -6,7 +6,15 @@ namespace System.Windows.Controls
     {
     }
 
+    public class ComboBox
+    {
+    }
+
     public class Grid
+    {
+    }
+
+    public class ListBox
     {
     }
 
@@ -14,7 +22,19 @@ namespace System.Windows.Controls
     {
     }
 
-    public class StackPanel
+    public class TextBlock
+    {
+    }
+
+    public class TextBox
+    {
+    }
+
+    public class TreeView
+    {
+    }
+
+    public class StackPanel : Panel
     {
     }
 }

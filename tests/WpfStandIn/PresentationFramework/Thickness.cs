@@ -1,7 +1,7 @@
-// Stand-in for WPF's PresentationFramework (System.Windows.Thickness), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationFramework (Thickness), which Mono lacks; only for the tests.
 namespace System.Windows
 {
-    /// <summary>The four sides of a frame (margins, borders).</summary>
+    /// <summary>The four widths of a frame around a rectangle.</summary>
     public struct Thickness
     {
         public Thickness(double left, double top, double right, double bottom)

@@ -9,8 +9,18 @@ namespace System.Windows
     }
 
     /// <summary>A window without a screen: it keeps its state only.</summary>
-    public class Window
+    public class Window : FrameworkElement
     {
+        /// <summary>A window made while the program runs is listed in its Windows.</summary>
+        public Window()
+        {
+            Application.Current?.Windows.Add(this);
+        }
+
+        public double Left { get; set; }
+
+        public double Top { get; set; }
+
         public WindowState WindowState { get; set; }
 
         /// <summary>Nothing is on screen, so closing has nothing to do.</summary>

@@ -1,0 +1,2 @@
+// The tests reach the main window's internal view model.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DalraNor.Tests")]

@@ -1,0 +1,62 @@
+using System.IO;
+using System.Linq;
+using DALVORIX.ViewModels;
+using ModulesLibrary.Items.Equip;
+using Xunit;
+
+namespace DALVORIX.Tests
+{
+    public class EditBlockTests
+    {
+        /// <summary>(EditBlockWindow file) on the two cameras: what the edit window is given.</summary>
+        private static void EditCameras(TestProject p)
+        {
+            var file = Path.Combine(p.Dir, "edit.tmp");
+            File.WriteAllText(file, p.H["ВК1"] + "||" + p.H["ВК2"]);
+            p.Host.Run("(EditBlockWindow \"" + file + "\")\n");
+        }
+
+        [Fact]
+        public void EditBlockWindowGivesTheCommonCameraFieldsAndLeavesTheCameraAsIs()
+        {
+            using (var p = new TestProject())
+            {
+                EditCameras(p);
+                var fields = EditBlockMainWindowViewModel.ItemsEditParameters["equipment"].Split(new[] { "||" }, System.StringSplitOptions.None);
+                Assert.Equal("1920x1080##1920x1080$$1280x720##4##2.8-12##30##" + MyCommands.DifferentValues, fields[4]);
+                Assert.All(EditBlockMainWindowViewModel.SelectedEquips.OfType<Camera>(), c => Assert.Equal(new[] { "1280x720", "1920x1080" }, c.Resolutions));
+            }
+        }
+
+        [Fact]
+        public void ChoosingOneRecognitionForCamerasThatDifferWritesItToEach()
+        {
+            using (var p = new TestProject())
+            {
+                EditCameras(p);
+                var vm = new EditBlockMainWindowViewModel();
+                Assert.Equal(MyCommands.DifferentValues, vm.Recognition.Value);
+                vm.Recognition.Value = "Распознавание (100 пикс./м)";
+                vm.ApplyCommand.Execute();
+
+                Assert.Equal(new[] { "100", "100" }, new[] { "ВК1", "ВК2" }.Select(x => (string)p.Equip(x).Attribute("recognition")));
+                Assert.Equal(2, LispApplyChanges.LastFile[2].Split(new[] { "||" }, System.StringSplitOptions.None).Count(x => x.EndsWith("##100")));
+            }
+        }
+
+        [Theory]
+        [InlineData("1.2", false)]
+        [InlineData("a1", true)]
+        [InlineData("1a", true)]
+        public void PositionNamePartsTakeDigitsAndDotsOnly(string text, bool isError)
+        {
+            EditBlockMainWindowViewModel.ItemsEditParameters = new System.Collections.Generic.Dictionary<string, string>();
+            var vm = new EditBlockMainWindowViewModel();
+            vm.PosNamePrefix.Value = text;
+            vm.PosNameSuffix.Value = text;
+            Assert.Equal(isError, vm.PosNamePrefix.HasErrors);
+            Assert.Equal(isError, vm.PosNameSuffix.HasErrors);
+            Assert.Equal(!isError, vm.IsOkEnabled);
+        }
+    }
+}
