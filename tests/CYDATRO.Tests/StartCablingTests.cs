@@ -27,12 +27,11 @@ namespace CYDATRO.Tests
         {
             using (var p = new TestProject())
             {
-                DataGridView grid = null;
                 string refused = null;
                 var res = p.Run("(StartCabling)\n", f =>
                 {
                     Click(f, "bnAddLsToList");
-                    grid = Find<DataGridView>(f, "dgvLsList");
+                    var grid = Find<DataGridView>(f, "dgvLsList");
                     grid.CurrentCell = grid.Rows[0].Cells["UserLsName"];
                     grid.BeginEdit(true);
                     grid.EditingControl.Text = "КЛ1";
@@ -104,7 +103,7 @@ namespace CYDATRO.Tests
             using (var p = new TestProject())
             {
                 var atPanel = $"\"{Kl1}||{Lo1}\"";
-                p.Run($"(setvar \"USERS1\" \"address##ШС9##ШС9##1\")\n(setvar \"USERS3\" \"\")\n");
+                p.Run("(setvar \"USERS1\" \"address##ШС9##ШС9##1\")\n");
                 Assert.Equal("\"address##ШС1.2##ШС1.2##0\"\n", p.Run($"(StartCabling 1 \"{p.H["ppk"]}\" {atPanel})\n"));
                 Assert.Equal(p.H["ppk"] + "!!ШС2##ШС1.2", Users3);
 

@@ -88,14 +88,12 @@ namespace CYDATRO.Tests
 
         public string DbPath(string name) => Path.Combine(Dir, "RCPD", name);
 
-        /// <summary>A project database as the program reads it (its working copy while edits are unsaved).</summary>
+        // a project database as the program reads it (its working copy while edits are unsaved)
         public XElement Read(string name) => XDocument.Load(GenXmlHelper.GetPathToBakupIfExist(DbPath(name))).Root;
 
-        /// <summary>The record of an item in the equipment (or another) database.</summary>
         public XElement Item(string key, string db = "db_proj_equip.xml") =>
             Read(db).Elements().First(x => (string)x.Attribute("handle") == H[key]);
 
-        /// <summary>The record of a line in the line database, null if there is none.</summary>
         public XElement Ls(string lsName) =>
             Read("db_proj_ls.xml").Elements().FirstOrDefault(x => (string)x.Attribute("lsName") == lsName);
 

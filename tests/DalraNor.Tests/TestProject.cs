@@ -29,12 +29,10 @@ namespace DalraNor.Tests
                 + "<Cable id='1' brand='КПС' groupCount='1' coresCount='2' crossSectionCore='0.5'/>"
                 + "<Cable id='2' brand='КСРВ' groupCount='2' coresCount='4' crossSectionCore='0.8'/></Cables>");
 
-            // The settings the CAD plug-ins keep: the current project and the visible line type names.
+            // The settings the CAD plug-ins keep: the current project.
             Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.RcSettingsGlobPath));
             var global = XDocument.Load(GlobalNames.RcSettingsProgPath);
             global.Root.Element("PATHS").Element("CurrentProject").Value = Dir;
-            foreach (var line in global.Root.Element("CommunicationLines").Elements())
-                line.Add(new XElement("Visual_name", line.Element("Name").Value));
             global.Save(GlobalNames.RcSettingsGlobPath);
 
             Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.СabJournDbPath));

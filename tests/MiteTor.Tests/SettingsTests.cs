@@ -86,7 +86,7 @@ namespace MiteTor.Tests
             _main.ApplyCommand.Execute();
 
             Assert.Equal("3", Local("LAYERS", "RC-CABLE").Element("Color").Value);
-            Assert.Equal("АЛС", Local("CommunicationLines", "address").Element("Name").Value);
+            Assert.Equal("АЛС", Local("CommunicationLines", "address").Element("Visual_name").Value);
             Assert.Equal("1.2", Local("UGO", "RC-UGO-PPK-01").Element("InstallHeight").Value);
             Assert.Equal("RC-CABLE", Local("TABLES", "Рамки").Value);
             Assert.Equal(File.ReadAllText(GlobalNames.RcSettingsLocalPath), File.ReadAllText(GlobalNames.XmlBackupPathLocal));
