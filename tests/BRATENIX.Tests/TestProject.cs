@@ -20,8 +20,8 @@ namespace BRATENIX.Tests
     /// current project, and the host started on the install layout with the drawing then opened
     /// through its OPEN command. The drawing (all on RC- layers, marked as program objects, each
     /// recorded in the databases) holds floor 1 of "Здание 1" (0,0)-(100,50) with area "Зона А"
-    /// inside it, a control panel ППК1 at (10,40), detectors 1.1 at (10,10) and 1.2 at (30,10)
-    /// on the address line ШС1 (cables (10,40)-(10,10) and (10,10)-(30,10), main device ППК1),
+    /// inside it, a control panel ППК1 at (10,40), detectors 1.1.2 at (10,10) and 1.1.1 at (30,10)
+    /// on the address line ШС1.1 (cables (10,40)-(10,10) and (10,10)-(30,10), main device ППК1),
     /// a riser at (30,40) and a unit pair (block at (50,10), border at (50,30)), both id "1".
     /// </summary>
     public sealed class TestProject : IDisposable
@@ -66,9 +66,9 @@ namespace BRATENIX.Tests
 
             CreateDrawing(DwgPath);
             const string inFloor = "Здание 1##1";
-            Record("db_equip.xml", "db_proj_equip.xml", "PPK-01", Ppk, "ППК1", inFloor, ("ШС1", "ШС1"));
-            Record("db_equip.xml", "db_proj_equip.xml", "IDT-01", Detector, "1.1", inFloor, ("ШС", "ШС1"));
-            Record("db_equip.xml", "db_proj_equip.xml", "IDT-01", Detector2, "1.2", inFloor, ("ШС", "ШС1")).SetAttributeValue("ceilingHeight", "2");
+            Record("db_equip.xml", "db_proj_equip.xml", "PPK-01", Ppk, "ППК1", inFloor, ("ШС1", "ШС1.1"));
+            Record("db_equip.xml", "db_proj_equip.xml", "IDT-01", Detector, "1.1.2", inFloor, ("ШС", "ШС1.1"));
+            Record("db_equip.xml", "db_proj_equip.xml", "IDT-01", Detector2, "1.1.1", inFloor, ("ШС", "ШС1.1")).SetAttributeValue("ceilingHeight", "2");
             Record("db_fittings.xml", "db_proj_fittings.xml", "RISER-01", Riser, null, null).SetAttributeValue("id", "1");
             foreach (var unit in new[] { UnitBlock, UnitBorder })
             {
@@ -78,7 +78,7 @@ namespace BRATENIX.Tests
             }
             Save();
             var lines = XDocument.Load(DbPath("db_proj_ls.xml"));
-            lines.Root.Add(new XElement("CommunicLine", new XAttribute("lsName", "ШС1"), new XAttribute("userLsName", "ШС1"),
+            lines.Root.Add(new XElement("CommunicLine", new XAttribute("lsName", "ШС1.1"), new XAttribute("userLsName", "ШС1.1"),
                 new XAttribute("type", "address"), new XAttribute("handleMainEqip", Ppk),
                 new[] { Cable1, Cable2 }.Select(h => new XElement("CableSegment", new XAttribute("handle", h), new XAttribute("id", "1"),
                     new XAttribute("length", "0"), new XAttribute("dwgId", "1"), new XAttribute("location", inFloor)))));

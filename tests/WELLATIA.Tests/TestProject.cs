@@ -25,14 +25,15 @@ namespace WELLATIA.Tests
     {
         public static string InstallDir => Path.GetDirectoryName(Path.GetDirectoryName(typeof(TestProject).Assembly.Location));
         public string Dir { get; }
+        private readonly string _root;
         public string SpeakerA, SpeakerB, SpeakerC;
         public Host Host { get; }
 
         public TestProject()
         {
-            var root = Path.Combine(Path.GetTempPath(), "wellatia-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "appdata"));
-            Dir = Path.Combine(root, "project");
+            _root = Path.Combine(Path.GetTempPath(), "wellatia-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_root, "appdata"));
+            Dir = Path.Combine(_root, "project");
             foreach (var sub in new[] { "SETTINGS", "RCPD", "RCL", "DWG" })
                 Directory.CreateDirectory(Path.Combine(Dir, sub));
             foreach (var sub in new[] { "RCPD", "_RCL" })
@@ -47,6 +48,9 @@ namespace WELLATIA.Tests
             var settings = XDocument.Load(GlobalNames.RcSettingsProgPath);
             settings.Root.Element("PATHS").Element("RC_main").Value = InstallDir;
             settings.Root.Element("PATHS").Element("CurrentProject").Value = Dir;
+            if (settings.Root.Element("CommunicationLines").Element("notif_voice") == null)
+                settings.Root.Element("CommunicationLines").Add(new XElement("notif_voice", new XElement("Visual_name", "Линия оповещения речевая"),
+                    new XElement("Prefix", "РЛ"), new XElement("Layer", "RC-CABLE"), new XElement("DEF_CAB_ID", "2")));
             settings.Save(GlobalNames.RcSettingsGlobPath);
             XmlConfigWorker.AddEmptySettings(GlobalNames.RcSettingsLocalPath);
 
@@ -54,13 +58,15 @@ namespace WELLATIA.Tests
             cables.Root.SetAttributeValue("reserve", "10");
             cables.Save(GlobalNames.CablesLibFilePath);
             var library = XDocument.Load(GlobalNames.EquipLibFilePath);
-            library.Root.Add(XElement.Parse(
+            var items = XElement.Parse(
                 "<x><Equipment article='SNR-01' name='Усилитель трансляционный' brand='Sonar' manufacturer='П' idCat='42' type='equipment' ugoName='RC-UGO-SNR-01' positType='noaddress' positText='SNR' cablingHeight='2' mountingHeight='2'><ports count='1'><port name='Линия' supportedLsType='notif_voice' lsName='' /></ports></Equipment>" +
                 "<Equipment article='SPK-01' name='Громкоговоритель' brand='Громкоговоритель' manufacturer='П' idCat='43' type='equipment' ugoName='RC-UGO-SPK-01' positType='noaddress' positText='BA' cablingHeight='2' mountingHeight='2' power='10' powerValues='3;10;20' spl='90'><ports count='1'><port name='Вход' supportedLsType='notif_voice' lsName='' /></ports></Equipment>" +
                 "<Equipment article='IP12-A' name='ИВЭПР адресный' brand='ИВЭПР 12/1 адр' manufacturer='П' idCat='50' type='equipment' ugoName='RC-UGO-IP12-01' iveprIsAddress='true' outputVoltage='12' positType='noaddress' positText='G'><ports count='1'><port name='Выход' supportedLsType='power12' lsName='' /></ports></Equipment>" +
                 "<Equipment article='IP12-A3' name='ИВЭПР адресный' brand='ИВЭПР 12/3 адр' manufacturer='П' idCat='50' type='equipment' ugoName='RC-UGO-IP12-01' iveprIsAddress='true' outputVoltage='12' positType='noaddress' positText='G'><ports count='1'><port name='Выход' supportedLsType='power12' lsName='' /></ports></Equipment>" +
                 "<Equipment article='SIR-01' name='Оповещатель световой' brand='Табло' manufacturer='П' idCat='41' type='equipment' ugoName='RC-UGO-OS-02' positType='noaddress' positText='HL' сurConsumpStandby='0.05' сurConsumpAlarm='0.1' voltage='12/24'><ports count='1'><port name='Вход' supportedLsType='power12' lsName='' /></ports></Equipment>" +
-                "<Equipment article='KEY-01' name='Устройство стороннее' manufacturer='П' idCat='41' type='equipment' ugoName='RC-UGO-OS-03' positType='noaddress' positText='K' voltage='24'><ports count='1'><port name='Вход' supportedLsType='power12' lsName='' /></ports></Equipment></x>").Elements());
+                "<Equipment article='KEY-01' name='Устройство стороннее' manufacturer='П' idCat='41' type='equipment' ugoName='RC-UGO-OS-03' positType='noaddress' positText='K' voltage='24'><ports count='1'><port name='Вход' supportedLsType='power12' lsName='' /></ports></Equipment></x>").Elements().ToList();
+            library.Root.Elements().Where(x => items.Any(y => (string)y.Attribute("article") == (string)x.Attribute("article"))).Remove();
+            library.Root.Add(items);
             library.Save(GlobalNames.EquipLibFilePath);
             // The supply table (program's _RCL): 1 A / 7 Ah without boxes, or 3 A with boxes.
             XElement.Parse("<IveprInfo><Iveprs12Addr>" +
@@ -125,6 +131,7 @@ namespace WELLATIA.Tests
         public void Dispose()
         {
             Host.Current?.Stop();
+            Directory.Delete(_root, true);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
+using NPOI.XSSF.UserModel;
 using WELLATIA.ViewModels;
 using Xunit;
 
@@ -20,7 +21,7 @@ namespace WELLATIA.Tests
 
         public VoltageDropTests()
         {
-            File.WriteAllText("/tmp/wl_out.txt", _project.Host.StartOutput + _project.Host.Run("(VoltageDropCalc \"\")\n"));
+            _project.Host.Run("(VoltageDropCalc \"\")\n");
             _vm = new MainWindowViewModel();
             _vm.OnFirstCalcDropVoltage();
         }
@@ -67,6 +68,21 @@ namespace WELLATIA.Tests
             Assert.False(Node(_project.SpeakerC).SoundPressByDist.HasErrors);
             Assert.Equal(Status.Error, _vm.StatBar.Status);
             Assert.Contains("недостаточный уровень звукового давления", _vm.StatBar.Message);
+        }
+
+        [Fact]
+        public void ExportWritesTheTableIntoProjectDocs()
+        {
+            Console.SetIn(new StringReader("OK\nNo\n"));    // the save dialog, then "open the folder?"
+            _vm.ExportCommand.Execute();
+            var file = Directory.GetFiles(GlobalNames.ProjectDocsDirectoryPath, "RC_SPL_RL1_*.xlsx").Single();
+            using (var stream = File.OpenRead(file))
+            {
+                var sheet = new XSSFWorkbook(stream).GetSheetAt(0);
+                var row = Enumerable.Range(1, sheet.LastRowNum).Select(sheet.GetRow).Single(x => x.GetCell(0).StringCellValue == "BA3");
+                Assert.Equal(new[] { "BA3", "Громкоговоритель", "20", "98.7", "102.9", "102.9", "55", "КПСнг(А)-FRLS Производитель 1x2x1,5" },
+                    row.Cells.Select(x => x.StringCellValue));
+            }
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationFramework (Thickness), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationFramework (Thickness), which Mono lacks, beside the host and the tests.
 namespace System.Windows
 {
     /// <summary>The four widths of a frame around a rectangle.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationFramework (Window, WindowState), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationFramework (Window, WindowState), which Mono lacks, beside the host and the tests.
 namespace System.Windows
 {
     public enum WindowState

@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationCore (System.Windows.Visibility), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationCore (System.Windows.Visibility), which Mono lacks, beside the host and the tests.
 namespace System.Windows
 {
     public enum Visibility

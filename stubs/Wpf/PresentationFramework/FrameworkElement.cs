@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationFramework (FrameworkElement, UserControl, Panel, UIElementCollection,
-// WindowCollection, SystemParameters), which Mono lacks; only for the tests: elements hold their data,
+// WindowCollection, SystemParameters), which Mono lacks; beside the host and the tests: elements hold their data,
 // nothing draws.
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationFramework (Application), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationFramework (Application), which Mono lacks, beside the host and the tests.
 namespace System.Windows
 {
     /// <summary>The running program. No message loop runs here, so shutting down only ends Current.</summary>

@@ -1,5 +1,5 @@
-// Stand-in for WPF's PresentationCore (System.Windows.Media.Imaging.BitmapImage), which Mono lacks; only for the
-// tests: the picture is not decoded, the image keeps where it comes from.
+// Stand-in for WPF's PresentationCore (System.Windows.Media.Imaging.BitmapImage), which Mono lacks; beside the host
+// and the tests: the picture is not decoded, the image keeps where it comes from.
 namespace System.Windows.Media.Imaging
 {
     public class BitmapImage

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationCore (System.Windows.Media: Color, Colors, Brush, SolidColorBrush), which Mono
-// lacks; only for the tests.
+// lacks, beside the host and the tests.
 namespace System.Windows.Media
 {
     public struct Color

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationFramework (the controls XAML windows hold as named fields, and
-// IStyleConnector), which Mono lacks; only for the tests: the window classes load, nothing draws.
+// IStyleConnector), which Mono lacks; beside the host and the tests: the window classes load, nothing draws.
 namespace System.Windows.Controls
 {
     public class Button

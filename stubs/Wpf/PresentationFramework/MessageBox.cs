@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationFramework (MessageBox), which Mono lacks; only for the tests.
+// Stand-in for WPF's PresentationFramework (MessageBox), which Mono lacks, beside the host and the tests.
 using System.IO;
 
 namespace System.Windows
