@@ -9,7 +9,7 @@ using ModulesLibrary.LsItems;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using Xunit;
-using static CYDATRO.Tests.TestProject;
+using static TestShared.ProjectFolder;
 using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace CYDATRO.Tests

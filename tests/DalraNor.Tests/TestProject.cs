@@ -1,9 +1,9 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using DalraNor.ViewModels;
 using ModulesLibrary.Names;
+using TestShared;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,24 +18,16 @@ namespace DalraNor.Tests
     /// </summary>
     public static class TestProject
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalranor-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Root = ProjectFolder.TempRoot("dalranor");
         public static readonly string Dir = Path.Combine(Root, "project");
 
         static TestProject()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "appdata"));
+            ProjectFolder.UserSettings(Root, Dir);
             Directory.CreateDirectory(Path.Combine(Dir, "RCL"));
             File.WriteAllText(Path.Combine(Dir, "RCL", "db_cables.xml"), "<Cables reserve='10'>"
                 + "<Cable id='1' brand='КПС' groupCount='1' coresCount='2' crossSectionCore='0.5'/>"
                 + "<Cable id='2' brand='КСРВ' groupCount='2' coresCount='4' crossSectionCore='0.8'/></Cables>");
-
-            // The settings the CAD plug-ins keep: the current project.
-            Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.RcSettingsGlobPath));
-            var global = XDocument.Load(GlobalNames.RcSettingsProgPath);
-            global.Root.Element("PATHS").Element("CurrentProject").Value = Dir;
-            global.Save(GlobalNames.RcSettingsGlobPath);
-
-            Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.СabJournDbPath));
             new XDocument(new XElement("CommunicLines",
                 Line("НШС1", "noaddress", Segm("A5", "A6", "1", "40", "1", "900", true)),
                 Line("RS1", "interface_485", Segm("A1", "A2", "1", "20", "1", "1500.5", true), Segm("A2", "A3", "1", "21", "1", "800.25")),

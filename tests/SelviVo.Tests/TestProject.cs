@@ -1,13 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using ModulesLibrary.Names;
-using ModulesLibrary.utils;
 using SelviVo.Helpers;
 using SelviVo.ViewModels;
+using TestShared;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,12 +21,14 @@ namespace SelviVo.Tests
     /// </summary>
     public static class TestProject
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "selvivo-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Root = ProjectFolder.TempRoot("selvivo");
         public static readonly string Dir = Path.Combine(Root, "project");
 
         static TestProject()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "appdata"));
+            ProjectFolder.UserSettings(Root, Dir, settings => settings.Element("UGO").ReplaceNodes(new[] { "PPK-01", "IDT-01", "OS-01", "IP12-01", "PC-01" }
+                .Select(x => new XElement("RC-UGO-" + x, new XElement("Layer", "RC-EQUIP"), new XElement("InstallHeight", "1"), new XElement("CableHeight", "1"),
+                    new XElement("PositText", "."), new XElement("Reserve", x == "IDT-01" ? "10" : "0")))));
             Write("RCL/db_equip.xml", "<EquipmentList>" + Equip("PPK-01", "RC-UGO-PPK-01", "ППК") + Equip("IDT-01", "RC-UGO-IDT-01", "ИП 212")
                 + Equip("OZ-01", "RC-UGO-OS-01", "ОПОП") + Equip("IP-01", "RC-UGO-IP12-01", "ИП-12 2х7", "akbInfo='AKB-7||7'")
                 + Equip("PC-01", "RC-UGO-PC-01", "АРМ", "keyInfo='KEY-01||Ключ ПО'") + "</EquipmentList>");
@@ -41,15 +42,6 @@ namespace SelviVo.Tests
                 + "<ProjectFile><Id>2</Id><FileName>floor2.dwg</FileName></ProjectFile></DwgFiles></Project>");
             Directory.CreateDirectory(Path.Combine(Dir, "SETTINGS"));
             Directory.CreateDirectory(Path.Combine(Root, "other", "SETTINGS"));
-
-            Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.RcSettingsGlobPath));
-            var global = XDocument.Load(GlobalNames.RcSettingsProgPath);
-            global.Root.Element("PATHS").Element("RC_main").Value = Utils.AssemblyDirectoryParent;
-            global.Root.Element("UGO").ReplaceNodes(new[] { "PPK-01", "IDT-01", "OS-01", "IP12-01", "PC-01" }.Select(x => new XElement("RC-UGO-" + x,
-                new XElement("Layer", "RC-EQUIP"), new XElement("InstallHeight", "1"), new XElement("CableHeight", "1"), new XElement("PositText", "."),
-                new XElement("Reserve", x == "IDT-01" ? "10" : "0"))));
-            global.Save(GlobalNames.RcSettingsGlobPath);
-            SetCurrentProject(Dir);
         }
 
         private static string Equip(string article, string ugoName, string brand, string more = "") =>

@@ -1,12 +1,7 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using AcadHost;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.Names;
-using ModulesLibrary.utils;
+using TestShared;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,46 +9,23 @@ using Xunit;
 namespace WELLATIA.Tests
 {
     /// <summary>
-    /// A project laid out as the program reads it (RCP.rcad with one drawing, id "1", DWG/plan.dwg at
-    /// 1:1000, so a drawing unit is 1 m; RCPD; RCL with the library plus a Sonar unit, a speaker, two
-    /// supplies and a siren; SETTINGS), named the current project in the per-user settings, and the host
-    /// started on the install layout. The drawing holds the voice line РЛ1: the Sonar unit M at (0,0),
+    /// A project (ProjectFolder, drawing "1" DWG/plan.dwg at 1:1000, so a drawing unit is 1 m; RCL with
+    /// the library plus a Sonar unit, a speaker, two supplies and a siren), the host started on the
+    /// install layout. The drawing holds the voice line РЛ1: the Sonar unit M at (0,0),
     /// 100 m of cable to speaker A (10 W) at (100,0), from A 50 m each to speaker B (10 W) at (100,50) and
     /// speaker C (20 W) at (150,0); cable 1.5 mm², cable reserve 10 %.
     /// </summary>
-    public sealed class TestProject : IDisposable
+    public sealed class TestProject : ProjectFolder
     {
-        public static string InstallDir => Path.GetDirectoryName(Path.GetDirectoryName(typeof(TestProject).Assembly.Location));
-        public string Dir { get; }
-        private readonly string _root;
         public string SpeakerA, SpeakerB, SpeakerC;
-        public Host Host { get; }
 
-        public TestProject()
+        public TestProject() : base(TempRoot("wellatia"), 1000, settings =>
         {
-            _root = Path.Combine(Path.GetTempPath(), "wellatia-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_root, "appdata"));
-            Dir = Path.Combine(_root, "project");
-            foreach (var sub in new[] { "SETTINGS", "RCPD", "RCL", "DWG" })
-                Directory.CreateDirectory(Path.Combine(Dir, sub));
-            foreach (var sub in new[] { "RCPD", "_RCL" })
-                foreach (var file in Directory.GetFiles(Path.Combine(InstallDir, sub)))
-                    File.Copy(file, Path.Combine(Dir, sub.Trim('_'), Path.GetFileName(file)));
-            new XDocument(new XElement("Project", new XElement("DwgFiles", new XElement("ProjectFile",
-                    new XElement("Id", "1"), new XElement("FileName", "plan.dwg"),
-                    new XElement("DrawingRatioFrom", "1"), new XElement("DrawingRatioTo", "1000"),
-                    new XElement("PrintRatioFrom", "1"), new XElement("PrintRatioTo", "1000")))))
-                .Save(Path.Combine(Dir, GlobalNames.ProjectFileName));
-            Directory.CreateDirectory(Path.GetDirectoryName(GlobalNames.RcSettingsGlobPath));
-            var settings = XDocument.Load(GlobalNames.RcSettingsProgPath);
-            settings.Root.Element("PATHS").Element("RC_main").Value = InstallDir;
-            settings.Root.Element("PATHS").Element("CurrentProject").Value = Dir;
-            if (settings.Root.Element("CommunicationLines").Element("notif_voice") == null)
-                settings.Root.Element("CommunicationLines").Add(new XElement("notif_voice", new XElement("Visual_name", "Линия оповещения речевая"),
+            if (settings.Element("CommunicationLines").Element("notif_voice") == null)
+                settings.Element("CommunicationLines").Add(new XElement("notif_voice", new XElement("Visual_name", "Линия оповещения речевая"),
                     new XElement("Prefix", "РЛ"), new XElement("Layer", "RC-CABLE"), new XElement("DEF_CAB_ID", "2")));
-            settings.Save(GlobalNames.RcSettingsGlobPath);
-            XmlConfigWorker.AddEmptySettings(GlobalNames.RcSettingsLocalPath);
-
+        })
+        {
             var cables = XDocument.Load(GlobalNames.CablesLibFilePath);
             cables.Root.SetAttributeValue("reserve", "10");
             cables.Save(GlobalNames.CablesLibFilePath);
@@ -75,63 +47,21 @@ namespace WELLATIA.Tests
                 "<Iveprs24><Ivepr order='1' I='2' C='100' iveprC='14' name='ИВЭПР 24/2' br='true' article='IP24' /></Iveprs24></IveprInfo>")
                 .Save(GlobalNames.IveprInfoFilePath);
 
-            string m, lineMa, lineAb, lineAc;
-            var db = new Database(true, true);
-            using (var tr = db.TransactionManager.StartTransaction())
-            {
-                var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
-                var modelSpace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-                var ugo = new BlockTableRecord { Name = "RC-UGO" };
-                blocks.Add(ugo);
-                tr.AddNewlyCreatedDBObject(ugo, true);
-                int time = 100;
-                string Add(Entity ent)
-                {
-                    modelSpace.AppendEntity(ent);
-                    tr.AddNewlyCreatedDBObject(ent, true);
-                    return ent.Handle + "#" + time++;
-                }
-                string Block(double x, double y) => Add(new BlockReference(new Point3d(x, y, 0), ugo.ObjectId));
-                string Line(double x1, double y1, double x2, double y2) => Add(new Line(new Point3d(x1, y1, 0), new Point3d(x2, y2, 0)));
-                m = Block(0, 0);
-                SpeakerA = Block(100, 0);
-                SpeakerB = Block(100, 50);
-                SpeakerC = Block(150, 0);
-                lineMa = Line(0, 0, 100, 0);
-                lineAb = Line(100, 0, 100, 50);
-                lineAc = Line(100, 0, 150, 0);
-                tr.Commit();
-            }
-            db.SaveAs(Path.Combine(Dir, "DWG", "plan.dwg"), DwgVersion.Current);
+            var dwg = new Drawing { Time = 100, Step = 1 };
+            var m = dwg.Insert("RC-UGO", 0, 0);
+            SpeakerA = dwg.Insert("RC-UGO", 100, 0);
+            SpeakerB = dwg.Insert("RC-UGO", 100, 50);
+            SpeakerC = dwg.Insert("RC-UGO", 150, 0);
+            var lines = new[] { dwg.Line(0, 0, 100, 0), dwg.Line(100, 0, 100, 50), dwg.Line(100, 0, 150, 0) };
+            dwg.Save(DwgPath);
 
-            var equip = XDocument.Load(GlobalNames.EquipDbFilePath);
-            void Record(string article, string handle, string positName, string power = null)
-            {
-                var item = new XElement(library.Root.Elements("Equipment").First(x => (string)x.Attribute("article") == article));
-                item.Add(new XAttribute("handle", handle), new XAttribute("dwgId", "1"), new XAttribute("positName", positName));
-                if (power != null) item.SetAttributeValue("power", power);
-                item.Element("ports").Element("port").SetAttributeValue("lsName", "РЛ1");
-                equip.Root.Add(item);
-            }
-            Record("SNR-01", m, "SNR1");
-            Record("SPK-01", SpeakerA, "BA1");
-            Record("SPK-01", SpeakerB, "BA2");
-            Record("SPK-01", SpeakerC, "BA3", "20");
-            equip.Save(GlobalNames.EquipDbFilePath);
-            var lines = XDocument.Load(GlobalNames.LsDbFilePath);
-            lines.Root.Add(new XElement("CommunicLine", new XAttribute("lsName", "РЛ1"), new XAttribute("userLsName", "РЛ1"),
-                new XAttribute("type", "notif_voice"), new XAttribute("handleMainEqip", m),
-                new[] { lineMa, lineAb, lineAc }.Select(h => new XElement("CableSegment", new XAttribute("handle", h),
-                    new XAttribute("id", "2"), new XAttribute("length", "0"), new XAttribute("dwgId", "1")))));
-            lines.Save(GlobalNames.LsDbFilePath);
+            var speakerC = Record("SPK-01", SpeakerC, "BA3", ("Вход", "РЛ1"));
+            speakerC.SetAttributeValue("power", "20");
+            AddTo("db_proj_equip.xml", Record("SNR-01", m, "SNR1", ("Линия", "РЛ1")), Record("SPK-01", SpeakerA, "BA1", ("Вход", "РЛ1")),
+                Record("SPK-01", SpeakerB, "BA2", ("Вход", "РЛ1")), speakerC);
+            AddTo("db_proj_ls.xml", Line("РЛ1", "РЛ1", "notif_voice", m, lines.Select(h => Segment(h, "2"))));
 
-            Host = Host.Start(InstallDir);
-        }
-
-        public void Dispose()
-        {
-            Host.Current?.Stop();
-            Directory.Delete(_root, true);
+            StartHost();
         }
     }
 }

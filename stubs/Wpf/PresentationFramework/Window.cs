@@ -27,5 +27,8 @@ namespace System.Windows
         public void Close()
         {
         }
+
+        /// <summary>There is no screen to show a dialog on: showing one fails.</summary>
+        public bool? ShowDialog() => throw new NotSupportedException("WPF windows cannot be shown here");
     }
 }
