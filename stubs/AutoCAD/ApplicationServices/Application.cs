@@ -35,68 +35,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public static void SetSystemVariable(string name, object value) => Core.Application.SetSystemVariable(name, value);
 
-        public static event SystemVariableChangedEventHandler SystemVariableChanged
-        {
-            add { Core.Application.SystemVariableChanged += value; }
-            remove { Core.Application.SystemVariableChanged -= value; }
-        }
-
-        public static event SystemVariableChangingEventHandler SystemVariableWillChange
-        {
-            add { Core.Application.SystemVariableWillChange += value; }
-            remove { Core.Application.SystemVariableWillChange -= value; }
-        }
-
-        public static event EventHandler Idle
-        {
-            add { Core.Application.Idle += value; }
-            remove { Core.Application.Idle -= value; }
-        }
-
-        public static event EventHandler QuitWillStart
-        {
-            add { Core.Application.QuitWillStart += value; }
-            remove { Core.Application.QuitWillStart -= value; }
-        }
-
         /// <summary>Shows the WinForms dialog modally (for real) and returns its result.</summary>
         public static DialogResult ShowModalDialog(Form formToShow) => ShowModalDialog(null, formToShow, true);
-
-        public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow) => ShowModalDialog(owner, formToShow, true);
 
         public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow, bool persist)
         {
             return owner == null ? formToShow.ShowDialog() : formToShow.ShowDialog(owner);
         }
-
-        /// <summary>Shows the WinForms form without blocking.</summary>
-        public static void ShowModelessDialog(Form formToShow) => formToShow.Show();
-
-        public static void ShowModelessDialog(IWin32Window owner, Form formToShow) => ShowModelessDialog(owner, formToShow, true);
-
-        public static void ShowModelessDialog(IWin32Window owner, Form formToShow, bool persist)
-        {
-            if (owner == null) formToShow.Show(); else formToShow.Show(owner);
-        }
-
-        public static bool? ShowModalWindow(System.Windows.Window window) => Core.Application.ShowModalWindow(window);
-
-        public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window) => Core.Application.ShowModalWindow(owner, window);
-
-        public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition)
-            => Core.Application.ShowModalWindow(owner, window, persistSizeAndPosition);
-
-        public static void ShowModelessWindow(System.Windows.Window window) => Core.Application.ShowModelessWindow(window);
-
-        public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window) => Core.Application.ShowModelessWindow(owner, window);
-
-        public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition)
-            => Core.Application.ShowModelessWindow(owner, window, persistSizeAndPosition);
-
-        public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
-
-        /// <summary>Calls a LISP function: the first value is its name, the rest its arguments.</summary>
-        public static ResultBuffer Invoke(ResultBuffer args) => Core.Application.Invoke(args);
     }
 }
 
@@ -132,23 +77,11 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(key, changed));
         }
 
-        public static bool? ShowModalWindow(System.Windows.Window window) => window.ShowDialog();
-
-        public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window) => window.ShowDialog();
-
         public static bool? ShowModalWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => window.ShowDialog();
-
-        public static void ShowModelessWindow(System.Windows.Window window) => window.Show();
 
         public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window) => window.Show();
 
         public static void ShowModelessWindow(IntPtr owner, System.Windows.Window window, bool persistSizeAndPosition) => window.Show();
-
-        /// <summary>Shows a message; the console host prints it.</summary>
-        public static void ShowAlertDialog(string message)
-        {
-            HostServices.Write(message + "\n");
-        }
 
         /// <summary>Calls a LISP function through the host: the first value is its name, the rest its arguments.</summary>
         public static ResultBuffer Invoke(ResultBuffer args)

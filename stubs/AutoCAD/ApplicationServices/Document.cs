@@ -22,19 +22,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public partial class DocumentBeginCloseEventArgs : EventArgs
     {
         internal bool Vetoed { get; private set; }
-        public void Veto() => Vetoed = true;
     }
 
     [Flags]
     public enum DocumentLockMode
     {
-        NotLocked = 0,
-        AutoWrite = 1,
-        NotLockedAutoWrite = 2,
         Write = 4,
-        ProtectedAutoWrite = 20,
-        Read = 32,
-        ExclusiveWrite = 64,
     }
 
     /// <summary>A lock on a document, released on Dispose.</summary>
@@ -82,14 +75,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public bool IsReadOnly { get; }
 
-        public bool IsActive => Core.Application.DocumentManager.MdiActiveDocument == this;
-
         public bool IsDisposed { get; private set; }
-
-        /// <summary>Data plug-ins keep with the document.</summary>
-        public Hashtable UserData { get; } = new Hashtable();
-
-        public TransactionManager TransactionManager => (TransactionManager)Database.TransactionManager;
 
         internal int LockCount { get; set; }
 
@@ -104,9 +90,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event EventHandler ImpliedSelectionChanged;
 
         public DocumentLock LockDocument() => new DocumentLock(this, DocumentLockMode.Write);
-
-        public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails)
-            => new DocumentLock(this, lockMode);
 
         /// <summary>Queues text for the command line; it runs after the current input, as typed.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)

@@ -32,21 +32,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         internal DocumentCollection() { }
 
-        public int Count => _docs.Count;
-
         /// <summary>The active document; setting it activates another open document.</summary>
         public Document MdiActiveDocument
         {
             get => _active;
             set => Activate(value);
         }
-
-        public Document CurrentDocument => _active;
-
-        /// <summary>The console host runs everything in the document's context.</summary>
-        public bool IsApplicationContext => false;
-
-        public bool DocumentActivationEnabled { get; set; } = true;
 
         public event DocumentCollectionEventHandler DocumentCreateStarted;
         public event DocumentCollectionEventHandler DocumentCreated;
@@ -65,9 +56,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             foreach (Document d in _docs) if (d.Database == db) return d;
             return null;
         }
-
-        /// <summary>Runs the callback at once (the console host has one context).</summary>
-        public void ExecuteInApplicationContext(ExecuteInApplicationContextCallback callback, object data) => callback(data);
 
         /// <summary>Opens a drawing file (the stand-in's text format) as a new, active document.</summary>
         internal Document OpenDocument(string fileName, bool forReadOnly)
@@ -174,8 +162,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
     }
 
-    public delegate void ExecuteInApplicationContextCallback(object userData);
-
     /// <summary>Opening, creating and closing documents (the host's extension methods).</summary>
     public static partial class DocumentCollectionExtension
     {
@@ -184,14 +170,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static Document Open(this DocumentCollection docCol, string fileName, bool forReadOnly) => docCol.OpenDocument(fileName, forReadOnly);
 
         public static Document Open(this DocumentCollection docCol, string fileName, bool forReadOnly, string password) => docCol.OpenDocument(fileName, forReadOnly);
-
-        public static Document Add(this DocumentCollection docCol, string templateFileName) => docCol.CreateDocument(templateFileName, null);
-
-        /// <summary>Closes every document, discarding changes.</summary>
-        public static void CloseAll(this DocumentCollection docCol)
-        {
-            foreach (Document d in new List<Document>(docCol.Documents)) docCol.CloseDocument(d, false);
-        }
     }
 
     /// <summary>Closing a document (the host's extension methods).</summary>

@@ -10,11 +10,6 @@ namespace Autodesk.AutoCAD.Colors
         ByBlock = 193,
         ByColor = 194,
         ByAci = 195,
-        ByPen = 196,
-        Foreground = 197,
-        LayerOff = 198,
-        LayerFrozen = 199,
-        None = 200,
     }
 
     /// <summary>An entity or layer color: by layer, by block, an index color (ACI) or a true color.</summary>
@@ -37,11 +32,6 @@ namespace Autodesk.AutoCAD.Colors
         public byte Red => ColorValue.R;
         public byte Green => ColorValue.G;
         public byte Blue => ColorValue.B;
-
-        public bool IsByLayer => ColorMethod == ColorMethod.ByLayer;
-        public bool IsByBlock => ColorMethod == ColorMethod.ByBlock;
-        public bool IsByAci => ColorMethod == ColorMethod.ByAci;
-        public bool IsByColor => ColorMethod == ColorMethod.ByColor;
 
         public string ColorNameForDisplay
         {
@@ -70,8 +60,6 @@ namespace Autodesk.AutoCAD.Colors
             System.Drawing.Color c = System.Drawing.Color.FromArgb(red, green, blue);
             return new Color(ColorMethod.ByColor, NearestIndex(c), c);
         }
-
-        public static Color FromColor(System.Drawing.Color value) => FromRgb(value.R, value.G, value.B);
 
         internal static Color FromStored(ColorMethod method, short index, int argb)
         {

@@ -17,31 +17,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal AttributeCollection(BlockReference owner) { _owner = owner; }
 
-        public int Count => _owner.AttributeIds.Count(id => !id.IsErased);
-
-        public ObjectId this[int index] => _owner.AttributeIds.Where(id => !id.IsErased).ElementAt(index);
-
         /// <summary>Appends the attribute to the reference; it joins the reference's database.</summary>
         public ObjectId AppendAttribute(AttributeReference attributeToAdd) => _owner.AppendAttribute(attributeToAdd);
 
         public IEnumerator GetEnumerator() => _owner.AttributeIds.Where(id => !id.IsErased).ToList().GetEnumerator();
-    }
-
-    /// <summary>A dynamic block property (the stand-in's blocks are never dynamic: the collection stays empty).</summary>
-    public sealed partial class DynamicBlockReferenceProperty
-    {
-        internal DynamicBlockReferenceProperty() { }
-        public string PropertyName { get; internal set; } = "";
-        public object Value { get; set; }
-        public bool ReadOnly => true;
-    }
-
-    public sealed partial class DynamicBlockReferencePropertyCollection : IEnumerable
-    {
-        internal DynamicBlockReferencePropertyCollection() { }
-        public int Count => 0;
-        public DynamicBlockReferenceProperty this[int index] => throw new ArgumentOutOfRangeException(nameof(index));
-        public IEnumerator GetEnumerator() => Enumerable.Empty<DynamicBlockReferenceProperty>().GetEnumerator();
     }
 
     /// <summary>An insert of a block definition: position, rotation, scale, attributes.</summary>
@@ -65,24 +44,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point3d Position { get => _position; set { AssertWriteEnabled(); _position = value; } }
 
-        public ObjectId BlockTableRecord { get => _btr; set { AssertWriteEnabled(); _btr = value; } }
-
-        public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
-
-        public Scale3d ScaleFactors { get => _scale; set { AssertWriteEnabled(); _scale = value; } }
-
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value; } }
-
         /// <summary>Name of the block it inserts.</summary>
         public string Name => _btr.GetTarget() is BlockTableRecord r ? r.Name : "";
-
-        public bool IsDynamicBlock => false;
-
-        public ObjectId DynamicBlockTableRecord => _btr;
-
-        public ObjectId AnonymousBlockTableRecord => ObjectId.Null;
-
-        public DynamicBlockReferencePropertyCollection DynamicBlockReferencePropertyCollection { get; } = new DynamicBlockReferencePropertyCollection();
 
         public AttributeCollection AttributeCollection => new AttributeCollection(this);
 
@@ -172,18 +135,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (_rotation < 0) _rotation += 2 * Math.PI;
             double f = d.Length;
             _scale = new Scale3d(_scale.X * f, _scale.Y * f, _scale.Z * f);
-        }
-
-        /// <summary>The block's entities placed as this reference places them (new objects, not in the database).</summary>
-        public void Explode(DBObjectCollection entitySet)
-        {
-            if (!(_btr.GetTarget() is BlockTableRecord r)) return;
-            Matrix3d m = BlockTransform;
-            foreach (ObjectId id in r.Entities())
-            {
-                if (id.GetTarget() is AttributeDefinition) continue;
-                entitySet.Add(((Entity)id.GetTarget()).GetTransformedCopy(m));
-            }
         }
 
         internal override void AfterClone(DBObject original)

@@ -52,18 +52,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsErased => _erased;
 
-        public bool IsNewObject => _db == null;
-
-        public override bool IsPersistent => _db != null;
-
         /// <summary>True when the object may change: not in a database yet, or opened for write.</summary>
         public bool IsWriteEnabled => _db == null || _writeTx != null || _openOutside;
 
-        public bool IsReadEnabled => true;
-
         public bool IsModified { get; internal set; }
-
-        public ObjectId ExtensionDictionary => _extDict;
 
         public event EventHandler Modified;
         public event ObjectErasedEventHandler Erased;
@@ -83,8 +75,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (tr == null) throw new AcException(ErrorStatus.NoActiveTransactions, "eNoActiveTransactions");
             tr.OpenForWrite(this);
         }
-
-        public void DowngradeOpen() { }
 
         /// <summary>Turns undo recording of this object's changes off or on (the stand-in keeps no undo history).</summary>
         public void DisableUndoRecording(bool disable) => UndoRecordingDisabled = disable;
@@ -218,23 +208,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return null;
         }
 
-        /// <summary>Creates the object's extension dictionary when it has none.</summary>
-        public void CreateExtensionDictionary()
-        {
-            if (!_extDict.IsNull && !_extDict.IsErased) return;
-            if (_db == null) throw new AcException(ErrorStatus.NotInDatabase, "eNotInDatabase");
-            AssertWriteEnabled();
-            var dict = new DBDictionary();
-            _db.AddObject(dict, ObjectId);
-            _extDict = dict.ObjectId;
-        }
-
-        public void ReleaseExtensionDictionary()
-        {
-            AssertWriteEnabled();
-            _extDict = ObjectId.Null;
-        }
-
         /// <summary>A copy that is not in any database.</summary>
         public override object Clone()
         {
@@ -305,52 +278,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public Color Color
-        {
-            get => _color;
-            set { AssertWriteEnabled(); _color = value; }
-        }
-
         public int ColorIndex
         {
             get => _color.ColorIndex;
             set { AssertWriteEnabled(); _color = Color.FromColorIndex(ColorMethod.ByAci, (short)value); }
         }
 
-        public string Linetype
-        {
-            get => _linetype;
-            set { AssertWriteEnabled(); _linetype = value; }
-        }
-
-        public LineWeight LineWeight
-        {
-            get => _lineWeight;
-            set { AssertWriteEnabled(); _lineWeight = value; }
-        }
-
-        public bool Visible
-        {
-            get => _visible;
-            set { AssertWriteEnabled(); _visible = value; }
-        }
-
-        /// <summary>The block (table record) that owns the entity.</summary>
-        public ObjectId BlockId => OwnerId;
-
         public string BlockName => OwnerId.GetTarget() is BlockTableRecord btr ? btr.Name : "";
 
-        /// <summary>Layer and other defaults from the database (current layer).</summary>
-        public void SetDatabaseDefaults() => SetDatabaseDefaults(HostApplicationServices.WorkingDatabase);
-
-        public void SetDatabaseDefaults(Database db)
-        {
-            if (db != null) _layer = db.ClayerName;
-        }
-
         public void Highlight() { }
-
-        public void Unhighlight() { }
 
         /// <summary>Points that bound the entity's geometry (empty: no extents).</summary>
         internal virtual IEnumerable<Point3d> ExtentPoints() => Enumerable.Empty<Point3d>();
@@ -387,13 +323,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal virtual void Transform(Matrix3d m) { }
 
-        public Entity GetTransformedCopy(Matrix3d transform)
-        {
-            var copy = (Entity)Clone();
-            copy.Transform(transform);
-            return copy;
-        }
-
         internal override void SaveFields(DwgFiler f)
         {
             base.SaveFields(f);
@@ -423,31 +352,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum LineWeight
     {
         ByLineWeightDefault = -3,
-        ByBlock = -2,
         ByLayer = -1,
-        LineWeight000 = 0,
-        LineWeight005 = 5,
-        LineWeight009 = 9,
-        LineWeight013 = 13,
-        LineWeight015 = 15,
-        LineWeight018 = 18,
-        LineWeight020 = 20,
-        LineWeight025 = 25,
-        LineWeight030 = 30,
-        LineWeight035 = 35,
-        LineWeight040 = 40,
-        LineWeight050 = 50,
-        LineWeight053 = 53,
-        LineWeight060 = 60,
-        LineWeight070 = 70,
-        LineWeight080 = 80,
-        LineWeight090 = 90,
-        LineWeight100 = 100,
-        LineWeight106 = 106,
-        LineWeight120 = 120,
-        LineWeight140 = 140,
-        LineWeight158 = 158,
-        LineWeight200 = 200,
-        LineWeight211 = 211,
     }
 }

@@ -91,23 +91,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId BlockTableId => _blockTableId;
         public ObjectId LayerTableId => _layerTableId;
         public ObjectId RegAppTableId => _regAppTableId;
-        public ObjectId TextStyleTableId => _textStyleTableId;
-        public ObjectId LinetypeTableId => _linetypeTableId;
         public ObjectId NamedObjectsDictionaryId => _namedObjectsId;
-
-        public ObjectId GroupDictionaryId => ((DBDictionary)_namedObjectsId.GetTarget()).GetAtOrNull("ACAD_GROUP");
-
-        public ObjectId LayoutDictionaryId => ((DBDictionary)_namedObjectsId.GetTarget()).GetAtOrNull("ACAD_LAYOUT");
-
-        /// <summary>Model space while TILEMODE is 1, else paper space.</summary>
-        public ObjectId CurrentSpaceId
-        {
-            get
-            {
-                var bt = (BlockTable)_blockTableId.GetTarget();
-                return TileMode ? bt[SymbolUtilityServices.BlockModelSpaceName] : bt[SymbolUtilityServices.BlockPaperSpaceName];
-            }
-        }
 
         public bool TileMode
         {
@@ -247,8 +231,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return false;
         }
 
-        internal IEnumerable<DBObject> AllObjects() => _objects.Values;
-
         // ---- saving and reading (the stand-in's text format) ----
 
         public void SaveAs(string fileName, DwgVersion version) => SaveAs(fileName, false, version, null);
@@ -263,16 +245,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _dbmod = 0;
             SaveComplete?.Invoke(this, new DatabaseIOEventArgs(full));
         }
-
-        /// <summary>Saves to the file the drawing came from.</summary>
-        public void Save()
-        {
-            if (string.IsNullOrEmpty(Filename)) throw new AcException(ErrorStatus.FileAccessErr, "eFileAccessErr");
-            SaveAs(Filename, DwgVersion.Current);
-        }
-
-        public void ReadDwgFile(string fileName, FileShare mode, bool allowCPConversion, string password)
-            => ReadDwgFile(fileName, FileOpenMode.OpenForReadAndAllShare, allowCPConversion, password);
 
         /// <summary>Reads a drawing written by SaveAs into this (empty) database.</summary>
         public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)

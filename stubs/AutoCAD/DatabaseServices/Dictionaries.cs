@@ -30,31 +30,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return -1;
         }
 
-        public int Count => _entries.Count(e => !e.Value.IsErased);
-
         public bool Contains(string searchKey) => IndexOf(searchKey) >= 0;
-
-        public bool Contains(ObjectId id) => _entries.Any(e => e.Value == id && !id.IsErased);
-
-        internal ObjectId GetAtOrNull(string key)
-        {
-            int i = IndexOf(key);
-            return i < 0 ? ObjectId.Null : _entries[i].Value;
-        }
-
-        /// <summary>The object under the key; throws eKeyNotFound when there is none.</summary>
-        public ObjectId GetAt(string entryName)
-        {
-            int i = IndexOf(entryName);
-            if (i < 0) throw new AcException(ErrorStatus.KeyNotFound, "eKeyNotFound");
-            return _entries[i].Value;
-        }
-
-        public string NameAt(ObjectId id)
-        {
-            foreach (var e in _entries) if (e.Value == id) return e.Key;
-            throw new AcException(ErrorStatus.KeyNotFound, "eKeyNotFound");
-        }
 
         /// <summary>Puts the object under the key (it joins the database, owned by this dictionary); an entry of the same key is replaced.</summary>
         public ObjectId SetAt(string searchKey, DBObject newValue)
@@ -84,25 +60,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             else _entries.Add(new KeyValuePair<string, ObjectId>(key, id));
             return id;
-        }
-
-        /// <summary>Takes the entry out (the object stays in the database, without owner).</summary>
-        public ObjectId Remove(string key)
-        {
-            AssertWriteEnabled();
-            int i = IndexOf(key);
-            if (i < 0) throw new AcException(ErrorStatus.KeyNotFound, "eKeyNotFound");
-            ObjectId id = _entries[i].Value;
-            _entries.RemoveAt(i);
-            return id;
-        }
-
-        public void Remove(ObjectId objId)
-        {
-            AssertWriteEnabled();
-            int i = _entries.FindIndex(e => e.Value == objId);
-            if (i < 0) throw new AcException(ErrorStatus.KeyNotFound, "eKeyNotFound");
-            _entries.RemoveAt(i);
         }
 
         public DbDictionaryEnumerator GetEnumerator()
@@ -161,18 +118,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private List<TypedValue> _data;
 
         public Xrecord() { }
-
-        public ResultBuffer Data
-        {
-            get => _data == null ? null : new ResultBuffer(_data.ToArray());
-            set
-            {
-                AssertWriteEnabled();
-                _data = value?.AsArray().ToList();
-            }
-        }
-
-        public bool XlateReferences { get; set; } = true;
 
         internal override void SaveFields(DwgFiler f)
         {

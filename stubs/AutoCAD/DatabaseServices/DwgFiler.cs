@@ -31,8 +31,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal object Next() => _pos < _values.Count ? _values[_pos++] : null;
 
-        internal bool AtEnd => _pos >= _values.Count;
-
         internal void Rewind() => _pos = 0;
 
         internal string RS() => (string)Next();
@@ -42,8 +40,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal int RI() => Convert.ToInt32(Next(), CultureInfo.InvariantCulture);
 
         internal short RW() => Convert.ToInt16(Next(), CultureInfo.InvariantCulture);
-
-        internal long RL() => Convert.ToInt64(Next(), CultureInfo.InvariantCulture);
 
         internal bool RB() => Convert.ToBoolean(Next(), CultureInfo.InvariantCulture);
 

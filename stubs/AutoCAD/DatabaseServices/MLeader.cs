@@ -12,9 +12,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum ContentType
     {
         NoneContent = 0,
-        BlockContent = 1,
         MTextContent = 2,
-        ToleranceContent = 3,
     }
 
     /// <summary>A multileader: leader lines (vertex lists, first vertex = arrow head) and an MText content.</summary>
@@ -25,8 +23,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private ContentType _contentType = ContentType.NoneContent;
 
         public MLeader() { }
-
-        public ContentType ContentType { get => _contentType; set { AssertWriteEnabled(); _contentType = value; } }
 
         /// <summary>The text content: the getter gives a copy, the setter stores a copy.</summary>
         public MText MText
@@ -40,17 +36,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public Point3d TextLocation
-        {
-            get => _mtext?.Location ?? Point3d.Origin;
-            set
-            {
-                AssertWriteEnabled();
-                if (_mtext == null) _mtext = new MText();
-                _mtext.Location = value;
-            }
-        }
-
         /// <summary>Adds a leader line whose first vertex (the arrow head) is the point; returns its index.</summary>
         public int AddLeaderLine(Point3d point)
         {
@@ -58,13 +43,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             int index = _lines.Count == 0 ? 0 : _lines.Keys.Max() + 1;
             _lines[index] = new List<Point3d> { point };
             return index;
-        }
-
-        public void RemoveLeaderLine(int leaderLineIndex)
-        {
-            AssertWriteEnabled();
-            Line(leaderLineIndex);
-            _lines.Remove(leaderLineIndex);
         }
 
         public ArrayList GetLeaderLineIndexes() => new ArrayList(_lines.Keys.ToList());
@@ -76,25 +54,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public Point3d GetFirstVertex(int leaderLineIndex) => Line(leaderLineIndex)[0];
-
-        public Point3d GetLastVertex(int leaderLineIndex) => Line(leaderLineIndex).Last();
-
-        public void SetFirstVertex(int leaderLineIndex, Point3d point) { AssertWriteEnabled(); Line(leaderLineIndex)[0] = point; }
-
-        public void SetLastVertex(int leaderLineIndex, Point3d point)
-        {
-            AssertWriteEnabled();
-            List<Point3d> l = Line(leaderLineIndex);
-            l[l.Count - 1] = point;
-        }
-
-        public void AddFirstVertex(int leaderLineIndex, Point3d point) { AssertWriteEnabled(); Line(leaderLineIndex).Insert(0, point); }
-
-        public void AddLastVertex(int leaderLineIndex, Point3d point) { AssertWriteEnabled(); Line(leaderLineIndex).Add(point); }
-
-        public int VerticesCount(int leaderLineIndex) => Line(leaderLineIndex).Count;
-
-        public Point3d GetVertex(int leaderLineIndex, int index) => Line(leaderLineIndex)[index];
 
         internal override IEnumerable<Point3d> ExtentPoints()
         {

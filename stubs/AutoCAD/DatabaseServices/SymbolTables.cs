@@ -41,10 +41,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool Has(string key) => !GetIdOrNull(key).IsNull;
 
-        public bool Has(ObjectId id) => _records.Contains(id) && !id.IsErased;
-
-        public SymbolTable IncludingErased => this;
-
         /// <summary>Adds a record; its name must be valid and not used yet.</summary>
         public ObjectId Add(SymbolTableRecord value)
         {
@@ -100,10 +96,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public bool IsDependent => _name.Contains("|");
-
-        public bool IsResolved => true;
-
         internal override void SaveFields(DwgFiler f)
         {
             base.SaveFields(f);
@@ -132,15 +124,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public BlockTableRecord() { }
 
-        public static string ModelSpace => SymbolUtilityServices.BlockModelSpaceName;
-
-        public static string PaperSpace => SymbolUtilityServices.BlockPaperSpaceName;
-
         internal IEnumerable<ObjectId> Entities() => _entities.Where(id => !id.IsErased).ToList();
 
         public IEnumerator GetEnumerator() => Entities().GetEnumerator();
-
-        public BlockTableRecord IncludingErased => this;
 
         /// <summary>Appends the entity to this block; it joins the database with a new handle.</summary>
         public ObjectId AppendEntity(Entity entity)
@@ -155,44 +141,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsLayout => SymbolUtilityServices.IsBlockModelSpaceName(Name) || SymbolUtilityServices.IsBlockPaperSpaceName(Name);
 
-        public bool IsAnonymous => Name.StartsWith("*") && !IsLayout;
-
-        public bool IsFromExternalReference => false;
-
-        public bool IsFromOverlayReference => false;
-
-        public bool IsDynamicBlock => false;
-
-        public bool HasAttributeDefinitions => Entities().Any(id => id.GetTarget() is AttributeDefinition);
-
         public Point3d Origin
         {
             get => _origin;
             set { AssertWriteEnabled(); _origin = value; }
-        }
-
-        public string Comments
-        {
-            get => _comments;
-            set { AssertWriteEnabled(); _comments = value ?? ""; }
-        }
-
-        public bool Explodable
-        {
-            get => _explodable;
-            set { AssertWriteEnabled(); _explodable = value; }
-        }
-
-        public ObjectId LayoutId => ObjectId.Null;
-
-        /// <summary>The block references that insert this block (directly).</summary>
-        public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
-        {
-            var result = new ObjectIdCollection();
-            if (Database == null) return result;
-            foreach (DBObject o in Database.AllObjects())
-                if (o is BlockReference br && !br.IsErased && br.BlockTableRecord == ObjectId) result.Add(br.ObjectId);
-            return result;
         }
 
         internal override void SaveFields(DwgFiler f)
@@ -230,18 +182,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private ObjectId _linetype;
 
         public LayerTableRecord() { }
-
-        public Color Color { get => _color; set { AssertWriteEnabled(); _color = value; } }
-        public bool IsOff { get => _off; set { AssertWriteEnabled(); _off = value; } }
-        public bool IsFrozen { get => _frozen; set { AssertWriteEnabled(); _frozen = value; } }
         public bool IsLocked { get => _locked; set { AssertWriteEnabled(); _locked = value; } }
-        public bool IsHidden { get => _hidden; set { AssertWriteEnabled(); _hidden = value; } }
-        public bool IsPlottable { get => _plottable; set { AssertWriteEnabled(); _plottable = value; } }
-        public string Description { get => _description; set { AssertWriteEnabled(); _description = value ?? ""; } }
-        public LineWeight LineWeight { get => _lineWeight; set { AssertWriteEnabled(); _lineWeight = value; } }
-        public ObjectId LinetypeObjectId { get => _linetype; set { AssertWriteEnabled(); _linetype = value; } }
-
-        public bool IsUsed => Database != null && Database.AllObjects().OfType<Entity>().Any(e => !e.IsErased && string.Equals(e.Layer, Name, StringComparison.OrdinalIgnoreCase));
 
         internal override void SaveFields(DwgFiler f)
         {
@@ -291,10 +232,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private double _xScale = 1;
 
         public TextStyleTableRecord() { }
-
-        public string FileName { get => _fileName; set { AssertWriteEnabled(); _fileName = value ?? ""; } }
-        public double TextSize { get => _textSize; set { AssertWriteEnabled(); _textSize = value; } }
-        public double XScale { get => _xScale; set { AssertWriteEnabled(); _xScale = value; } }
 
         internal override void SaveFields(DwgFiler f)
         {

@@ -12,47 +12,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum TextHorizontalMode
     {
         TextLeft = 0,
-        TextCenter = 1,
-        TextRight = 2,
-        TextAlign = 3,
-        TextMid = 4,
-        TextFit = 5,
     }
 
     public enum TextVerticalMode
     {
         TextBase = 0,
-        TextBottom = 1,
-        TextVerticalMid = 2,
-        TextTop = 3,
     }
 
     public enum AttachmentPoint
     {
         TopLeft = 1,
-        TopCenter = 2,
-        TopRight = 3,
-        MiddleLeft = 4,
-        MiddleCenter = 5,
-        MiddleRight = 6,
-        BottomLeft = 7,
-        BottomCenter = 8,
-        BottomRight = 9,
-        BaseLeft = 10,
-        BaseCenter = 11,
-        BaseRight = 12,
-        BaseAlign = 13,
-        BottomAlign = 14,
-        MiddleAlign = 15,
-        TopAlign = 16,
-        BaseFit = 17,
-        BottomFit = 18,
-        MiddleFit = 19,
-        TopFit = 20,
-        BaseMid = 21,
-        BottomMid = 22,
-        MiddleMid = 23,
-        TopMid = 24,
     }
 
     /// <summary>Single-line text.</summary>
@@ -69,73 +38,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBText() { }
 
         public string TextString { get => _text; set { AssertWriteEnabled(); _text = value ?? ""; } }
-        public Point3d Position { get => _position; set { AssertWriteEnabled(); _position = value; } }
-        public Point3d AlignmentPoint { get => _alignment; set { AssertWriteEnabled(); _alignment = value; } }
-        public double Height { get => _height; set { AssertWriteEnabled(); _height = value; } }
-        public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
-        public double WidthFactor { get => _widthFactor; set { AssertWriteEnabled(); _widthFactor = value; } }
-        public double Oblique { get => _oblique; set { AssertWriteEnabled(); _oblique = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value; } }
-        public TextHorizontalMode HorizontalMode { get => _hMode; set { AssertWriteEnabled(); _hMode = value; } }
-        public TextVerticalMode VerticalMode { get => _vMode; set { AssertWriteEnabled(); _vMode = value; } }
-        public bool IsDefaultAlignment => _hMode == TextHorizontalMode.TextLeft && _vMode == TextVerticalMode.TextBase;
-
-        public ObjectId TextStyleId
-        {
-            get => !_style.IsNull || Database == null ? _style : ((TextStyleTable)Database.TextStyleTableId.GetTarget()).GetIdOrNull("Standard");
-            set { AssertWriteEnabled(); _style = value; }
-        }
-
-        public string TextStyleName => TextStyleId.GetTarget() is TextStyleTableRecord r ? r.Name : "Standard";
-
-        /// <summary>Justification as an attachment point (horizontal and vertical modes together).</summary>
-        public AttachmentPoint Justify
-        {
-            get
-            {
-                switch (_hMode)
-                {
-                    case TextHorizontalMode.TextAlign: return AttachmentPoint.BaseAlign;
-                    case TextHorizontalMode.TextFit: return AttachmentPoint.BaseFit;
-                    case TextHorizontalMode.TextMid: return AttachmentPoint.BaseMid;
-                }
-                int col = (int)_hMode;
-                switch (_vMode)
-                {
-                    case TextVerticalMode.TextTop: return (AttachmentPoint)(1 + col);
-                    case TextVerticalMode.TextVerticalMid: return (AttachmentPoint)(4 + col);
-                    case TextVerticalMode.TextBottom: return (AttachmentPoint)(7 + col);
-                    default: return (AttachmentPoint)(10 + col);
-                }
-            }
-            set
-            {
-                AssertWriteEnabled();
-                int v = (int)value;
-                if (v >= 1 && v <= 12)
-                {
-                    _hMode = (TextHorizontalMode)((v - 1) % 3);
-                    _vMode = v <= 3 ? TextVerticalMode.TextTop : v <= 6 ? TextVerticalMode.TextVerticalMid : v <= 9 ? TextVerticalMode.TextBottom : TextVerticalMode.TextBase;
-                }
-                else
-                {
-                    _hMode = v <= 16 ? TextHorizontalMode.TextAlign : v <= 20 ? TextHorizontalMode.TextFit : TextHorizontalMode.TextMid;
-                    _vMode = TextVerticalMode.TextBase;
-                }
-            }
-        }
-
-        /// <summary>Places Position from the alignment point for a non-default justification.</summary>
-        public void AdjustAlignment(Database alignmentDb)
-        {
-            if (IsDefaultAlignment) return;
-            double w = TextWidth;
-            double dx = _hMode == TextHorizontalMode.TextCenter || _hMode == TextHorizontalMode.TextMid ? -w / 2 : _hMode == TextHorizontalMode.TextRight ? -w : 0;
-            double dy = _vMode == TextVerticalMode.TextTop ? -_height : _vMode == TextVerticalMode.TextVerticalMid ? -_height / 2 : 0;
-            Vector3d dir = new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0);
-            Vector3d up = new Vector3d(-Math.Sin(_rotation), Math.Cos(_rotation), 0);
-            _position = _alignment + dir * dx + up * dy;
-        }
 
         /// <summary>Approximate width of the text (characters are taken as 0.8 of the height wide).</summary>
         internal double TextWidth => _text.Length * _height * 0.8 * _widthFactor;
@@ -186,25 +88,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public AttributeDefinition() { }
 
-        public AttributeDefinition(Point3d position, string text, string tag, string prompt, ObjectId style)
-        {
-            Position = position;
-            TextString = text;
-            _tag = (tag ?? "").ToUpperInvariant();
-            _prompt = prompt ?? "";
-            TextStyleId = style;
-        }
-
-        /// <summary>Tags are kept in upper case, as the host keeps them.</summary>
-        public string Tag { get => _tag; set { AssertWriteEnabled(); _tag = (value ?? "").ToUpperInvariant(); } }
-        public string Prompt { get => _prompt; set { AssertWriteEnabled(); _prompt = value ?? ""; } }
-        public bool Constant { get => _constant; set { AssertWriteEnabled(); _constant = value; } }
-        public bool Invisible { get => _invisible; set { AssertWriteEnabled(); _invisible = value; } }
-        public bool Verifiable { get => _verifiable; set { AssertWriteEnabled(); _verifiable = value; } }
-        public bool Preset { get => _preset; set { AssertWriteEnabled(); _preset = value; } }
-        public bool LockPositionInBlock { get => _lockPosition; set { AssertWriteEnabled(); _lockPosition = value; } }
-        public bool IsMTextAttributeDefinition => false;
-
         internal override void SaveFields(DwgFiler f)
         {
             base.SaveFields(f);
@@ -226,31 +109,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public AttributeReference() { }
 
-        public AttributeReference(Point3d position, string text, string tag, ObjectId style)
-        {
-            Position = position;
-            TextString = text;
-            _tag = (tag ?? "").ToUpperInvariant();
-            TextStyleId = style;
-        }
-
         public string Tag { get => _tag; set { AssertWriteEnabled(); _tag = (value ?? "").ToUpperInvariant(); } }
         public bool Invisible { get => _invisible; set { AssertWriteEnabled(); _invisible = value; } }
-        public bool LockPositionInBlock { get => _lockPosition; set { AssertWriteEnabled(); _lockPosition = value; } }
-        public bool IsMTextAttribute => false;
-
-        /// <summary>Takes tag, text, style and placement from the definition, placed by the block transform.</summary>
-        public void SetAttributeFromReference(AttributeDefinition attDef, Matrix3d blockTransform)
-        {
-            AssertWriteEnabled();
-            var f = new DwgFiler(attDef.Database);
-            attDef.SaveDBTextFields(f);
-            LoadDBTextFields(f);
-            _tag = attDef.Tag;
-            _invisible = attDef.Invisible;
-            _lockPosition = attDef.LockPositionInBlock;
-            Transform(blockTransform);
-        }
 
         internal override void SaveFields(DwgFiler f)
         {
@@ -267,21 +127,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial class DBText
     {
-        /// <summary>Only the text fields (no object or entity fields), to copy text between entities.</summary>
-        internal void SaveDBTextFields(DwgFiler f)
-        {
-            f.W(_text); f.W(_position); f.W(_alignment); f.W(_height); f.W(_rotation); f.W(_widthFactor); f.W(_oblique);
-            f.W((int)_hMode); f.W((int)_vMode); f.W(_normal); f.W(_style);
-            f.W(Layer);
-        }
-
-        internal void LoadDBTextFields(DwgFiler f)
-        {
-            _text = f.RS(); _position = f.RP(); _alignment = f.RP(); _height = f.RD(); _rotation = f.RD(); _widthFactor = f.RD(); _oblique = f.RD();
-            _hMode = (TextHorizontalMode)f.RI(); _vMode = (TextVerticalMode)f.RI(); _normal = f.RV(); _style = f.RId();
-            string layer = f.RS();
-            if (Database == null || ((LayerTable)Database.LayerTableId.GetTarget()).Has(layer)) Layer = layer;
-        }
     }
 
     /// <summary>Multi-line text with inline format codes.</summary>
@@ -309,15 +154,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return s.Replace("{", "").Replace("}", "");
             }
         }
-
-        public Point3d Location { get => _location; set { AssertWriteEnabled(); _location = value; } }
-        public double TextHeight { get => _textHeight; set { AssertWriteEnabled(); _textHeight = value; } }
         public double Height => _textHeight * Text.Split('\n').Length;
-        public double Width { get => _width; set { AssertWriteEnabled(); _width = value; } }
-        public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
-        public AttachmentPoint Attachment { get => _attachment; set { AssertWriteEnabled(); _attachment = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value; } }
-        public ObjectId TextStyleId { get => _style; set { AssertWriteEnabled(); _style = value; } }
 
         public double ActualWidth
         {

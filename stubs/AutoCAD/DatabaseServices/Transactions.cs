@@ -19,42 +19,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Transaction TopTransaction => _stack.Count == 0 ? null : _stack[_stack.Count - 1];
 
-        public int NumberOfActiveTransactions => _stack.Count;
-
         public Transaction StartTransaction()
         {
             var t = new Transaction(this, TopTransaction);
             _stack.Add(t);
             return t;
         }
-
-        public OpenCloseTransaction StartOpenCloseTransaction()
-        {
-            var t = new OpenCloseTransaction(this, TopTransaction);
-            _stack.Add(t);
-            return t;
-        }
-
-        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
-        {
-            Transaction t = TopTransaction;
-            if (t == null) throw new AcException(ErrorStatus.NoActiveTransactions, "eNoActiveTransactions");
-            return t.GetObject(id, mode, openErased, forceOpenOnLockedLayer);
-        }
-
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add)
-        {
-            Transaction t = TopTransaction;
-            if (t == null) throw new AcException(ErrorStatus.NoActiveTransactions, "eNoActiveTransactions");
-            t.AddNewlyCreatedDBObject(obj, add);
-        }
-
-        /// <summary>Nothing is drawn by the console host.</summary>
-        public void QueueForGraphicsFlush() { }
 
         internal void Pop(Transaction t)
         {
@@ -79,8 +49,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _tm = tm;
             _parent = parent;
         }
-
-        public TransactionManager TransactionManager => _tm;
 
         public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
 
@@ -209,12 +177,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!_ended) Abort();
         }
     }
-
-    /// <summary>A transaction that opens and closes objects one by one; it behaves like Transaction here.</summary>
-    public partial class OpenCloseTransaction : Transaction
-    {
-        internal OpenCloseTransaction(TransactionManager tm, Transaction parent) : base(tm, parent) { }
-    }
 }
 
 namespace Autodesk.AutoCAD.ApplicationServices
@@ -223,9 +185,5 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public partial class TransactionManager : Autodesk.AutoCAD.DatabaseServices.TransactionManager
     {
         internal TransactionManager(Autodesk.AutoCAD.DatabaseServices.Database db) : base(db) { }
-
-        public void FlushGraphics() { }
-
-        public void EnableGraphicsFlush(bool doEnable) { }
     }
 }

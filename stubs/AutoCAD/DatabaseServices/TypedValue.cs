@@ -37,71 +37,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     /// <summary>DXF group codes.</summary>
     public enum DxfCode
     {
-        Invalid = -9999,
-        XDictionary = -6,
-        PReactors = -5,
-        Operator = -4,
-        XDataStart = -3,
-        FirstEntityId = -2,
-        HeaderId = -2,
-        End = -1,
-        Start = 0,
-        Text = 1,
-        XRefPath = 1,
-        ShapeName = 2,
-        BlockName = 2,
-        AttributeTag = 2,
-        SymbolTableName = 2,
-        MlineStyleName = 2,
-        SymbolTableRecordName = 2,
-        AttributePrompt = 3,
-        DimStyleName = 3,
-        LinetypeProse = 3,
-        TextFontFile = 3,
-        Description = 3,
-        TextBigFontFile = 4,
-        SymbolTableRecordComments = 4,
-        Handle = 5,
-        LinetypeName = 6,
-        TextStyleName = 7,
-        LayerName = 8,
-        XCoordinate = 10,
-        YCoordinate = 20,
-        ZCoordinate = 30,
-        Elevation = 38,
-        Thickness = 39,
-        Real = 40,
-        TxtSize = 40,
-        Angle = 50,
-        Visibility = 60,
-        Color = 62,
-        Int16 = 70,
-        Int32 = 90,
-        Subclass = 100,
-        ControlString = 102,
-        Int64 = 160,
-        LineWeight = 370,
-        SoftPointerId = 330,
-        HardPointerId = 340,
-        SoftOwnershipId = 350,
-        HardOwnershipId = 360,
-        LayoutName = 410,
-        Comment = 999,
-        ExtendedDataAsciiString = 1000,
         ExtendedDataRegAppName = 1001,
-        ExtendedDataControlString = 1002,
-        ExtendedDataLayerName = 1003,
-        ExtendedDataBinaryChunk = 1004,
-        ExtendedDataHandle = 1005,
-        ExtendedDataXCoordinate = 1010,
-        ExtendedDataWorldXCoordinate = 1011,
-        ExtendedDataWorldXDisp = 1012,
-        ExtendedDataWorldXDir = 1013,
-        ExtendedDataReal = 1040,
-        ExtendedDataDist = 1041,
-        ExtendedDataScale = 1042,
-        ExtendedDataInteger16 = 1070,
-        ExtendedDataInteger32 = 1071,
     }
 
     /// <summary>A value tagged with its type code (DXF or LISP).</summary>
@@ -125,10 +61,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public override int GetHashCode() => TypeCode ^ (Value?.GetHashCode() ?? 0);
 
-        public static bool operator ==(TypedValue a, TypedValue b) => a.Equals(b);
-
-        public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
-
         public override string ToString()
         {
             return "(" + TypeCode + "," + Convert.ToString(Value, CultureInfo.InvariantCulture) + ")";
@@ -148,12 +80,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public void Add(TypedValue value) => _values.Add(value);
-
-        public void Add(object value)
-        {
-            if (value is TypedValue tv) _values.Add(tv);
-            else throw new ArgumentException("A ResultBuffer holds TypedValue items.", nameof(value));
-        }
 
         public TypedValue[] AsArray() => _values.ToArray();
 

@@ -10,33 +10,10 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum SubentityType
-    {
-        Null = 0,
-        Face = 1,
-        Edge = 2,
-        Vertex = 3,
-    }
-
-    public partial struct SubentityId
-    {
-        public SubentityId(SubentityType type, IntPtr index) { Type = type; Index = index; }
-        public SubentityType Type { get; }
-        public IntPtr Index { get; }
-    }
-
     /// <summary>A path of nested objects down to a subentity.</summary>
     public partial struct FullSubentityPath
     {
         private readonly ObjectId[] _ids;
-
-        public FullSubentityPath(ObjectId[] objectIds, SubentityId subentityId)
-        {
-            _ids = objectIds ?? new ObjectId[0];
-            SubentId = subentityId;
-        }
-
-        public SubentityId SubentId { get; }
 
         public ObjectId[] GetObjectIds() => _ids ?? new ObjectId[0];
     }
@@ -48,10 +25,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public partial class SelectionFilter
     {
         private readonly TypedValue[] _values;
-
-        public SelectionFilter(TypedValue[] value) { _values = value ?? new TypedValue[0]; }
-
-        public TypedValue[] GetFilter() => (TypedValue[])_values.Clone();
 
         internal bool Matches(Entity e)
         {

@@ -32,41 +32,9 @@ namespace Autodesk.AutoCAD.Geometry
     public partial struct Point2d : IFormattable
     {
         public Point2d(double x, double y) { X = x; Y = y; }
-        public Point2d(double[] xy) : this(xy[0], xy[1]) { }
 
         public double X { get; }
         public double Y { get; }
-
-        public static Point2d Origin => new Point2d(0, 0);
-
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : throw new IndexOutOfRangeException();
-
-        public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
-
-        public Vector2d GetVectorTo(Point2d p) => new Vector2d(p.X - X, p.Y - Y);
-
-        public Vector2d GetAsVector() => new Vector2d(X, Y);
-
-        public Point3d Convert3d() => new Point3d(X, Y, 0);
-
-        public Point3d Convert3d(Plane plane) => plane.PointOnPlane + plane.XAxis * X + plane.YAxis * Y;
-
-        public double[] ToArray() => new[] { X, Y };
-
-        public bool IsEqualTo(Point2d p) => IsEqualTo(p, Tolerance.Global);
-
-        public bool IsEqualTo(Point2d p, Tolerance tol) => GetDistanceTo(p) <= tol.EqualPoint;
-
-        public Point2d Add(Vector2d v) => this + v;
-
-        public Point2d Subtract(Vector2d v) => this - v;
-
-        public static Point2d operator +(Point2d p, Vector2d v) => new Point2d(p.X + v.X, p.Y + v.Y);
-        public static Point2d operator -(Point2d p, Vector2d v) => new Point2d(p.X - v.X, p.Y - v.Y);
-        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Point2d operator *(Point2d p, double s) => new Point2d(p.X * s, p.Y * s);
-        public static Point2d operator *(double s, Point2d p) => new Point2d(p.X * s, p.Y * s);
-        public static Point2d operator /(Point2d p, double s) => new Point2d(p.X / s, p.Y / s);
         public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Point2d a, Point2d b) => !(a == b);
 
@@ -80,53 +48,8 @@ namespace Autodesk.AutoCAD.Geometry
 
     public partial struct Vector2d : IFormattable
     {
-        public Vector2d(double x, double y) { X = x; Y = y; }
-
         public double X { get; }
         public double Y { get; }
-
-        public static Vector2d XAxis => new Vector2d(1, 0);
-        public static Vector2d YAxis => new Vector2d(0, 1);
-
-        public double Length => Math.Sqrt(X * X + Y * Y);
-
-        /// <summary>Angle from the X axis, 0..2π.</summary>
-        public double Angle
-        {
-            get
-            {
-                double a = Math.Atan2(Y, X);
-                return a < 0 ? a + 2 * Math.PI : a;
-            }
-        }
-
-        public Vector2d GetNormal() => Length == 0 ? this : this / Length;
-
-        public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
-
-        public double GetAngleTo(Vector2d v)
-        {
-            double d = Length * v.Length;
-            if (d == 0) return 0;
-            return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / d)));
-        }
-
-        public Vector2d GetPerpendicularVector() => new Vector2d(-Y, X);
-
-        public bool IsZeroLength() => Length <= Tolerance.Global.EqualVector;
-
-        public bool IsEqualTo(Vector2d v) => IsEqualTo(v, Tolerance.Global);
-
-        public bool IsEqualTo(Vector2d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;
-
-        public Vector3d Convert3d() => new Vector3d(X, Y, 0);
-
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Vector2d operator -(Vector2d a) => new Vector2d(-a.X, -a.Y);
-        public static Vector2d operator *(Vector2d a, double s) => new Vector2d(a.X * s, a.Y * s);
-        public static Vector2d operator *(double s, Vector2d a) => new Vector2d(a.X * s, a.Y * s);
-        public static Vector2d operator /(Vector2d a, double s) => new Vector2d(a.X / s, a.Y / s);
         public static bool operator ==(Vector2d a, Vector2d b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Vector2d a, Vector2d b) => !(a == b);
 
@@ -141,7 +64,6 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Point3d(double[] xyz) : this(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0) { }
-        public Point3d(Plane plane, Point2d p) : this() { this = p.Convert3d(plane); }
 
         public double X { get; }
         public double Y { get; }
@@ -149,21 +71,9 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Point3d Origin => new Point3d(0, 0, 0);
 
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : i == 2 ? Z : throw new IndexOutOfRangeException();
-
         public double DistanceTo(Point3d p) => (p - this).Length;
 
-        public Vector3d GetVectorTo(Point3d p) => p - this;
-
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
-
-        public Point2d Convert2d(Plane plane)
-        {
-            Vector3d v = this - plane.PointOnPlane;
-            return new Point2d(v.DotProduct(plane.XAxis), v.DotProduct(plane.YAxis));
-        }
-
-        public double[] ToArray() => new[] { X, Y, Z };
 
         public bool IsEqualTo(Point3d p) => IsEqualTo(p, Tolerance.Global);
 
@@ -171,27 +81,8 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point3d TransformBy(Matrix3d m) => m.Apply(this);
 
-        public Point3d Add(Vector3d v) => this + v;
-
-        public Point3d Subtract(Vector3d v) => this - v;
-
-        public Point3d MultiplyBy(double s) => this * s;
-
-        public Point3d DivideBy(double s) => this / s;
-
-        public Point3d RotateBy(double angle, Vector3d axis, Point3d center) => TransformBy(Matrix3d.Rotation(angle, axis, center));
-
-        public Point3d ScaleBy(double factor, Point3d center) => center + (this - center) * factor;
-
-        public Point3d OrthoProject(Plane plane) => plane.ClosestPointTo(this);
-
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
-        public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator *(Point3d p, double s) => new Point3d(p.X * s, p.Y * s, p.Z * s);
-        public static Point3d operator *(double s, Point3d p) => new Point3d(p.X * s, p.Y * s, p.Z * s);
-        public static Point3d operator *(Matrix3d m, Point3d p) => m.Apply(p);
-        public static Point3d operator /(Point3d p, double s) => new Point3d(p.X / s, p.Y / s, p.Z / s);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
 
@@ -211,82 +102,18 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-
-        public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
 
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : i == 2 ? Z : throw new IndexOutOfRangeException();
-
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-
-        public double LengthSqrd => X * X + Y * Y + Z * Z;
 
         public Vector3d GetNormal() => Length == 0 ? this : this / Length;
 
-        public Vector3d GetNormal(Tolerance tol) => GetNormal();
-
-        public Vector3d Negate() => -this;
-
-        public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
-
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
 
-        public double GetAngleTo(Vector3d v)
-        {
-            double d = Length * v.Length;
-            if (d == 0) return 0;
-            return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / d)));
-        }
-
-        /// <summary>Angle to v measured counterclockwise about the reference axis, 0..2π.</summary>
-        public double GetAngleTo(Vector3d v, Vector3d referenceVector)
-        {
-            double a = GetAngleTo(v);
-            if (CrossProduct(v).DotProduct(referenceVector) < 0) a = 2 * Math.PI - a;
-            return a;
-        }
-
-        /// <summary>A vector perpendicular to this one (arbitrary axis rule).</summary>
-        public Vector3d GetPerpendicularVector()
-        {
-            Vector3d n = GetNormal();
-            Vector3d a = Math.Abs(n.X) < 1.0 / 64 && Math.Abs(n.Y) < 1.0 / 64 ? YAxis.CrossProduct(n) : ZAxis.CrossProduct(n);
-            return a.GetNormal();
-        }
-
-        public bool IsZeroLength() => Length <= Tolerance.Global.EqualVector;
-
-        public bool IsZeroLength(Tolerance tol) => Length <= tol.EqualVector;
-
-        public bool IsParallelTo(Vector3d v) => IsParallelTo(v, Tolerance.Global);
-
-        public bool IsParallelTo(Vector3d v, Tolerance tol) => GetNormal().CrossProduct(v.GetNormal()).Length <= tol.EqualVector;
-
-        public bool IsPerpendicularTo(Vector3d v) => Math.Abs(GetNormal().DotProduct(v.GetNormal())) <= Tolerance.Global.EqualVector;
-
-        public bool IsCodirectionalTo(Vector3d v) => IsParallelTo(v) && DotProduct(v) > 0;
-
-        public bool IsEqualTo(Vector3d v) => IsEqualTo(v, Tolerance.Global);
-
-        public bool IsEqualTo(Vector3d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;
-
         public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
-
-        public Vector3d RotateBy(double angle, Vector3d axis) => TransformBy(Matrix3d.Rotation(angle, axis, Point3d.Origin));
-
-        public Vector3d MultiplyBy(double s) => this * s;
-
-        public Vector3d DivideBy(double s) => this / s;
-
-        public Vector2d Convert2d(Plane plane) => new Vector2d(DotProduct(plane.XAxis), DotProduct(plane.YAxis));
-
-        public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double s) => new Vector3d(a.X * s, a.Y * s, a.Z * s);
-        public static Vector3d operator *(double s, Vector3d a) => new Vector3d(a.X * s, a.Y * s, a.Z * s);
-        public static Vector3d operator *(Matrix3d m, Vector3d v) => m.Apply(v);
         public static Vector3d operator /(Vector3d a, double s) => new Vector3d(a.X / s, a.Y / s, a.Z / s);
         public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
@@ -306,14 +133,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-
-        public static Scale3d Identity => new Scale3d(1, 1, 1);
-
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
-
-        public bool IsEqualTo(Scale3d s) => Math.Abs(X - s.X) <= Tolerance.Global.EqualPoint && Math.Abs(Y - s.Y) <= Tolerance.Global.EqualPoint && Math.Abs(Z - s.Z) <= Tolerance.Global.EqualPoint;
-
-        public static Scale3d operator *(Scale3d s, double f) => new Scale3d(s.X * f, s.Y * f, s.Z * f);
         public static bool operator ==(Scale3d a, Scale3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Scale3d a, Scale3d b) => !(a == b);
         public override bool Equals(object obj) => obj is Scale3d s && s == this;
@@ -335,17 +154,6 @@ namespace Autodesk.AutoCAD.Geometry
         private double[] M => _m ?? IdentityData();
 
         private static double[] IdentityData() => new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
-
-        public static Matrix3d Identity => new Matrix3d(IdentityData());
-
-        public double this[int row, int column] => M[row * 4 + column];
-
-        public double[] ToArray() => (double[])M.Clone();
-
-        public Vector3d Translation => new Vector3d(M[3], M[7], M[11]);
-
-        public CoordinateSystem3d CoordinateSystem3d
-            => new CoordinateSystem3d(new Point3d(M[3], M[7], M[11]), new Vector3d(M[0], M[4], M[8]), new Vector3d(M[1], M[5], M[9]));
 
         internal Point3d Apply(Point3d p)
         {
@@ -376,18 +184,8 @@ namespace Autodesk.AutoCAD.Geometry
             return new Matrix3d(r);
         }
 
-        public Matrix3d PreMultiplyBy(Matrix3d left) => left * this;
-
-        public Matrix3d PostMultiplyBy(Matrix3d right) => this * right;
-
         public static Matrix3d Displacement(Vector3d v)
             => new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
-
-        public static Matrix3d Scaling(double factor, Point3d center)
-        {
-            double t = 1 - factor;
-            return new Matrix3d(new double[] { factor, 0, 0, center.X * t, 0, factor, 0, center.Y * t, 0, 0, factor, center.Z * t, 0, 0, 0, 1 });
-        }
 
         /// <summary>Rotation by angle (radians, counterclockwise) about the axis through center.</summary>
         public static Matrix3d Rotation(double angle, Vector3d axis, Point3d center)
@@ -406,38 +204,6 @@ namespace Autodesk.AutoCAD.Geometry
             return Displacement(center.GetAsVector()) * rot * Displacement(-center.GetAsVector());
         }
 
-        public static Matrix3d Mirroring(Line3d line)
-        {
-            Vector3d d = line.Direction.GetNormal();
-            Vector3d n = d.GetPerpendicularVector();
-            if (!d.IsPerpendicularTo(Vector3d.ZAxis)) n = d.CrossProduct(Vector3d.ZAxis).GetNormal();
-            else n = d.CrossProduct(Vector3d.ZAxis).GetNormal();
-            return Mirroring(new Plane(line.PointOnLine, n));
-        }
-
-        public static Matrix3d Mirroring(Plane plane)
-        {
-            Vector3d n = plane.Normal.GetNormal();
-            double a = n.X, b = n.Y, c = n.Z;
-            double d = -n.DotProduct(plane.PointOnPlane.GetAsVector());
-            return new Matrix3d(new double[]
-            {
-                1 - 2 * a * a, -2 * a * b, -2 * a * c, -2 * a * d,
-                -2 * a * b, 1 - 2 * b * b, -2 * b * c, -2 * b * d,
-                -2 * a * c, -2 * b * c, 1 - 2 * c * c, -2 * c * d,
-                0, 0, 0, 1
-            });
-        }
-
-        /// <summary>Maps WCS to the coordinate system given by origin and axes.</summary>
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
-                                                     Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis)
-        {
-            Matrix3d from = FromAxes(fromOrigin, fromXAxis, fromYAxis, fromZAxis);
-            Matrix3d to = FromAxes(toOrigin, toXAxis, toYAxis, toZAxis);
-            return to * from.Inverse();
-        }
-
         private static Matrix3d FromAxes(Point3d o, Vector3d x, Vector3d y, Vector3d z)
             => new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
 
@@ -446,10 +212,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Matrix3d PlaneToWorld(Plane plane)
             => FromAxes(plane.PointOnPlane, plane.XAxis, plane.YAxis, plane.Normal.GetNormal());
-
-        public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
-
-        public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
 
         public Matrix3d Inverse()
         {
@@ -479,8 +241,6 @@ namespace Autodesk.AutoCAD.Geometry
             return new Matrix3d(inv);
         }
 
-        public bool IsEqualTo(Matrix3d other) => IsEqualTo(other, Tolerance.Global);
-
         public bool IsEqualTo(Matrix3d other, Tolerance tol)
         {
             for (int i = 0; i < 16; i++) if (Math.Abs(M[i] - other.M[i]) > tol.EqualPoint) return false;
@@ -497,21 +257,6 @@ namespace Autodesk.AutoCAD.Geometry
             for (int r = 0; r < 4; r++) parts.Add("(" + Fmt.D(M[r * 4]) + "," + Fmt.D(M[r * 4 + 1]) + "," + Fmt.D(M[r * 4 + 2]) + "," + Fmt.D(M[r * 4 + 3]) + ")");
             return "(" + string.Join(",", parts) + ")";
         }
-    }
-
-    public partial struct CoordinateSystem3d
-    {
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis)
-        {
-            Origin = origin;
-            Xaxis = xAxis;
-            Yaxis = yAxis;
-        }
-
-        public Point3d Origin { get; }
-        public Vector3d Xaxis { get; }
-        public Vector3d Yaxis { get; }
-        public Vector3d Zaxis => Xaxis.CrossProduct(Yaxis);
     }
 
     /// <summary>Box aligned to the world axes.</summary>
@@ -534,8 +279,6 @@ namespace Autodesk.AutoCAD.Geometry
             AddPoint(e.MaxPoint);
         }
 
-        public void Set(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
-
         public void TransformBy(Matrix3d m)
         {
             Point3d a = MinPoint, b = MaxPoint;
@@ -549,31 +292,17 @@ namespace Autodesk.AutoCAD.Geometry
             foreach (Point3d p in pts) AddPoint(m.Apply(p));
         }
 
-        public bool IsEqualTo(Extents3d e) => MinPoint.IsEqualTo(e.MinPoint) && MaxPoint.IsEqualTo(e.MaxPoint);
-
         public override string ToString() => "(" + MinPoint + "," + MaxPoint + ")";
-    }
-
-    public partial struct Extents2d
-    {
-        public Extents2d(Point2d min, Point2d max) { MinPoint = min; MaxPoint = max; }
-        public Extents2d(double minX, double minY, double maxX, double maxY) : this(new Point2d(minX, minY), new Point2d(maxX, maxY)) { }
-        public Point2d MinPoint { get; }
-        public Point2d MaxPoint { get; }
     }
 
     /// <summary>An infinite plane through a point with a normal; axes by the arbitrary axis rule.</summary>
     public partial class Plane
     {
-        public Plane() : this(Point3d.Origin, Vector3d.ZAxis) { }
-
         public Plane(Point3d origin, Vector3d normal)
         {
             PointOnPlane = origin;
             Normal = normal.GetNormal();
         }
-
-        public Plane(Point3d origin, Vector3d uAxis, Vector3d vAxis) : this(origin, uAxis.CrossProduct(vAxis)) { }
 
         public Point3d PointOnPlane { get; }
 
@@ -592,63 +321,5 @@ namespace Autodesk.AutoCAD.Geometry
         }
 
         internal Vector3d YAxis => Normal.CrossProduct(XAxis).GetNormal();
-
-        public double DistanceTo(Point3d p) => Math.Abs((p - PointOnPlane).DotProduct(Normal));
-
-        public double SignedDistanceTo(Point3d p) => (p - PointOnPlane).DotProduct(Normal);
-
-        public Point3d ClosestPointTo(Point3d p) => p - Normal * SignedDistanceTo(p);
-
-        public bool IsOn(Point3d p) => DistanceTo(p) <= Tolerance.Global.EqualPoint;
-    }
-
-    /// <summary>An interval of parameters.</summary>
-    public partial class Interval
-    {
-        public Interval(double lower, double upper, double tolerance) { LowerBound = lower; UpperBound = upper; Element = tolerance; }
-        public double LowerBound { get; }
-        public double UpperBound { get; }
-        public double Element { get; }
-        public double Length => UpperBound - LowerBound;
-        public bool Contains(double value) => value >= LowerBound - Element && value <= UpperBound + Element;
-    }
-
-    public partial class Point3dCollection : IList, IEnumerable<Point3d>
-    {
-        private readonly List<Point3d> _items = new List<Point3d>();
-
-        public Point3dCollection() { }
-        public Point3dCollection(Point3d[] points) { _items.AddRange(points); }
-
-        public Point3d this[int index] { get => _items[index]; set => _items[index] = value; }
-        object IList.this[int index] { get => _items[index]; set => _items[index] = (Point3d)value; }
-        public int Count => _items.Count;
-        public bool IsReadOnly => false;
-        public bool IsFixedSize => false;
-        public bool IsSynchronized => false;
-        public object SyncRoot => this;
-
-        public int Add(Point3d p) { _items.Add(p); return _items.Count - 1; }
-        int IList.Add(object value) => Add((Point3d)value);
-        public void Clear() => _items.Clear();
-        public bool Contains(Point3d p) => _items.Contains(p);
-        bool IList.Contains(object value) => value is Point3d p && Contains(p);
-        public int IndexOf(Point3d p) => _items.IndexOf(p);
-        int IList.IndexOf(object value) => value is Point3d p ? IndexOf(p) : -1;
-        public void Insert(int index, Point3d p) => _items.Insert(index, p);
-        void IList.Insert(int index, object value) => Insert(index, (Point3d)value);
-        public void Remove(Point3d p) => _items.Remove(p);
-        void IList.Remove(object value) { if (value is Point3d p) Remove(p); }
-        public void RemoveAt(int index) => _items.RemoveAt(index);
-        public void CopyTo(Point3d[] array, int index) => _items.CopyTo(array, index);
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)_items).CopyTo(array, index);
-        public IEnumerator<Point3d> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-    }
-
-    public partial class Point2dCollection : List<Point2d>
-    {
-        public Point2dCollection() { }
-        public Point2dCollection(Point2d[] points) : base(points) { }
     }
 }

@@ -7,6 +7,5 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     /// <summary>Base of everything the host can draw.</summary>
     public abstract partial class Drawable : RXObject
     {
-        public virtual bool IsPersistent => false;
     }
 }

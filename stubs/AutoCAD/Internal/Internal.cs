@@ -39,8 +39,6 @@ namespace Autodesk.Windows
     {
         /// <summary>Raised with the opening tooltip (an Autodesk.Internal.Windows.ToolTip) as sender; the console host shows none.</summary>
         public static event EventHandler ToolTipOpened;
-
-        internal static void RaiseToolTipOpened(object toolTip) => ToolTipOpened?.Invoke(toolTip, EventArgs.Empty);
     }
 }
 
@@ -48,11 +46,6 @@ namespace Autodesk.Internal.Windows
 {
     /// <summary>A host tooltip (a WPF tooltip).</summary>
     public partial class ToolTip : System.Windows.Controls.ToolTip
-    {
-    }
-
-    /// <summary>The host's rich tooltip body (a WPF control).</summary>
-    public partial class SuperToolTipDisplay : System.Windows.Controls.UserControl
     {
     }
 }
@@ -69,8 +62,6 @@ namespace Autodesk.AutoCAD.Runtime
 
         public void SetLimit(int max) => Limit = max;
 
-        public void Start() => Start("");
-
         public void Start(string displayString)
         {
             Message = displayString;
@@ -86,29 +77,16 @@ namespace Autodesk.AutoCAD.Runtime
 
 namespace Autodesk.AutoCAD.PlottingServices
 {
-    public enum ProcessPlotState
-    {
-        NotPlotting = 0,
-        BackgroundPlotting = 1,
-        ForegroundPlotting = 2,
-    }
-
-    /// <summary>Plotting; the console host never plots.</summary>
+    /// <summary>Plotting; the console host never plots (kept so the namespace the project imports exists).</summary>
     public static partial class PlotFactory
     {
-        public static ProcessPlotState ProcessPlotState => ProcessPlotState.NotPlotting;
     }
 }
 
 namespace Autodesk.AutoCAD.DatabaseServices.Filters
 {
-    /// <summary>Base of the spatial and layer index filters kept in extension dictionaries.</summary>
+    /// <summary>Base of the spatial and layer index filters kept in extension dictionaries (kept so the namespace the project imports exists).</summary>
     public abstract partial class Filter : Autodesk.AutoCAD.DatabaseServices.DBObject
     {
-    }
-
-    public partial class SpatialFilter : Filter
-    {
-        public SpatialFilter() { }
     }
 }

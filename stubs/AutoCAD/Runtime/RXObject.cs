@@ -19,11 +19,6 @@ namespace Autodesk.AutoCAD.Runtime
         }
 
         protected virtual void Dispose(bool disposing) { }
-
-        /// <summary>No native object behind a stand-in wrapper.</summary>
-        public IntPtr UnmanagedObject => IntPtr.Zero;
-
-        public bool AutoDelete => true;
     }
 
     /// <summary>Base of the host's runtime-typed objects.</summary>
@@ -77,10 +72,6 @@ namespace Autodesk.AutoCAD.Runtime
         public string Name { get; }
 
         public string DxfName { get; }
-
-        public RXClass MyParent => ManagedType.BaseType != null && typeof(RXObject).IsAssignableFrom(ManagedType.BaseType) ? For(ManagedType.BaseType) : null;
-
-        public bool IsDerivedFrom(RXClass other) => other != null && other.ManagedType.IsAssignableFrom(ManagedType);
 
         public override string ToString() => Name;
     }

@@ -15,26 +15,7 @@ namespace Autodesk.AutoCAD.Runtime
     public enum CommandFlags
     {
         Modal = 0,
-        Transparent = 1,
         UsePickSet = 2,
-        Redraw = 4,
-        NoPerspective = 8,
-        NoMultiple = 16,
-        NoTileMode = 32,
-        NoPaperSpace = 64,
-        NoOem = 256,
-        Undefined = 512,
-        InProgress = 1024,
-        Defun = 2048,
-        NoNewStack = 65536,
-        NoInternalLock = 131072,
-        DocReadLock = 524288,
-        DocExclusiveLock = 1048576,
-        Session = 2097152,
-        Interruptible = 4194304,
-        NoHistory = 8388608,
-        NoUndoMarker = 16777216,
-        NoBlockEditor = 33554432,
     }
 
     /// <summary>Marks a method as a command of the host's command line.</summary>
@@ -43,7 +24,6 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public CommandMethodAttribute(string globalName) : this(null, globalName, null, CommandFlags.Modal) { }
         public CommandMethodAttribute(string globalName, CommandFlags flags) : this(null, globalName, null, flags) { }
-        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) : this(groupName, globalName, null, flags) { }
         public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags)
         {
             GroupName = groupName;
@@ -56,8 +36,6 @@ namespace Autodesk.AutoCAD.Runtime
         public string GlobalName { get; }
         public string LocalizedNameId { get; }
         public CommandFlags Flags { get; }
-        public string HelpFileName { get; set; }
-        public string HelpTopic { get; set; }
     }
 
     /// <summary>Marks a method as a LISP function; it gets the arguments as a ResultBuffer.</summary>
@@ -73,15 +51,12 @@ namespace Autodesk.AutoCAD.Runtime
 
         public string GlobalName { get; }
         public string LocalizedNameId { get; }
-        public string HelpFileName { get; set; }
-        public string HelpTopic { get; set; }
     }
 
     /// <summary>Names the class of an assembly that implements IExtensionApplication.</summary>
     [AttributeUsage(AttributeTargets.Assembly)]
     public partial class ExtensionApplicationAttribute : Attribute
     {
-        public ExtensionApplicationAttribute(Type type) { Type = type; }
         public Type Type { get; }
     }
 
@@ -96,7 +71,6 @@ namespace Autodesk.AutoCAD.Runtime
     /// <summary>The host's error, carrying its status code.</summary>
     public partial class Exception : System.Exception
     {
-        public Exception() : this(ErrorStatus.OK) { }
         public Exception(ErrorStatus errorStatus) : base(errorStatus.ToString()) { ErrorStatus = errorStatus; }
         public Exception(ErrorStatus errorStatus, string message) : base(message) { ErrorStatus = errorStatus; }
 
@@ -105,18 +79,12 @@ namespace Autodesk.AutoCAD.Runtime
 
     public enum ErrorStatus
     {
-        OK = 0,
-        NotImplementedYet = 1,
         NotApplicable = 2,
         InvalidInput = 3,
-        InvalidOpenState = 8,
-        HandleExists = 10,
-        NullHandle = 11,
         UnknownHandle = 13,
         NullObjectPointer = 15,
         NullObjectId = 16,
         KeyNotFound = 22,
-        DuplicateKey = 23,
         InvalidIndex = 24,
         AlreadyInDb = 26,
         InvalidExtents = 30,
@@ -128,13 +96,9 @@ namespace Autodesk.AutoCAD.Runtime
         NotOpenForWrite = 56,
         NotInDatabase = 62,
         FileNotFound = 89,
-        WrongObjectType = 100,
         InvalidKey = 130,
         NoActiveTransactions = 160,
-        FileAccessErr = 185,
-        NotInBlock = 203,
         BadDxfSequence = 304,
-        LockViolation = 339,
         DwgNotRecoverable = 446,
     }
 }

@@ -11,8 +11,6 @@ namespace Autodesk.AutoCAD.Windows
         {
             Normal = 0,
             Minimized = 1,
-            Maximized = 2,
-            Hidden = 3,
         }
 
         /// <summary>The console host has no native window: a zero handle.</summary>
@@ -31,9 +29,5 @@ namespace Autodesk.AutoCAD.Windows
                 Autodesk.AutoCAD.Internal.Reactors.ApplicationEventManager.Instance().RaiseMainWindowSized();
             }
         }
-
-        public bool Visible { get; set; } = true;
-
-        public string Text { get; set; } = "AcadHost";
     }
 }
