@@ -437,18 +437,19 @@ namespace ModulesLibrary.utils
         /// </summary>
         private static List<LineSegment3d> GetPolylineSides(string dwgPath, string handle, bool isClose)
         {
-            var vertices = RunOnDwg(dwgPath, false, (db, tr) =>
-            {
-                var pline = GetEntity<Polyline>(tr, db, handle, OpenMode.ForRead);
-                if (pline == null)
-                    return null;
-                var pts = Enumerable.Range(0, pline.NumberOfVertices).Select(pline.GetPoint3dAt).ToList();
-                if ((isClose || pline.Closed) && pts.Count > 2 && !pts.First().IsToleranEqualTo(pts.Last()))
-                    pts.Add(pts.First());
-                return pts;
-            }) ?? new List<Point3d>();
+            return RunOnDwg(dwgPath, false, (db, tr) => GetPolylineSides(db, tr, handle, isClose)) ?? new List<LineSegment3d>();
+        }
 
+        private static List<LineSegment3d> GetPolylineSides(Database db, Transaction tr, string handle, bool isClose)
+        {
             var sides = new List<LineSegment3d>();
+            var pline = GetEntity<Polyline>(tr, db, handle, OpenMode.ForRead);
+            if (pline == null)
+                return sides;
+            var vertices = Enumerable.Range(0, pline.NumberOfVertices).Select(pline.GetPoint3dAt).ToList();
+            if ((isClose || pline.Closed) && vertices.Count > 2 && !vertices.First().IsToleranEqualTo(vertices.Last()))
+                vertices.Add(vertices.First());
+
             for (int i = 1; i < vertices.Count; i++)
                 sides.Add(new LineSegment3d(vertices[i - 1], vertices[i]));
             return sides;
@@ -571,36 +572,34 @@ namespace ModulesLibrary.utils
         public static List<BaseItemDwg> GetDwgAreas(string dwgPath, string itemType, string areaName = "")
         {
             var dwgId = DwgHelper.GetDwgId(dwgPath);
-            return RunOnDwg(dwgPath, false, (db, tr) =>
-            {
-                var areas = new List<BaseItemDwg>();
-                foreach (var pline in ModelSpace<Polyline>(db, tr))
-                {
-                    var param = GetItemType(pline).Split(new[] { "##" }, StringSplitOptions.None);
-                    if (param[0] != itemType.ToLower())
-                        continue;
-                    // The type string is stored lower-cased, so names are taken from the original.
-                    param = XData.Get(pline, XDataTypeCode.SomeXdata).Trim().Split(new[] { "##" }, StringSplitOptions.None);
-                    string Param(int i) => param.Length > i ? param[i] : string.Empty;
-                    if (!string.IsNullOrEmpty(areaName) && Param(1) != areaName)
-                        continue;
-
-                    if (itemType == ItemTypes.Area && param.Length >= 2)
-                        areas.Add(new Area(param[1], dwgPath, pline.Handle.ToString()));
-                    else if (itemType == ItemTypes.Floor && param.Length >= 5 && int.TryParse(param[3], out var floorNum) &&
-                             double.TryParse(param[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var height))
-                        areas.Add(new Floor(floorNum, height, param[1], param[2], dwgId, pline.Handle.ToString(),
-                            Param(5), Param(6), Param(7), Param(8)));
-                }
-
-                return areas;
-            }) ?? new List<BaseItemDwg>();
+            return RunOnDwg(dwgPath, false, (db, tr) => GetDwgAreas(db, tr, dwgPath, dwgId, itemType, areaName)) ?? new List<BaseItemDwg>();
         }
 
-        /// <summary>
-        /// Кабели (линии) и оборудование (блоки УГО), лежащие в контуре этажа, ключами баз
-        /// проекта; чертеж ищется среди открытых по имени файла.
-        /// </summary>
+        private static List<BaseItemDwg> GetDwgAreas(Database db, Transaction tr, string dwgPath, string dwgId, string itemType, string areaName)
+        {
+            var areas = new List<BaseItemDwg>();
+            foreach (var pline in ModelSpace<Polyline>(db, tr))
+            {
+                var param = GetItemType(pline).Split(new[] { "##" }, StringSplitOptions.None);
+                if (param[0] != itemType.ToLower())
+                    continue;
+                // The type string is stored lower-cased, so names are taken from the original.
+                param = XData.Get(pline, XDataTypeCode.SomeXdata).Trim().Split(new[] { "##" }, StringSplitOptions.None);
+                string Param(int i) => param.Length > i ? param[i] : string.Empty;
+                if (!string.IsNullOrEmpty(areaName) && Param(1) != areaName)
+                    continue;
+
+                if (itemType == ItemTypes.Area && param.Length >= 2)
+                    areas.Add(new Area(param[1], dwgPath, pline.Handle.ToString()));
+                else if (itemType == ItemTypes.Floor && param.Length >= 5 && int.TryParse(param[3], out var floorNum) &&
+                         double.TryParse(param[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var height))
+                    areas.Add(new Floor(floorNum, height, param[1], param[2], dwgId, pline.Handle.ToString(),
+                        Param(5), Param(6), Param(7), Param(8)));
+            }
+
+            return areas;
+        }
+
         /// <summary>
         /// Удаляет область или этаж (itemType) чертежа: полилинию этого типа, если она еще не
         /// удалена (isErased - уже удалена пользователем). У этажа записью служит место установки
@@ -660,6 +659,10 @@ namespace ModulesLibrary.utils
             });
         }
 
+        /// <summary>
+        /// Кабели (линии) и оборудование (блоки УГО), лежащие в контуре этажа, ключами баз
+        /// проекта; чертеж ищется среди открытых по имени файла.
+        /// </summary>
         public static void GetFloorCabEquipHandles(string floorHandle, out List<string> cabHandles, out List<string> equipHandles, string dwgName)
         {
             var cabs = new List<string>();
@@ -667,25 +670,27 @@ namespace ModulesLibrary.utils
             var doc = Application.DocumentManager.Cast<Document>()
                 .FirstOrDefault(x => Path.GetFileName(x.Name).Equals(dwgName, StringComparison.OrdinalIgnoreCase));
             var dwgPath = doc?.Name ?? Path.Combine(GlobalNames.ProjectDwgDirectoryPath, dwgName);
-            var outline = GetPolylineSides(dwgPath, floorHandle, true);
+            var cabEnds = new Dictionary<string, Point3d[]>();
+            var equipPoints = new Dictionary<string, Point3d>();
+            // The outline and the objects are read in one pass over the drawing.
+            var outline = RunOnDwg(dwgPath, false, (db, tr) =>
+            {
+                var sides = GetPolylineSides(db, tr, floorHandle, true);
+                if (sides.Count < 3)
+                    return sides;
+                foreach (var ent in ModelSpace<Entity>(db, tr))
+                {
+                    var itemType = GetItemType(ent);
+                    if (ent is Line line && itemType.StartsWith("cable"))
+                        cabEnds[GetFullHandle(line)] = new[] { line.StartPoint, line.EndPoint };
+                    else if (ent is BlockReference blockRef && itemType == "ugo")
+                        equipPoints[GetFullHandle(blockRef)] = blockRef.Position;
+                }
+
+                return sides;
+            }) ?? new List<LineSegment3d>();
             if (outline.Count >= 3)
             {
-                var cabEnds = new Dictionary<string, Point3d[]>();
-                var equipPoints = new Dictionary<string, Point3d>();
-                RunOnDwg(dwgPath, false, (db, tr) =>
-                {
-                    foreach (var ent in ModelSpace<Entity>(db, tr))
-                    {
-                        var itemType = GetItemType(ent);
-                        if (ent is Line line && itemType.StartsWith("cable"))
-                            cabEnds[GetFullHandle(line)] = new[] { line.StartPoint, line.EndPoint };
-                        else if (ent is BlockReference blockRef && itemType == "ugo")
-                            equipPoints[GetFullHandle(blockRef)] = blockRef.Position;
-                    }
-
-                    return true;
-                });
-
                 cabs.AddRange(cabEnds.Where(x => x.Value.All(pt => IsPointInOutline(outline, pt))).Select(x => x.Key));
                 equips.AddRange(equipPoints.Where(x => IsPointInOutline(outline, x.Value)).Select(x => x.Key));
             }
@@ -700,9 +705,12 @@ namespace ModulesLibrary.utils
         /// </summary>
         public static List<Teleport> GetDwgNoTypicalTeleps(string dwgPath)
         {
-            var floors = GetDwgAreas(dwgPath, ItemTypes.Floor).OfType<Floor>()
-                .Select(x => new KeyValuePair<Floor, List<LineSegment3d>>(x, GetPolylineSides(dwgPath, x.Handle, true))).ToList();
-            var teleps = GenFittingHelper.GetAllTeleports(new List<string> { DwgHelper.GetDwgId(dwgPath) })
+            // The floors and their outlines are read in one pass over the drawing.
+            var dwgId = DwgHelper.GetDwgId(dwgPath);
+            var floors = RunOnDwg(dwgPath, false, (db, tr) => GetDwgAreas(db, tr, dwgPath, dwgId, ItemTypes.Floor, "").OfType<Floor>()
+                .Select(x => new KeyValuePair<Floor, List<LineSegment3d>>(x, GetPolylineSides(db, tr, x.Handle, true))).ToList())
+                ?? new List<KeyValuePair<Floor, List<LineSegment3d>>>();
+            var teleps = GenFittingHelper.GetAllTeleports(new List<string> { dwgId })
                 .OfType<AreaTeleport>().Where(x => !x.IsBorder).OfType<Teleport>().ToList();
             foreach (var telep in teleps)
             {

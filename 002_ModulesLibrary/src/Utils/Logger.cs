@@ -40,7 +40,7 @@ namespace ModulesLibrary.utils
         /// </summary>
         public static void Info(string message, params object[] args)
         {
-            Log.Info(args == null || args.Length == 0 ? message : message + " " + string.Join(" ", args));
+            Log.Info(Join(message, args));
         }
 
         public static void Warn(string message)
@@ -59,7 +59,7 @@ namespace ModulesLibrary.utils
         /// </summary>
         public static void Error(string message, params object[] args)
         {
-            Log.Error(args == null || args.Length == 0 ? message : message + " " + string.Join(" ", args));
+            Log.Error(Join(message, args));
         }
 
         public static void Error(Exception exception)
@@ -73,8 +73,12 @@ namespace ModulesLibrary.utils
         /// </summary>
         public static void Error(Exception exception, string message, params object[] args)
         {
-            string text = args == null || args.Length == 0 ? message : message + " " + string.Join(" ", args);
-            Log.Error(exception, text);
+            Log.Error(exception, Join(message, args));
+        }
+
+        private static string Join(string message, object[] args)
+        {
+            return args == null || args.Length == 0 ? message : message + " " + string.Join(" ", args);
         }
     }
 }

@@ -128,4 +128,25 @@ namespace Common.Parameters
             ValidateDelegate?.Invoke(this, EventArgs.Empty);
         }
     }
+
+    /// <summary> Параметр со значением типа T: изменение значения уведомляет о нём и запускает проверку </summary>
+    public abstract class Parameter<T> : Parameter
+    {
+        private T _value;
+
+        protected Parameter(string name, T value) : base(name)
+        {
+            _value = value;
+        }
+
+        public T Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                OnValueChanged();
+            }
+        }
+    }
 }

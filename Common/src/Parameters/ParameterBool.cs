@@ -3,23 +3,10 @@ using System;
 namespace Common.Parameters
 {
     [Obsolete("Для флагов используйте свойство типа bool")]
-    public class ParameterBool : Parameter
+    public class ParameterBool : Parameter<bool>
     {
-        private bool _value;
-
-        public ParameterBool(string name, bool value = false) : base(name)
+        public ParameterBool(string name, bool value = false) : base(name, value)
         {
-            _value = value;
-        }
-
-        public bool Value
-        {
-            get { return _value; }
-            set
-            {
-                _value = value;
-                OnValueChanged();
-            }
         }
     }
 }

@@ -1,22 +1,9 @@
 namespace Common.Parameters
 {
-    public class ParameterDouble : Parameter
+    public class ParameterDouble : Parameter<double>
     {
-        private double _value;
-
-        public ParameterDouble(string name, double value) : base(name)
+        public ParameterDouble(string name, double value) : base(name, value)
         {
-            _value = value;
-        }
-
-        public double Value
-        {
-            get { return _value; }
-            set
-            {
-                _value = value;
-                OnValueChanged();
-            }
         }
     }
 }

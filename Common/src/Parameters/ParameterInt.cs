@@ -1,22 +1,9 @@
 namespace Common.Parameters
 {
-    public class ParameterInt : Parameter
+    public class ParameterInt : Parameter<int>
     {
-        private int _value;
-
-        public ParameterInt(string name, int value) : base(name)
+        public ParameterInt(string name, int value) : base(name, value)
         {
-            _value = value;
-        }
-
-        public int Value
-        {
-            get { return _value; }
-            set
-            {
-                _value = value;
-                OnValueChanged();
-            }
         }
     }
 }

@@ -1,22 +1,9 @@
 namespace Common.Parameters
 {
-    public class ParameterString : Parameter
+    public class ParameterString : Parameter<string>
     {
-        private string _value;
-
-        public ParameterString(string name, string value) : base(name)
+        public ParameterString(string name, string value) : base(name, value)
         {
-            _value = value;
-        }
-
-        public string Value
-        {
-            get { return _value; }
-            set
-            {
-                _value = value;
-                OnValueChanged();
-            }
         }
     }
 }
