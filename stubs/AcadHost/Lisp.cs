@@ -85,7 +85,8 @@ namespace AcadHost
             return new LispSymbol(atom);
         }
 
-        private static void SkipSpace(string text, ref int pos)
+        /// <summary>Skips white space and ; comments.</summary>
+        internal static void SkipSpace(string text, ref int pos)
         {
             while (pos < text.Length)
             {

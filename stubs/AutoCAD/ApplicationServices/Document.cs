@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using AcadStandIn;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
@@ -30,26 +31,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         Write = 4,
     }
 
-    /// <summary>A lock on a document, released on Dispose.</summary>
+    /// <summary>A lock on a document, released on Dispose (the console host runs one thing at a time: nothing to lock).</summary>
     public sealed partial class DocumentLock : IDisposable
     {
-        private Document _doc;
+        internal DocumentLock() { }
 
-        internal DocumentLock(Document doc, DocumentLockMode mode)
-        {
-            _doc = doc;
-            Mode = mode;
-            doc.LockCount++;
-        }
-
-        internal DocumentLockMode Mode { get; }
-
-        public void Dispose()
-        {
-            if (_doc == null) return;
-            _doc.LockCount--;
-            _doc = null;
-        }
+        public void Dispose() { }
     }
 
     /// <summary>An open drawing: its database, editor, command events and user data.</summary>
@@ -63,7 +50,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Name = name;
             IsReadOnly = readOnly;
             Editor = new Editor(this);
-            db.OwnerDocumentName = name;
         }
 
         /// <summary>Full path of the drawing file.</summary>
@@ -77,10 +63,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public bool IsDisposed { get; private set; }
 
-        internal int LockCount { get; set; }
-
         /// <summary>Names of the running commands (CMDNAMES), innermost last, joined with apostrophes.</summary>
-        internal string CommandNames => string.Join("'", _commands.ToArray().Reverse());
+        internal string CommandNames => string.Join("'", _commands.Reverse());
 
         public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
@@ -89,7 +73,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event DocumentBeginCloseEventHandler BeginDocumentClose;
         public event EventHandler ImpliedSelectionChanged;
 
-        public DocumentLock LockDocument() => new DocumentLock(this, DocumentLockMode.Write);
+        public DocumentLock LockDocument() => new DocumentLock();
 
         /// <summary>Queues text for the command line; it runs after the current input, as typed.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
@@ -131,14 +115,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             IsDisposed = true;
             Database.Dispose();
-        }
-    }
-
-    internal static partial class StackExtension
-    {
-        internal static IEnumerable<T> Reverse<T>(this T[] items)
-        {
-            for (int i = items.Length - 1; i >= 0; i--) yield return items[i];
         }
     }
 }

@@ -139,12 +139,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             string name = doc.Name;
             _docs.Remove(doc);
             doc.Closed();
-            if (_active == doc)
-            {
-                _active = null;
-                HostApplicationServices.WorkingDatabase = null;
-                if (_docs.Count > 0) Activate(_docs[_docs.Count - 1]);
-            }
+            if (_active == doc) ActivateLast();
             DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs(name));
             return true;
         }
@@ -155,7 +150,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal void ForgetDocument(Document doc)
         {
             _docs.Remove(doc);
-            if (_active != doc) return;
+            if (_active == doc) ActivateLast();
+        }
+
+        /// <summary>After the active document left: the last one opened becomes active, or none is.</summary>
+        private void ActivateLast()
+        {
             _active = null;
             HostApplicationServices.WorkingDatabase = null;
             if (_docs.Count > 0) Activate(_docs[_docs.Count - 1]);

@@ -128,11 +128,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override void Transform(Matrix3d m)
         {
-            Point3d tip = _position + new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0);
-            _position = _position.TransformBy(m);
-            Vector3d d = tip.TransformBy(m) - _position;
-            _rotation = Math.Atan2(d.Y, d.X);
-            if (_rotation < 0) _rotation += 2 * Math.PI;
+            Vector3d d = TransformPlacement(m, ref _position, ref _rotation);
             double f = d.Length;
             _scale = new Scale3d(_scale.X * f, _scale.Y * f, _scale.Z * f);
         }

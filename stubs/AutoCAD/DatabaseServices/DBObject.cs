@@ -77,9 +77,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         /// <summary>Turns undo recording of this object's changes off or on (the stand-in keeps no undo history).</summary>
-        public void DisableUndoRecording(bool disable) => UndoRecordingDisabled = disable;
-
-        internal bool UndoRecordingDisabled { get; private set; }
+        public void DisableUndoRecording(bool disable) { }
 
         /// <summary>Closes an object opened outside a transaction.</summary>
         [Obsolete("Use transactions")]
@@ -179,8 +177,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             while (i < current.Count)
             {
                 string name = Convert.ToString(current[i].Value);
-                int j = i + 1;
-                while (j < current.Count && current[j].TypeCode != (short)DxfCode.ExtendedDataRegAppName) j++;
+                int j = AppGroupEnd(current, i);
                 if (string.Equals(name, app, StringComparison.OrdinalIgnoreCase))
                 {
                     if (group.Count > 1) result.AddRange(group);
@@ -201,11 +198,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 if (_xdata[i].TypeCode != (short)DxfCode.ExtendedDataRegAppName
                     || !string.Equals(Convert.ToString(_xdata[i].Value), applicationName, StringComparison.OrdinalIgnoreCase)) continue;
-                int j = i + 1;
-                while (j < _xdata.Count && _xdata[j].TypeCode != (short)DxfCode.ExtendedDataRegAppName) j++;
+                int j = AppGroupEnd(_xdata, i);
                 return new ResultBuffer(_xdata.GetRange(i, j - i).ToArray());
             }
             return null;
+        }
+
+        /// <summary>End (exclusive) of the application's group of XData that starts at its name at index start.</summary>
+        private static int AppGroupEnd(List<TypedValue> xdata, int start)
+        {
+            int j = start + 1;
+            while (j < xdata.Count && xdata[j].TypeCode != (short)DxfCode.ExtendedDataRegAppName) j++;
+            return j;
         }
 
         /// <summary>A copy that is not in any database.</summary>
@@ -323,13 +327,22 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal virtual void Transform(Matrix3d m) { }
 
+        /// <summary>Moves an insertion point and turns its rotation (radians, 0..2π) with the transform; returns where the unit direction went (its length is the scale).</summary>
+        internal static Vector3d TransformPlacement(Matrix3d m, ref Point3d position, ref double rotation)
+        {
+            Point3d tip = position + new Vector3d(Math.Cos(rotation), Math.Sin(rotation), 0);
+            position = position.TransformBy(m);
+            Vector3d d = tip.TransformBy(m) - position;
+            rotation = Math.Atan2(d.Y, d.X);
+            if (rotation < 0) rotation += 2 * Math.PI;
+            return d;
+        }
+
         internal override void SaveFields(DwgFiler f)
         {
             base.SaveFields(f);
             f.W(_layer);
-            f.W((int)_color.ColorMethod);
-            f.W((int)_color.ColorIndex);
-            f.W(_color.ColorValue.ToArgb());
+            f.WriteColor(_color);
             f.W(_linetype);
             f.W((int)_lineWeight);
             f.W(_visible);
@@ -339,10 +352,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             base.LoadFields(f);
             _layer = f.RS();
-            var method = (ColorMethod)f.RI();
-            short index = (short)f.RI();
-            int argb = f.RI();
-            _color = Color.FromStored(method, index, argb);
+            _color = f.ReadColor();
             _linetype = f.RS();
             _lineWeight = (LineWeight)f.RI();
             _visible = f.RB();

@@ -85,9 +85,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal void SetFilename(string name) => Filename = name ?? "";
 
-        /// <summary>Name of the document this database belongs to (for messages).</summary>
-        internal string OwnerDocumentName { get; set; }
-
         public ObjectId BlockTableId => _blockTableId;
         public ObjectId LayerTableId => _layerTableId;
         public ObjectId RegAppTableId => _regAppTableId;

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.DatabaseServices
@@ -63,6 +64,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (v is ObjectId id) return id;
             if (v is PendingHandle ph && ph.Value != 0 && Db != null && Db.TryGetObjectId(new Handle(ph.Value), out ObjectId found)) return found;
             return ObjectId.Null;
+        }
+
+        /// <summary>A color as its method, index and ARGB value; ReadColor makes it again.</summary>
+        internal void WriteColor(Color c)
+        {
+            W((int)c.ColorMethod);
+            W((int)c.ColorIndex);
+            W(c.ColorValue.ToArgb());
+        }
+
+        internal Color ReadColor()
+        {
+            var method = (ColorMethod)RI();
+            short index = (short)RI();
+            return Color.FromStored(method, index, RI());
         }
 
         internal void WriteIds(ICollection<ObjectId> ids)

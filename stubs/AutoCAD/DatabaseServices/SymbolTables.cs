@@ -187,9 +187,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override void SaveFields(DwgFiler f)
         {
             base.SaveFields(f);
-            f.W((int)_color.ColorMethod);
-            f.W((int)_color.ColorIndex);
-            f.W(_color.ColorValue.ToArgb());
+            f.WriteColor(_color);
             f.W(_off); f.W(_frozen); f.W(_locked); f.W(_hidden); f.W(_plottable);
             f.W(_description);
             f.W((int)_lineWeight);
@@ -199,9 +197,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override void LoadFields(DwgFiler f)
         {
             base.LoadFields(f);
-            var method = (ColorMethod)f.RI();
-            short index = (short)f.RI();
-            _color = Color.FromStored(method, index, f.RI());
+            _color = f.ReadColor();
             _off = f.RB(); _frozen = f.RB(); _locked = f.RB(); _hidden = f.RB(); _plottable = f.RB();
             _description = f.RS();
             _lineWeight = (LineWeight)f.RI();

@@ -55,13 +55,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override void Transform(Matrix3d m)
         {
-            Point3d tip = _position + new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0);
             Point3d top = _position + new Vector3d(-Math.Sin(_rotation), Math.Cos(_rotation), 0) * _height;
-            _position = _position.TransformBy(m);
+            TransformPlacement(m, ref _position, ref _rotation);
             _alignment = _alignment.TransformBy(m);
-            Vector3d d = tip.TransformBy(m) - _position;
-            _rotation = Math.Atan2(d.Y, d.X);
-            if (_rotation < 0) _rotation += 2 * Math.PI;
             _height = top.TransformBy(m).DistanceTo(_position);
         }
 
@@ -183,11 +179,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override void Transform(Matrix3d m)
         {
-            Point3d tip = _location + new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0);
-            _location = _location.TransformBy(m);
-            Vector3d d = tip.TransformBy(m) - _location;
-            _rotation = Math.Atan2(d.Y, d.X);
-            if (_rotation < 0) _rotation += 2 * Math.PI;
+            Vector3d d = TransformPlacement(m, ref _location, ref _rotation);
             _textHeight *= d.Length;
             _width *= d.Length;
         }

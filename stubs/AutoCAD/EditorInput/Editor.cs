@@ -141,14 +141,8 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 var btr = (BlockTableRecord)btrId.GetTarget();
                 if (!btr.IsLayout) continue;
-                foreach (ObjectId id in SpaceEntities(btrId)) yield return id;
+                foreach (ObjectId id in btr.Entities()) yield return id;
             }
-        }
-
-        private static IEnumerable<ObjectId> SpaceEntities(ObjectId spaceId)
-        {
-            var btr = (BlockTableRecord)spaceId.GetTarget();
-            return btr.Entities().Where(id => !id.IsErased);
         }
 
         private static IEnumerable<ObjectId> Filter(IEnumerable<ObjectId> ids, SelectionFilter filter)

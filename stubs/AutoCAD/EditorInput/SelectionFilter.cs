@@ -49,13 +49,7 @@ namespace Autodesk.AutoCAD.EditorInput
                         case "<and": results.Add(EvalSequence(e, ref i, "and>", true)); continue;
                         case "<or": results.Add(EvalSequence(e, ref i, "or>", false)); continue;
                         case "<not": results.Add(!EvalSequence(e, ref i, "not>", true)); continue;
-                        case "<xor":
-                        {
-                            int start = i;
-                            var a = EvalSequence(e, ref i, "xor>", false);
-                            results.Add(a);
-                            continue;
-                        }
+                        case "<xor": results.Add(EvalSequence(e, ref i, "xor>", false)); continue;
                         default: relation = op; continue;
                     }
                 }

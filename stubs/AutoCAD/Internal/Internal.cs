@@ -8,9 +8,7 @@ namespace Autodesk.AutoCAD.Internal
     public static partial class Utils
     {
         /// <summary>Marks the start (true) or end (false) of an undo group; the stand-in keeps no undo history.</summary>
-        public static void SetUndoMark(bool flag) => UndoMarkOpen = flag;
-
-        internal static bool UndoMarkOpen { get; private set; }
+        public static void SetUndoMark(bool flag) { }
     }
 }
 

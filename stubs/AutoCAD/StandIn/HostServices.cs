@@ -192,10 +192,13 @@ namespace AcadStandIn
         }
 
         /// <summary>An exception out of a plug-in's event handler: reported, and the host goes on.</summary>
-        private static void ReportHandlerError(System.Exception ex)
+        private static void ReportHandlerError(System.Exception ex) => WriteError(ex.GetType().FullName + ": " + ex.Message);
+
+        /// <summary>Reports an error on a line of its own: "; error: message".</summary>
+        public static void WriteError(string message)
         {
             EnsureNewLine();
-            Write("; error: " + ex.GetType().FullName + ": " + ex.Message + "\n");
+            Write("; error: " + message + "\n");
         }
 
         public static void BeginCommand(Document doc, string globalName) => doc.BeginCommand(globalName);

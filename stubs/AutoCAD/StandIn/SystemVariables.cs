@@ -141,24 +141,21 @@ namespace AcadStandIn
             {
                 throw new AcException(ErrorStatus.InvalidInput, "eInvalidInput");
             }
-            if (key == "CLAYER")
-            {
-                Database cdb = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database
-                               ?? HostApplicationServices.WorkingDatabase;
-                if (cdb == null) return false;
-                bool ch = !string.Equals(cdb.ClayerName, (string)v, StringComparison.OrdinalIgnoreCase);
-                cdb.ClayerName = (string)v;
-                return ch;
-            }
             if (def.Scope == Scope.Application)
             {
                 bool changed = !Equals(AppValues[key], v);
                 AppValues[key] = v;
                 return changed;
             }
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database db = doc?.Database ?? HostApplicationServices.WorkingDatabase;
+            Database db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database
+                          ?? HostApplicationServices.WorkingDatabase;
             if (db == null) return false;
+            if (key == "CLAYER")
+            {
+                bool ch = !string.Equals(db.ClayerName, (string)v, StringComparison.OrdinalIgnoreCase);
+                db.ClayerName = (string)v;
+                return ch;
+            }
             return db.SetVariable(key, v);
         }
 
