@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PELTATO.Models;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace PELTATO
 {
@@ -10,6 +11,21 @@ namespace PELTATO
         /// so that command is sent at most once per run.
         /// </summary>
         public static bool PreDocumentCheckMark { get; set; }
+
+        /// <summary>
+        /// After a pre-document check (ShowList -1) queues RC-OPS-DOCS-AFTERCHECK once and clears
+        /// the mark; echo shows the command on the command line.
+        /// </summary>
+        public static void SendAfterCheckIfMarked(bool echo)
+        {
+            if (PreDocumentCheckMark)
+            {
+                Application.DocumentManager.MdiActiveDocument.SendStringToExecute
+                    ("(RC-OPS-DOCS-AFTERCHECK) ", true,
+                        false, echo);
+                PreDocumentCheckMark = false;
+            }
+        }
 
         public static List<TypError> Errors { get; set; }
     }

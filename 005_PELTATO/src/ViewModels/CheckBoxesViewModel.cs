@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Common.WPF;
 using ModulesLibrary.DWG;
 using PELTATO.Misc;
@@ -85,13 +84,7 @@ namespace PELTATO.ViewModels
         /// </summary>
         private void OnClose(Window window)
         {
-            if (GlobalVariables.PreDocumentCheckMark)
-            {
-                Application.DocumentManager.MdiActiveDocument.SendStringToExecute
-                    ("(RC-OPS-DOCS-AFTERCHECK) ", true,
-                        false, false);
-                GlobalVariables.PreDocumentCheckMark = false;
-            }
+            GlobalVariables.SendAfterCheckIfMarked(false);
 
             window?.Close();
         }

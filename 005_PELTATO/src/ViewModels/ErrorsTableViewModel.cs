@@ -154,13 +154,7 @@ namespace PELTATO.ViewModels
         /// </summary>
         private void OnClose(Window window)
         {
-            if (GlobalVariables.PreDocumentCheckMark)
-            {
-                Application.DocumentManager.MdiActiveDocument.SendStringToExecute
-                    ("(RC-OPS-DOCS-AFTERCHECK) ", true,
-                        false, true);
-                GlobalVariables.PreDocumentCheckMark = false;
-            }
+            GlobalVariables.SendAfterCheckIfMarked(true);
 
             window?.Close();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Common.Helpers;
 using Common.WPF;
 using ModulesLibrary.utils;
@@ -100,13 +99,7 @@ namespace PELTATO.ViewModels
         private void OnClose(Window window)
         {
             _errorList.IsThreadStillRunning = false;
-            if (GlobalVariables.PreDocumentCheckMark)
-            {
-                Application.DocumentManager.MdiActiveDocument.SendStringToExecute
-                    ("(RC-OPS-DOCS-AFTERCHECK) ", true,
-                        false, false);
-                GlobalVariables.PreDocumentCheckMark = false;
-            }
+            GlobalVariables.SendAfterCheckIfMarked(false);
 
             window?.Close();
         }

@@ -60,6 +60,7 @@ namespace SelviVo.Helpers
         public ItemsReadRule(string cupboardInfo, string projectPath)
         {
             var dataArr = cupboardInfo.Split(new[] { $"||" }, StringSplitOptions.None).ToList();
+            var equipDbPath = Path.Combine(projectPath, "RCPD", "db_proj_equip.xml");
             foreach (var data in dataArr)
             {
                 var cabinetDataArr = data.Split(new[] { "$$" }, StringSplitOptions.None).ToList();
@@ -68,7 +69,7 @@ namespace SelviVo.Helpers
                 // listed under one cabinet only.
                 var handles = cabinetDataArr.Where(x => !UnicHandles.Contains(x)).ToList();
                 UnicHandles.AddRange(handles);
-                var cabinetId = GenXmlHelper.GetAttrValueByKeyAttr(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), new KeyValuePair<string, string>("handle", cabinetHandle), "id", @"EquipmentList", @"Equipment");
+                var cabinetId = GenXmlHelper.GetAttrValueByKeyAttr(equipDbPath, new KeyValuePair<string, string>("handle", cabinetHandle), "id", @"EquipmentList", @"Equipment");
                 var categoryName = "Щит металлический " + cabinetId;
                 // If two entries share a cabinet id, only the first keeps its category. The later
                 // entry's handles are still marked as used, so they are dropped.
@@ -104,6 +105,9 @@ namespace SelviVo.Helpers
                     if (select.Count() != 1)
                         return;
 
+                    var equipDbPath = Path.Combine(projectPath, "RCPD", "db_proj_equip.xml");
+                    var lsDbPath = Path.Combine(projectPath, "RCPD", "db_proj_ls.xml");
+                    var fittingsDbPath = Path.Combine(projectPath, "RCPD", "db_proj_fittings.xml");
                     var equipmentHandles = new List<string>();
                     var commLinesHandles = new List<string>();
                     var fittingsHandles = new List<string>();
@@ -116,16 +120,16 @@ namespace SelviVo.Helpers
 
                         foreach (var dwgId in dwgParamsAr)
                         {
-                            equipmentHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
-                            commLinesHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_ls.xml"), @"CommunicLines", @"CommunicLine", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
-                            fittingsHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_fittings.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            equipmentHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(equipDbPath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            commLinesHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(lsDbPath, @"CommunicLines", @"CommunicLine", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
+                            fittingsHandles.AddRange(GenXmlHelper.GetAttrListTagByKey(fittingsDbPath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("dwgId", dwgId), "handle", false));
                         }
                     }
                     else
                     {
-                        equipmentHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", @"handle");
-                        commLinesHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_ls.xml"), @"CommunicLines", @"CommunicLine", @"handle");
-                        fittingsHandles = GenXmlHelper.GetAttrListTag(Path.Combine(projectPath, "RCPD", "db_proj_fittings.xml"), @"EquipmentList", @"Equipment", @"handle");
+                        equipmentHandles = GenXmlHelper.GetAttrListTag(equipDbPath, @"EquipmentList", @"Equipment", @"handle");
+                        commLinesHandles = GenXmlHelper.GetAttrListTag(lsDbPath, @"CommunicLines", @"CommunicLine", @"handle");
+                        fittingsHandles = GenXmlHelper.GetAttrListTag(fittingsDbPath, @"EquipmentList", @"Equipment", @"handle");
                     }
                     var eqpCommFittingsHandles = equipmentHandles.Concat(commLinesHandles).Concat(fittingsHandles).ToList();
                     var cupboardReadRule = new ItemsReadRule();
@@ -144,10 +148,10 @@ namespace SelviVo.Helpers
                         foreach (var x in cabinetSelect)
                         {
                             var xar = x.Split(new[] { @"$$" }, StringSplitOptions.None).ToList();
-                            var cupboardId = GenXmlHelper.GetAttrValueByKeyAttr(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), new KeyValuePair<string, string>("handle", xar.First()), "id", @"EquipmentList", @"Equipment");
+                            var cupboardId = GenXmlHelper.GetAttrValueByKeyAttr(equipDbPath, new KeyValuePair<string, string>("handle", xar.First()), "id", @"EquipmentList", @"Equipment");
                             if (cupboardId == string.Empty)
                                 continue;
-                            var handles = GenXmlHelper.GetAttrListTagByKey(Path.Combine(projectPath, "RCPD", "db_proj_equip.xml"), @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("id", cupboardId), "handle", false);
+                            var handles = GenXmlHelper.GetAttrListTagByKey(equipDbPath, @"EquipmentList", @"Equipment", new KeyValuePair<string, string>("id", cupboardId), "handle", false);
                             // This applies only when other records share the id. The cabinet's own
                             // handle is removed here and excluded below along with the entry.
                             if (handles.Count >= 2)

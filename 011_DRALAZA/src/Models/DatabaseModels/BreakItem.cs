@@ -77,25 +77,8 @@ namespace DRALAZA.Models.DatabaseModels {
     }
 
     public override void WriteInsertFile(ViewConditionModel condition) {
-      string argBias = GlobalNames.FittingsLibFilePath.Replace("\\", "\\\\");
       string breakLength = condition.FittingsLowerText.Trim().Replace(',', '.');
-
-      // CreateNew throws if the temporary file already exists, so the file left by a previous
-      // insertion must be gone first.
-      using (System.IO.StreamWriter file = new System.IO.StreamWriter
-                 (new System.IO.FileStream
-                      (MainWindowViewModel.UgoTempFilePath, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write),
-                  System.Text.Encoding.Default)) {
-        file.WriteLine(IdCat);
-        file.WriteLine(UgoName);
-        file.WriteLine(condition.CurrentFittingsComboBoxItem);
-        file.WriteLine(condition.UpperNote + "###" + condition.LowerNote);
-        file.WriteLine(Type.ToLower());
-        // Fields are joined with "###"; backslashes in the library path are doubled before
-        // writing.
-        file.WriteLine(Article + "###" + argBias + "###" + breakLength + "###" + PositText);
-        file.WriteLine("0");
-      }
+      WriteFittingsInsertFile(condition, condition.CurrentFittingsComboBoxItem, breakLength);
     }
 
     public override void SetCondition(ViewConditionModel condition) {

@@ -110,16 +110,27 @@ namespace DRALAZA.Models.DatabaseModels
         /// <inheritdoc/>
         public override void WriteInsertFile(ViewConditionModel condition)
         {
-            // The fittings layout: the box's name is given on the drawing side, so line 3 is "0".
+            // The box's name is given on the drawing side, so line 3 is "0".
+            this.WriteFittingsInsertFile(condition, "0", condition.FittingsLowerText);
+        }
+
+        /// <summary>
+        /// The fittings layout of the insert file: line 3 is the item's name, line 6 joins the
+        /// article, the library path (backslashes doubled), the lower text and the position text
+        /// with "###". CreateNew throws if the temporary file already exists, so the file left by
+        /// a previous insertion must be gone first.
+        /// </summary>
+        protected void WriteFittingsInsertFile(ViewConditionModel condition, string name, string lowerText)
+        {
             var argBias = GlobalNames.FittingsLibFilePath.Replace("\\", "\\\\");
             using (var file = new StreamWriter(new FileStream(MainWindowViewModel.UgoTempFilePath, FileMode.CreateNew, FileAccess.Write), Encoding.Default))
             {
                 file.WriteLine(this.IdCat);
                 file.WriteLine(this.UgoName);
-                file.WriteLine("0");
+                file.WriteLine(name);
                 file.WriteLine(condition.UpperNote + "###" + condition.LowerNote);
                 file.WriteLine(this.Type.ToLower());
-                file.WriteLine(this.Article + "###" + argBias + "###" + condition.FittingsLowerText + "###" + this.PositText);
+                file.WriteLine(this.Article + "###" + argBias + "###" + lowerText + "###" + this.PositText);
                 file.WriteLine("0");
             }
         }

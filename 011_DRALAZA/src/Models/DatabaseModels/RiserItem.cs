@@ -5,9 +5,7 @@ using DRALAZA.Models.ProjectModels;
 using DRALAZA.ViewModels;
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using System.Xml.Linq;
 using ModulesLibrary.utils;
@@ -71,21 +69,10 @@ namespace DRALAZA.Models.DatabaseModels
     
     public override void WriteInsertFile(ViewConditionModel condition)
     {
-      var pathToXml = GlobalNames.FittingsLibFilePath.Replace("\\", "\\\\");
       // The same normalisation as in Validate is used, so the text written is the text that was
       // checked.
       var lowerString = condition.FittingsLowerText.Trim().Replace(',', '.');
-      using (var sw = new StreamWriter(new FileStream(MainWindowViewModel.UgoTempFilePath, FileMode.CreateNew, FileAccess.Write), Encoding.Default))
-      {
-        sw.WriteLine(IdCat);
-        sw.WriteLine(UgoName);
-        sw.WriteLine(condition.CurrentFittingsComboBoxItem);
-        sw.WriteLine(condition.UpperNote + "###" + condition.LowerNote);
-        sw.WriteLine(Type.ToLower());
-        var instructions = Article + "###" + pathToXml + "###" + lowerString + "###" + PositText;
-        sw.WriteLine(instructions);
-        sw.WriteLine("0");
-      }
+      WriteFittingsInsertFile(condition, condition.CurrentFittingsComboBoxItem, lowerString);
     }
 
     public override void SetCondition(ViewConditionModel condition)
