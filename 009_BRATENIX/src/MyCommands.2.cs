@@ -499,10 +499,11 @@ namespace BRATENIX
 
                                 // A free address designation is assigned only for an addressable
                                 // line that already has a main handle, and only when the device is
-                                // full equipment.
+                                // full equipment. It is queued and written by DrawAlsCabPostAction
+                                // once the cable is drawn.
                                 if (als != null && ((Ls)als).MainHandle != string.Empty && dragboti != null)
                                 {
-                                    als.SetFreeAddrPosName(new List<BaseEquipment> { dragboti });
+                                    als.SetFreeAddrPosName(new List<BaseEquipment> { dragboti }, isPostWriteInDb: true);
                                 }
 
                                 // The port is assigned after the address, so the designation is

@@ -65,16 +65,24 @@ namespace CYDATRO.Tests
             }
         }
 
+        // A panel and two detectors recorded from the shipped library and an address line laid from the
+        // panel: the panel (masterLsTypes "address;interface_485") becomes the line's main device, and the
+        // addresses given as the detectors are joined reach the database only with (DrawAlsCabPostAction).
         [Fact]
-        public void QueuedPositionNamesAreWrittenAfterDrawing()
+        public void AddressesGivenWhileACableIsLaidAreWrittenAfterIt()
         {
             using (var p = new TestProject())
             {
-                var d1 = (BaseNamedEquipment)GenXmlHelper.GetItemByHandle(p.H["d1"], GlobalNames.EquipDbFilePath);
-                d1.FirstPositionName = "2.7";
-                GenEquipHelper.EquipToUpdatePosName.Add(d1);
+                p.AddEquipment(p.H["n0"], "PPK-01", "ППК2", "ППК", "incr");
+                p.AddEquipment(p.H["n1"], "IDT-01", "");
+                p.AddEquipment(p.H["n2"], "IDT-01", "");
+                p.Run($"(FillLs \"address##ШС2.1##КЛ2##{p.H["c9"]}##3\")\n(SetHandleMainEquip \"ШС2.1##address##{p.H["n0"]}\")\n" +
+                    $"(AddEquipToLs \"ШС2.1\" \"{p.H["n1"]}\")\n(AddEquipToLs \"ШС2.1\" \"{p.H["n2"]}\")\n");
+                Assert.Equal(p.H["n0"], (string)p.Ls("ШС2.1").Attribute("handleMainEqip"));
+                Assert.Equal(new[] { "", "" }, new[] { "n1", "n2" }.Select(x => (string)p.Item(x).Attribute("positName")));
+
                 p.Run("(DrawAlsCabPostAction)\n");
-                Assert.Equal("2.7", (string)p.Item("d1").Attribute("positName"));
+                Assert.Equal(new[] { "2.1.1", "2.1.2" }, new[] { "n1", "n2" }.Select(x => (string)p.Item(x).Attribute("positName")));
                 Assert.Empty(GenEquipHelper.EquipToUpdatePosName);
             }
         }

@@ -147,6 +147,23 @@ namespace DalraNor.Tests
             Assert.Equal(rows, csv.Select(l => Row(l.Split(new[] { "###" }, StringSplitOptions.None))));
         }
 
+        // The sheet alone goes into a folder that is not there yet (a new project has no Docs).
+        [Fact]
+        public void ExportsTheSheetAloneIntoANewFolder()
+        {
+            TestProject.Build();
+            var main = MainWindowViewModel.Current;
+            main.ExportPath = Path.Combine(TestProject.Root, "new", "Docs");
+            main.ExportDoc = main.ExportAutoCad = false;
+            main.ExportXlsx = true;
+            var answer = new Answer();
+            Console.SetIn(answer);
+
+            main.ExportCommand.Execute();
+            Assert.True(answer.Asked.Wait(60000));
+            Assert.True(File.Exists(Path.Combine(main.ExportPath, "Кабельный журнал.xlsx")));
+        }
+
         [Fact]
         public void StartShutsDownWithoutTheHost()
         {

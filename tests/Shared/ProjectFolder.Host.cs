@@ -58,6 +58,27 @@ namespace TestShared
             return printed;
         }
 
+        /// <summary>Sets the host's variables (name, value, …) as the LISP program does before it calls a plug-in.</summary>
+        public void SetVars(params string[] nameValues)
+        {
+            for (int i = 0; i < nameValues.Length; i += 2)
+                Host.Run($"(setvar \"{nameValues[i]}\" \"{nameValues[i + 1]}\")\n");
+        }
+
+        /// <summary>
+        /// Records the shipped library's equipment of the article, inserted as the block with the full handle
+        /// ("handle#layout"), as the LISP program does after an insertion: USERS3 "equipment", USERS4 its fields
+        /// (heights, article, position prefix, library, position type, text, not complex, no power), USERS5 its
+        /// position name, then (AddToDbProject …). Returns what the call printed.
+        /// </summary>
+        public string AddEquipment(string fullHandle, string article, string positName, string prefix = "", string positType = "address")
+        {
+            var handle = fullHandle.Split('#');
+            SetVars("USERS3", "equipment", "USERS5", positName, "USERS4",
+                $"2.5###2.3###{article}###{prefix}###{ModulesLibrary.Names.GlobalNames.EquipLibFilePath}###{positType}###{positName}###False######");
+            return Host.Run($"(AddToDbProject \"a###b###{handle[0]}###{handle[1]}###c\")\n");
+        }
+
         public static T Find<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
 
         public static void Click(Form f, string name) => Find<Button>(f, name).PerformClick();

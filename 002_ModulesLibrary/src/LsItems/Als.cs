@@ -54,8 +54,10 @@ namespace ModulesLibrary.LsItems
         /// Дать устройствам свободные адреса линии по порядку списка. Свободен адрес, которого нет
         /// в резерве линии и который не занят другими устройствами линии (не из списка). Поиск для
         /// следующего устройства продолжается после адресов предыдущего, начиная с firstAddress.
+        /// С isPostWriteInDb имена ставятся в очередь GenEquipHelper.EquipToUpdatePosName и пишутся в
+        /// базу после прокладки кабеля.
         /// </summary>
-        public bool SetFreeAddrPosName(IEnumerable<BaseEquipment> equips, bool isSetDwg = true, int firstAddress = 1)
+        public bool SetFreeAddrPosName(IEnumerable<BaseEquipment> equips, bool isSetDwg = true, int firstAddress = 1, bool isPostWriteInDb = false)
         {
             var addressEquips = equips.OfType<BaseFullEquipment>().Where(x => x.IsAddress).Distinct().ToList();
             if (!addressEquips.Any())
@@ -71,10 +73,11 @@ namespace ModulesLibrary.LsItems
             }
 
             // The devices being numbered give their own addresses up; the main unit has none on
-            // the line.
+            // the line. A device whose name is queued and not yet written counts with that name.
             var handles = addressEquips.Select(x => x.Handle).ToList();
             var othersAddress = GetEquipments().OfType<BaseNamedEquipment>()
                 .Where(x => x.Handle != MainHandle && !handles.Contains(x.Handle))
+                .Select(x => GenEquipHelper.EquipMainPosNameInfos.FirstOrDefault(y => y.Handle == x.Handle) ?? x)
                 .SelectMany(x => x.PositionNames().Where(y => y.LastNum() != null).Select(y => y.LastNum().Value));
             var busy = new HashSet<int>(othersAddress.Concat(AddressReserve));
 
@@ -97,7 +100,7 @@ namespace ModulesLibrary.LsItems
                 address += cnt;
             }
 
-            addressEquips.SetPositNames(posNames, false, isSetDwg);
+            addressEquips.SetPositNames(posNames, isPostWriteInDb, isSetDwg);
             return true;
         }
 

@@ -2613,7 +2613,7 @@ namespace ModulesLibrary.utils
         }
 
         /// <summary>
-        /// If the equipment with this handle drives lsType (an exact masterLsTypes match), records
+        /// If the equipment with this handle drives lsType (listed in its ";"-separated masterLsTypes), records
         /// it as the line's main equipment. A missing line is created and appended at the end.
         /// </summary>
         public static void SetHandleMainEquip(string pathToEquipDbFile, string pathToLsDbFile, string equipHandle, string lsType, string lsName)
@@ -2626,7 +2626,7 @@ namespace ModulesLibrary.utils
             foreach (XElement tagEquip in xDoc.Descendants("EquipmentList").Elements("Equipment")) // Ищем по всем оборудованиям - считаем что оборудования на одном подтипе системы (одной линии) быть не могут
             {
                 if (tagEquip.Attributes("handle").Any() && tagEquip.Attributes("handle").First().Value == equipHandle &&
-                    tagEquip.Attributes("masterLsTypes").Any() && tagEquip.Attributes("masterLsTypes").First().Value == lsType) // мы нашли оборудования которое ведет систему
+                    tagEquip.Attributes("masterLsTypes").Any() && tagEquip.Attributes("masterLsTypes").First().Value.Split(new[] { ';' }).Contains(lsType)) // мы нашли оборудования которое ведет систему
                 {
                     // Overwrites the flag from the equipment lookup. The save below depends on
                     // whether the line database is cached.

@@ -32,10 +32,11 @@ namespace ModulesLibrary.utils
         }
 
         /// <summary>
-        /// Writes the workbook to the file, replacing it if it exists. The folder must exist.
+        /// Writes the workbook to the file, replacing it if it exists; a missing folder is made first.
         /// </summary>
         public void FileSave(string path)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             using (var stream = File.Create(path))
             {
                 _workbook.Write(stream);
