@@ -797,10 +797,10 @@ namespace CYDATRO
                                             userAttrs.Add(new KeyValuePair<string, string>("isPriorUserLsName", "true"));
                                         }
                                         // Each new segment starts with length "0" and is tied to
-                                        // the current drawing. Its location is set through the
-                                        // locInfo argument, and the location attribute is passed
-                                        // as null.
-                                        GenXmlHelper.AddSegment(portId, userAttrs, locInfo, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("id", id), new KeyValuePair<string, string>("length", "0"), new KeyValuePair<string, string>("dwgId", DwgHelper.GetDwgId("")), new KeyValuePair<string, string>("location", null) });
+                                        // the current drawing. locInfo is the cable's handle, and
+                                        // the location attribute starts empty, for the typical-floor
+                                        // copy (FloorCopyObjects) to fill.
+                                        GenXmlHelper.AddSegment(portId, userAttrs, locInfo, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("id", id), new KeyValuePair<string, string>("length", "0"), new KeyValuePair<string, string>("dwgId", DwgHelper.GetDwgId("")), new KeyValuePair<string, string>("location", "") });
                                     }
                                 }
                             }

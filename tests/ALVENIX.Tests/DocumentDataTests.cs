@@ -37,17 +37,13 @@ namespace ALVENIX.Tests
             using (var p = new TestProject(x =>
                    {
                        var library = XDocument.Load(Path.Combine(x.Dir, "RCL", "db_equip.xml"));
-                       library.Root.Add(new XElement("Equipment", new XAttribute("article", "KRK-01"), new XAttribute("name", "Радиорасширитель"),
-                               new XAttribute("brand", "РР"), new XAttribute("type", "radio1"), new XAttribute("ugoName", "RC-UGO-KRK-01"),
-                               new XAttribute("positType", "address")),
-                           new XElement("Equipment", new XAttribute("article", "BRP-01"), new XAttribute("name", "Блок"),
+                       library.Root.Add(new XElement("Equipment", new XAttribute("article", "BRP-01"), new XAttribute("name", "Блок"),
                                new XAttribute("brand", "БРП-1"), new XAttribute("type", "equipment"), new XAttribute("ugoName", "RC-UGO-BRP-01"),
                                new XAttribute("positType", "incr")));
                        library.Save(Path.Combine(x.Dir, "RCL", "db_equip.xml"));
                        var settings = XDocument.Load(GlobalNames.RcSettingsGlobPath);
-                       foreach (var (ugo, text) in new[] { ("RC-UGO-KRK-01", "."), ("RC-UGO-BRP-01", "БРП") })
-                           settings.Root.Element("UGO").Add(new XElement(ugo, new XElement("Layer", "RC-EQUIP"),
-                               new XElement("InstallHeight", "0"), new XElement("CableHeight", "0"), new XElement("PositText", text)));
+                       settings.Root.Element("UGO").Add(new XElement("RC-UGO-BRP-01", new XElement("Layer", "RC-EQUIP"),
+                           new XElement("InstallHeight", "0"), new XElement("CableHeight", "0"), new XElement("PositText", "БРП")));
                        settings.Save(GlobalNames.RcSettingsGlobPath);
                        x.AddRecord("KRK-01", "A1", "1.2");
                        x.AddRecord("BRP-01", "A2", "БРП10");

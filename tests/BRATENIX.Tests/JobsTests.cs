@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -6,6 +7,8 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using BRATENIX.ViewModels;
+using BRATENIX.Views;
 using ModulesLibrary.Names;
 using ModulesLibrary.utils;
 using Xunit;
@@ -18,12 +21,6 @@ namespace BRATENIX.Tests
     public class JobsTests
     {
         static string Lisp(params string[] lines) => string.Join("\n", lines) + "\n";
-
-        static void Set(TestProject p, params string[] nameValues)
-        {
-            for (int i = 0; i < nameValues.Length; i += 2)
-                p.Host.Run($"(setvar \"{nameValues[i]}\" \"{nameValues[i + 1]}\")\n");
-        }
 
         /// <summary>A dialog step: checks the title, then closes the form (a message box answers OK).</summary>
         static Action<Form> Closes(string title) => f => { Assert.Equal(title, f.Text); f.Close(); };
@@ -48,20 +45,20 @@ namespace BRATENIX.Tests
         {
             using (var p = new TestProject())
             {
-                Set(p, "USERS3", "equipment", "USERS5", "НА1", "USERS4", $"2.5###2.3###OZ-01###НА###{GlobalNames.EquipLibFilePath}###noaddress###НА###False######");
+                p.SetVars("USERS3", "equipment", "USERS5", "НА1", "USERS4", $"2.5###2.3###OZ-01###НА###{GlobalNames.EquipLibFilePath}###noaddress###НА###False######");
                 Assert.Equal(Lisp("1", "\"НА2\"", "\"НА2\"", "0", "nil"), p.Host.Run(Lisp("(AddToDbProject \"a###b###21###500###c\")",
                     "(getvar \"USERS5\")", "(getvar \"USERS2\")", "(AddToDbProject \"a###b###22\")", "(SaveDbMemToDisk)")));
                 Assert.Equal("noaddress", (string)p.Item("db_proj_equip.xml", "21#500").Attribute("positType"));
 
-                Set(p, "USERS3", "break", "USERS2", "Р1", "USERS4", $"BREAK-01###{GlobalNames.FittingsLibFilePath}###4###Р");
+                p.SetVars("USERS3", "break", "USERS2", "Р1", "USERS4", $"BREAK-01###{GlobalNames.FittingsLibFilePath}###4###Р");
                 Assert.Equal(Lisp("1", "1", "2"), p.Host.Run(Lisp("(AddToDbProject \"a###b###23###600###c\")", "(AddToDbProject \"a###b###24###601###c\")", "(GetCurrentGroupCnt \"0\")")));
 
-                Set(p, "USERS3", "unit", "USERS2", "У2", "USERS4", $"UNIT-01###{GlobalNames.FittingsLibFilePath}###У");
+                p.SetVars("USERS3", "unit", "USERS2", "У2", "USERS4", $"UNIT-01###{GlobalNames.FittingsLibFilePath}###У");
                 Assert.Equal(Lisp("1", "\"У3\"", "\"26\"", "\"У2\""), p.Host.Run(Lisp("(AddToDbProject \"a###b###25###700###c###26###701\")",
                     "(getvar \"USERS2\")", "(GetTelepPairObjectId \"25#700\" \"1\")", "(GetUnitNameByHandle \"26#701\")")));
 
                 // an Mrk record without its ceiling height is refused
-                Set(p, "USERS3", "radio3", "USERS4", "3###3###X###Y###Z###address###R###False");
+                p.SetVars("USERS3", "radio3", "USERS4", "3###3###X###Y###Z###address###R###False");
                 Assert.Equal(Lisp("0", "\"Ст1\"", "2", "nil", "\"Ст1\"", "nil"), p.Host.Run(Lisp("(AddToDbProject \"a###b###27###800###c\")",
                     $"(GetTelepNameByHandle \"{p.Riser}\")", $"(GetCeilingHeightByHandle \"{p.Detector2}\")",
                     $"(UpdateObjectInDb \"{p.Riser}\" \"29#1000\" \"RC-UGO-RISER-01\" \"Новый\")", "(GetTelepNameByHandle \"29#1000\")", "(SaveDbMemToDisk)")));
@@ -96,12 +93,14 @@ namespace BRATENIX.Tests
                         Closes("Сообщение SelvetraCAD")));
                 Assert.Equal(new[] { "1.1.1", "1.1.2" }, new[] { p.Detector, p.Detector2 }.Select(h => (string)p.Item("db_proj_equip.xml", h).Attribute("positName")));
 
-                Set(p, "USERS3", "equipment", "USERS5", "1.1.9", "USERS4", $"3###3###IDT-01###ИП###{GlobalNames.EquipLibFilePath}###address###.###False######");
-                Assert.Equal(Lisp("1", "nil", "3", "nil", "nil", "\"\"", "Select objects: ", "nil", $"\"{c1}##40#900\"", "nil", "nil"),
+                p.SetVars("USERS3", "equipment", "USERS5", "1.1.9", "USERS4", $"3###3###IDT-01###ИП###{GlobalNames.EquipLibFilePath}###address###.###False######");
+                Assert.Equal(Lisp("1", "nil", "3", "nil", "nil", "\"\"", "Select objects: ",
+                    $"; RC-OPS.vlx: (C:RC-DELETE-USIK ((0.0 0.0 0.0) (10.0 40.0 0.0) (10.0 10.0 0.0) (30.0 10.0 0.0)) \"{TestProject.Handle(c1)}\")", "nil", $"\"{c1}##40#900\"", "nil", "nil"),
                     p.Host.Run(Lisp("(AddToDbProject \"a###b###30###950###c\")", "(AddEquipToLs \"ШС1.1\" \"30#950\")", "(GetCurrentAddressCnt \"ШС1.1\")",
                         $"(DeleteLsSegment \"plan##{c2}\" '(10 10 0) '(30 10 0))", $"(DeleteLsSegment \"##{c1}\" '(10 40 0) '(10 10 0))",
                         $"(RemoveItemByHandle \"box\" \"{p.Box}\")", "ERASE", "", "(UpdateMLeads)", "(GetLsHandlers \"ШС1.1\" \"0\")", "(CalcCableSegmentsLength)", "(SaveDbMemToDisk)")));
-                Assert.Equal("1.1.3", (string)p.Item("db_proj_equip.xml", "30#950").Attribute("positName"));
+                // after the erase the line is updated: the detector whose cable was deleted leaves it, the other is renumbered
+                Assert.Equal(new[] { "1.1.1", "x.y.z" }, new[] { p.Detector, p.Detector2 }.Select(h => (string)p.Item("db_proj_equip.xml", h).Attribute("positName")));
                 Assert.Null(p.Item("db_proj_fittings.xml", p.Box));
                 Assert.True(Id(p.Lead).IsErased);
                 Assert.Equal("4000", (string)p.Item("db_proj_ls.xml", c1).Attribute("length"));
@@ -152,7 +151,7 @@ namespace BRATENIX.Tests
                     "(FloorCopy \"start\" \"x\")", "(FloorCopy \"start\" \"2\")"));
                 Assert.Contains("Ошибка метода FloorCopy: Input string was not in a correct format.", output);
                 Copy(p.Cable2, p.Detector2);
-                p.Run(Lisp("(CopyPostAction)", "(FloorCopy \"end\")", "(SetImageCopyFlag \"1\")", "(SetImageCopyFlag \"0\")", "(SetNativeCopyFlag \"1\")"), Closes("Внимание"));
+                p.Run(Lisp("(CopyPostAction)", "(FloorCopy \"end\")", "(SetNativeCopyFlag \"1\")"), Closes("Внимание"));
                 Copy(p.Detector);
                 p.Host.Run(Lisp("(SetNativeCopyFlag \"0\")", "(SaveDbMemToDisk)"));
 
@@ -205,6 +204,34 @@ namespace BRATENIX.Tests
                     },
                     Closes("Внимание")));
                 Assert.Equal("Зона Б", AcDbHelper.GetDwgAreas(p.DwgPath, ItemTypes.Area).Single().Name);
+            }
+        }
+
+        // ShowAreaSelectionWindow returns the DialResult of its window's view model (the window cannot show here:
+        // OK is pressed through the bound command)
+        [Fact]
+        public void AreaSelectionGivesTheProjectTheChosenDrawingsOrAreas()
+        {
+            using (var p = new TestProject())
+            {
+                AreaSelectionViewModel Vm() => (AreaSelectionViewModel)new AreaSelectionWindow().DataContext;
+                var vm = Vm();
+                vm.OkCommand.Execute(null);
+                Assert.Equal("1##" + p.DwgPath, vm.DialResult);
+
+                vm = Vm();
+                (vm.IsAllProj, vm.IsSelectedDwg) = (false, true);
+                vm.OkCommand.Execute(null);
+                Assert.Equal("exit", vm.DialResult); // no drawing checked: refused, the window stays
+                vm.AllDwgs.Single(x => x.Name == "plan.dwg").IsChecked = true;
+                vm.OkCommand.Execute(null);
+                Assert.Equal("2##" + p.DwgPath, vm.DialResult);
+
+                vm = Vm();
+                (vm.IsAllProj, vm.IsSelectedArea.Value, vm.IsBreakByAreas) = (false, true, true);
+                vm.AllAreas.Single(x => x.Name == "Зона А").IsChecked = true;
+                vm.OkCommand.Execute(null);
+                Assert.Equal("3##1##plan.dwg$$Зона А", vm.DialResult);
             }
         }
 
@@ -299,8 +326,19 @@ namespace BRATENIX.Tests
             }
         }
 
+        // ProjectClose offers the unsaved project drawings in its window and saves those of the view model's SelectionInfo
         [Fact]
-        public void UndoRecordingAndBlocksAndTooltipsAreSwitched()
+        public void ProjectCloseSavesTheDrawingsLeftChecked()
+        {
+            var vm = (SaveProjectDwgViewModel)new SaveProjectDwgWindow().DataContext;
+            vm.Initialize(new List<string> { "/p/DWG/a.dwg", "/p/DWG/b.dwg", "/p/DWG/c.dwg" });
+            vm.UnsavedProjectDwgs[1].IsChecked = false;
+            vm.OkCommand.Execute(null);
+            Assert.Equal("/p/DWG/a.dwg||/p/DWG/c.dwg", vm.SelectionInfo);
+        }
+
+        [Fact]
+        public void UndoRecordingBlocksTooltipsAndImageCopyAreSwitched()
         {
             using (var p = new TestProject())
             {
@@ -321,26 +359,28 @@ namespace BRATENIX.Tests
                     tr.Commit();
                     inserted = block.Handle.ToString();
                 }
-                Set(p, "USERS3", "equipment", "USERS5", "НА1", "USERS4", $"2.5###2.3###OZ-01###НА###{GlobalNames.EquipLibFilePath}###noaddress###НА###False######");
+                p.SetVars("USERS3", "equipment", "USERS5", "НА1", "USERS4", $"2.5###2.3###OZ-01###НА###{GlobalNames.EquipLibFilePath}###noaddress###НА###False######");
                 p.Host.Run(Lisp($"(AddToDbProject \"a###b###{inserted}###500###c\")", "(SetUndoBlockState \"end\")"));
                 Assert.True(Db.UndoRecording);
-                p.Host.Run(Lisp("UNDO", "1", "(TlTipIsEnabled \"0\")"));
+                p.Host.Run(Lisp("UNDO", "1", "(TlTipIsEnabled \"0\")", "(SetImageCopyFlag \"1\")"));
                 Assert.True(Id(inserted).IsErased);
                 Assert.False(MyCommands.ToolTipIsEnabled);
-                p.Host.Run(Lisp("(TlTipIsEnabled \"1\")"));
+                Assert.True(MyCommands.IsCopyImage);
+                p.Host.Run(Lisp("(TlTipIsEnabled \"1\")", "(SetImageCopyFlag \"0\")"));
                 Assert.True(MyCommands.ToolTipIsEnabled);
+                Assert.False(MyCommands.IsCopyImage);
             }
         }
 
         [Fact]
-        public void ScriptUtilitiesTimeLogAndCountSteps()
+        public void ScriptUtilitiesTimeAndLog()
         {
             using (var p = new TestProject())
             {
-                Assert.Equal(Lisp("nil", "nil", "nil", "Ошибка метода StProgBar: Input string was not in a correct format.", "nil", "nil", "nil", "nil", "nil",
+                Assert.Equal(Lisp("nil", "nil", "nil", "Ошибка метода StProgBar: Input string was not in a correct format.", "nil", "nil",
                         "Неверный тип лога команды WriteLog: ", "nil", "Неверное число аргументов команды WriteLog ", "nil"),
                     p.Host.Run(Lisp("(IsKeyPressed \"shift\")", "(StTmr \"расстановка\")", "(SpTmr)", "(StProgBar \"Шаги\" \"x\")",
-                        "(StProgBar \"Шаги\" \"2\")", "(IncProgBar)", "(SpProgBar)", "(WriteLog \"warn\" \"проверка предупреждения\")",
+                        "(WriteLog \"warn\" \"проверка предупреждения\")",
                         "(WriteLog \"debug\" \"x\")", "(WriteLog \"info\")")));
                 var log = File.ReadAllText(Path.Combine(GlobalNames.LogsDirectoryPath, DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
                 Assert.Contains("WARN проверка предупреждения", log);

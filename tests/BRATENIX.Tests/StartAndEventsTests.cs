@@ -35,6 +35,8 @@ namespace BRATENIX.Tests
                        settings.Root.Element("COMMON").Element("LogFileMaxCnt").Value = "2";
                        settings.Save(GlobalNames.RcSettingsGlobPath);
                        logs = GlobalNames.LogsDirectoryPath;
+                       if (Directory.Exists(logs))
+                           Directory.Delete(logs, true); // earlier runs' logs of other days would be the newest
                        Directory.CreateDirectory(logs);
                        foreach (var name in new[] { "2020-01-01", "2020-01-02", "2020-01-03", "2020-01-04", "2020-01-05", "notes" })
                            File.WriteAllText(Path.Combine(logs, name + ".log"), "");

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using DALVORIX.ViewModels;
 using ModulesLibrary.Items.Equip;
+using ModulesLibrary.Names;
 using Xunit;
 
 namespace DALVORIX.Tests
@@ -40,7 +41,7 @@ namespace DALVORIX.Tests
                 vm.ApplyCommand.Execute();
 
                 Assert.Equal(new[] { "100", "100" }, new[] { "ВК1", "ВК2" }.Select(x => (string)p.Equip(x).Attribute("recognition")));
-                Assert.Equal(2, LispApplyChanges.LastFile[2].Split(new[] { "||" }, System.StringSplitOptions.None).Count(x => x.EndsWith("##100")));
+                Assert.Equal(2, File.ReadAllLines(GlobalNames.DocTempFilePath, System.Text.Encoding.GetEncoding(1251))[2].Split(new[] { "||" }, System.StringSplitOptions.None).Count(x => x.EndsWith("##100")));
             }
         }
 

@@ -1,6 +1,4 @@
 using System.Linq;
-using Autodesk.AutoCAD.DatabaseServices;
-using ModulesLibrary.utils;
 using Xunit;
 
 namespace DALVORIX.Tests
@@ -18,22 +16,15 @@ namespace DALVORIX.Tests
         }
 
         [Fact]
-        public void ErasePostActionDropsTheErasedSegmentAndItsEmptyLine()
+        public void ErasingTheCableToADeviceShortensItsLineAndFreesTheDevicesPort()
         {
-            using (var p = new TestProject())
+            using (var p = new TestProject(open: true))
             {
-                // what the LISP program does before the call: its entdel raises the segment's Erased event
-                var db = HostApplicationServices.WorkingDatabase;
-                using (var tr = db.TransactionManager.StartTransaction())
-                {
-                    var line = tr.GetObject(db.GetObjectId(false, new Handle(System.Convert.ToInt64(p.H["seg1"].Split('#')[0], 16)), 0), OpenMode.ForWrite);
-                    line.Erased += AcDbHelper.EntOnErased;
-                    line.Erase();
-                    tr.Commit();
-                }
-                string output = p.Host.Run("(ErasePostAction \"ls1\")\n");
-                Assert.DoesNotContain("Ошибка", output);
-                Assert.Equal(new[] { "ls2" }, p.Db("db_proj_ls.xml", "CommunicLine").Select(x => (string)x.Attribute("lsName")));
+                string output = p.Host.Run("ERASE\n" + p.H["seg3"].Split('#')[0] + "\n\nQSAVE\n");
+                Assert.Contains("; RC-OPS.vlx: (C:RC-DELETE-USIK ((20.0 5.0 0.0)) \"" + p.H["seg2"].Split('#')[0] + "\")", output);
+                Assert.Equal(new[] { p.H["seg2"] }, p.Db("db_proj_ls.xml", "CommunicLine").Single(x => (string)x.Attribute("lsName") == "ls2")
+                    .Elements("CableSegment").Select(x => (string)x.Attribute("handle")));
+                Assert.Equal("", (string)p.Equip("НА3").Descendants("port").Single().Attribute("lsName"));
             }
         }
     }

@@ -12,8 +12,9 @@ namespace FENDEVEL_FLOOR_MANAGER.Tests
     /// A project (ProjectFolder, drawing "1" DWG/plan.dwg) whose drawing holds two floors of typical area
     /// "ТО" of "Здание 1": floor 1 in (0,0)-(100,100) and floor 2 in (200,0)-(300,100), height 3, masks "1.1"/"S" for devices and "S"/"" for lines. Each floor holds a
     /// detector (positName "1.1" / "2.1"), a unit "1" of copy group "1" and a cable of its own
-    /// non-address line ("1НШС.1" / "2НШС.1"), all recorded in the project databases with their location.
-    /// The host is started on the install layout with the drawing open.
+    /// non-address line ("1НШС.1" / "2НШС.1"). The host is started on the install layout with the drawing
+    /// open; the detectors and cables are then recorded through it as the LISP program records them
+    /// ((AddToDbProject …), (FillLs …)), with no location until a floor copy gives one.
     /// </summary>
     public sealed class TestProject : ProjectFolder
     {
@@ -38,21 +39,19 @@ namespace FENDEVEL_FLOOR_MANAGER.Tests
 
             for (var i = 0; i < 2; i++)
             {
-                var location = Building + "#" + Area + "#" + (i + 1);
-                var detector = Record("IDT-01", Detectors[i], (i + 1) + ".1");
-                detector.Add(new XAttribute("location", location));
-                AddTo("db_proj_equip.xml", detector);
                 var unit = Record("UNIT-01", Units[i], null);
                 unit.Add(new XAttribute("id", "1"), new XAttribute("copyGroupId", "1"));
                 AddTo("db_proj_fittings.xml", unit);
-                AddTo("db_proj_ls.xml", Line("НШС" + (i + 1), (i + 1) + "НШС.1", "noaddress", null,
-                    new XElement("CableSegment", new XAttribute("handle", Cables[i]), new XAttribute("dwgId", "1"),
-                        new XAttribute("location", location), new XAttribute("id", "1"), new XAttribute("length", "50"))));
             }
 
             // a fresh session: the line counts of multiplication (cleared by 009's later steps) start anew
             TypicalFloorsData.LsByTextCntDict.Clear();
             StartHost(DwgPath);
+            for (var i = 0; i < 2; i++)
+            {
+                AddEquipment(Detectors[i], "IDT-01", (i + 1) + ".1");
+                Host.Run($"(FillLs \"noaddress##НШС{i + 1}##{i + 1}НШС.1##{Cables[i]}##1\")\n");
+            }
         }
 
         /// <summary>Attribute values of the records of a project database, unsaved edits (its bak file) included.</summary>

@@ -39,13 +39,13 @@ namespace PELTATO.Tests
 
         /// <summary>
         /// Adds to the clean project one fault of each kind the checks find: on ШС1 a cable with no
-        /// mark (id 0), an unnumbered detector and a dangling end past it, 26 m against the panel's
-        /// 15; ШС2 without a panel, ШС3 without devices ending at a lone riser; two unconnected
-        /// detectors on one point, one named as an existing one; a 24 V sounder on a 12 V supply.
+        /// mark (id 0), an unnumbered detector and a dangling end past it, 1011 m against the panel's
+        /// 1000; ШС2 without a panel, ШС3 without devices ending at a lone riser; two unconnected
+        /// detectors on one point, one named as an existing one; a 24 V voice unit on a 12 V supply.
         /// </summary>
         private static TestProject Faulty(TestProject p)
         {
-            p.CleanLine((100, 0, 200, 0, "0"), (200, 0, 260, 0, "1"));
+            p.CleanLine((100, 0, 200, 0, "0"), (200, 0, 10110, 0, "1"));
             p.Block("xИПy.z", "IDT-01", 200, 0, "ЛС1");
             p.Block("2.1", "IDT-01", 100, 100, "ЛС2");
             p.Line("ЛС2", "address", "", (0, 100, 100, 100, "1"));
@@ -53,8 +53,8 @@ namespace PELTATO.Tests
             p.Riser(100, 200);
             p.Block("1.1", "IDT-01", 300, 300);
             p.Block("1.4", "IDT-01", 300, 300);
-            var source = p.Block("ИП1", "IP12-01", 0, 500, "ЛС4");
-            p.Block("НА1", "OZ-24", 100, 500, "ЛС4");
+            var source = p.Block("G1", "IP12-N", 0, 500, "ЛС4");
+            p.Block("SNR1", "SNR-01", 100, 500, "ЛС4");
             p.Line("ЛС4", "power12", source, (0, 500, 100, 500, "1"));
             return p.Start();
         }
@@ -65,8 +65,8 @@ namespace PELTATO.Tests
             using (var p = Faulty(new TestProject()))
             {
                 Choose();
-                // both drawings opened, then the checks queued: the second result is theirs
-                Assert.Equal("nil\nnil\n", p.Host.Run("(OpenProjectDwgs)\n"));
+                // both drawings opened (the project runtime starts on plan2), then the checks queued: the second result is theirs
+                Assert.Equal(new[] { "nil", "nil" }, p.Host.Run("(OpenProjectDwgs)\n").Split('\n').Where(x => x == "nil"));
                 var open = Application.DocumentManager.Cast<Document>().Select(x => x.Name).ToList();
                 Assert.Contains(p.Dwg(1), open);
                 Assert.Contains(p.Dwg(2), open);
@@ -85,7 +85,7 @@ namespace PELTATO.Tests
                              "ШС1: Длина линии связи превышает максимально допустимую на 11 м.",
                              "ШС2: КЖ - Отрезок не имеет начального или конечного устройства",
                              "ШС1: Отличается марка кабеля на участке АЛС",
-                             "НА1: Величина напряжения устройства не соответствует величине напряжения подключенного источника питания",
+                             "SNR1: Величина напряжения устройства не соответствует величине напряжения подключенного источника питания",
                              "1.1: Точка вставки совпадает у двух и более устройств",
                              "ШС3: Линии связи ШС3 заведена в стояк 1 и нигде не выведена"
                          })

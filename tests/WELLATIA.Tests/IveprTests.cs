@@ -12,9 +12,10 @@ using Xunit;
 namespace WELLATIA.Tests
 {
     /// <summary>
-    /// The backup-power calculator on the test project's library (sirens "Табло": 0.05 A on standby, 0.1 A
-    /// in alarm; addressable 12 V supplies IP12-A: 1 A, 7 Ah, and IP12-A3: 3 A with boxes). Its windows
-    /// are WPF: the tests set what their XAML sets (the view models) and drive the view models.
+    /// The backup-power calculator on the shipped library and supply table (sounder OZ-01 "ОПОП-З", 12 V: 0 A on
+    /// standby, 0.02 A in alarm; Sonar unit SNR-01, 24 V: 0.3 A and 1.5 A; supplies IP12-N "ИВЭПР 12/2 2х7" and
+    /// IP24-N "ИВЭПР 24/2 2х7": 2 A, 7 Ah, with boxes). Its windows are WPF: the tests set what their XAML sets
+    /// (the view models) and drive the view models.
     /// </summary>
     public class IveprTests : IDisposable
     {
@@ -24,41 +25,41 @@ namespace WELLATIA.Tests
 
         public void Dispose() => _project.Dispose();
 
-        /// <summary>A line of `count` sirens on supply IP12-A, as the calculator window makes it.</summary>
-        private static IveprItemView Line(int count, string key = "П1_П1_power12")
+        /// <summary>A line of `count` devices of the article on the supply, as the calculator window makes it.</summary>
+        private static IveprItemView Line(int count, string key = "П1_П1_power12", string article = "OZ-01", string supply = "IP12-N")
         {
-            var siren = IveprHelper.GetLowVoltageEquipList().Single(x => x.Article == "SIR-01");
+            var device = IveprHelper.GetLowVoltageEquipList().Single(x => x.Article == article);
             var self = new DeviceViewModel { IsNew = false, Name = IveprHelper.IveprSelfConsumptionNameString, IsCountEditable = false };
             var vm = new IveprItemViewModel { ParamsSerializeKey = key };
-            vm.Initialize(new Ivepr { Article = "IP12-A", Brand = "G1", Handle = "1A#1" },
-                new List<DeviceViewModel> { IveprHelper.GetDeviceByData(siren, count, UserParamsSerializer.Current.MainParams), self });
+            vm.Initialize(new Ivepr { Article = supply, Brand = "G1", Handle = "1A#1" },
+                new List<DeviceViewModel> { IveprHelper.GetDeviceByData(device, count, UserParamsSerializer.Current.MainParams), self });
             return new IveprItemView { DataContext = vm };
         }
 
         [Fact]
         public void SupplyAndBatteryBoxAreChosenForTheLoad()
         {
-            var vm = (IveprItemViewModel)Line(10).DataContext;
+            var vm = (IveprItemViewModel)Line(1, article: "SNR-01", supply: "IP24-N").DataContext;
             vm.CurrentReserveValue = "20";
             vm.TimeReserveValue = "25";
             vm.OnUpdateAllValues();
-            // Sirens: 10·(0.05·1.2·24 + 0.1·1.2·1)·1.25 = 19.5 Ah; the addressable supply's own 0.07 A:
-            // (0.07·1.2·24 + 0.07·1.2)·1.25 = 2.625 Ah. Alarm: 10·0.1·1.2 + 0.07·1.2 = 1.284 A > 1 A, so
-            // IP12-A3; 22.125 - 7 = 15.125 Ah more: one 24 Ah box, 31 Ah in all, 8.875 Ah to spare.
-            Assert.Equal("1.284", vm.ResultAlarmCurrent);
-            Assert.Equal("22.125", vm.ResultTotalCurrent);
-            Assert.Equal("IP12-A3", vm.SuggestedIvepr.Article);
-            Assert.Equal(new[] { "БР12 2х12 24 1", "Суммарная ёмкость АКБ в ИВЭПР и БР, Ач 31 0", "Запас, Ач 8.875 0" },
+            // Sonar unit: (0.3·1.2·24 + 1.5·1.2·1)·1.25 = 13.05 Ah; the supply's own 0.04 A:
+            // (0.04·1.2·24 + 0.04·1.2)·1.25 = 1.5 Ah. Alarm: 1.5·1.2 + 0.04·1.2 = 1.848 A <= 2 A, so IP24-N;
+            // 14.55 - 7 = 7.55 Ah more: one 24 Ah box, 31 Ah in all, 16.45 Ah to spare.
+            Assert.Equal("1.848", vm.ResultAlarmCurrent);
+            Assert.Equal("14.55", vm.ResultTotalCurrent);
+            Assert.Equal("IP24-N", vm.SuggestedIvepr.Article);
+            Assert.Equal(new[] { "БР24 2х12 24 1", "Суммарная ёмкость АКБ в ИВЭПР и БР, Ач 31 0", "Запас, Ач 16.45 0" },
                 vm.Brs.Select(x => x.Name + " " + x.C + " " + x.Count));
         }
 
         [Theory]
         [InlineData(0.5, 5, IveprType.Addr12, "IP12-A", "")]
-        [InlineData(2, 21, IveprType.Addr12, "IP12-A3", "БР12 2х12 с АКБ 2х7=1")]
-        [InlineData(2, 127, IveprType.Addr12, "IP12-A3", "БР12 2х40 с АКБ 2х26=1 БР12 2х40=1")]
-        [InlineData(2, 67, IveprType.Addr12, "IP12-A3", "БР12 2х40=1")]
-        [InlineData(1, 58, IveprType.Noaddr24, "IP24", "БР24 2х12 с АКБ 2х7=2 БР24 2х12=1")]
-        [InlineData(4, 5, IveprType.Addr12, null, null)]
+        [InlineData(2, 21, IveprType.Noaddr12, "IP12-N", "БР12 2х12 с АКБ 2х7=1")]
+        [InlineData(2, 127, IveprType.Noaddr12, "IP12-N", "БР12 2х40 с АКБ 2х26=1 БР12 2х40=1")]
+        [InlineData(2, 67, IveprType.Noaddr12, "IP12-N", "БР12 2х40=1")]
+        [InlineData(1, 60, IveprType.Noaddr24, "IP24-N", "БР24 2х12 с АКБ 2х7=3 БР24 2х17=1")]
+        [InlineData(3, 5, IveprType.Noaddr12, null, null)]
         public void BoxesFillTheCapacityGapInBands(double current, double capacity, IveprType type, string article, string boxes)
         {
             var row = IveprHelper.CalculatePossibleIvepr(current, capacity, type);
@@ -77,19 +78,19 @@ namespace WELLATIA.Tests
             window.DataContext = vm;
             var line = Line(10);
             vm.IveprItemViews.Add(line);
-            Assert.Equal("(\"ivepr-acad-export\" ((\"ИВЭПР 12/1 адр\") (\"Табло\" \"0.05\" \"0.1\" \"10\" \"0.5\" \"1\" \"13\") " +
-                         "(\"Собственное потребление ИВЭПР от АКБ\" \"0.07\" \"0.07\" \"1\" \"0.07\" \"0.07\" \"1.75\")))\n",
+            Assert.Equal("(\"ivepr-acad-export\" ((\"ИВЭПР 12/2 2х7\") (\"ОПОП-З\" \"0\" \"0.02\" \"10\" \"0\" \"0.2\" \"0.2\") " +
+                         "(\"Собственное потребление ИВЭПР от АКБ\" \"0.04\" \"0.04\" \"1\" \"0.04\" \"0.04\" \"1\")))\n",
                 _project.Host.Run("(ExportIveprAcad)\n"));
 
             var item = (IveprItemViewModel)line.DataContext;
-            item.DeleteDeviceCommand.Execute("SIR-01");
-            item.SelectedDevice = "Табло";
+            item.DeleteDeviceCommand.Execute("OZ-01");
+            item.SelectedDevice = "Sonar МБ-30";
             item.AddedDeviceCount = 2;
             item.AddDeviceCommand.Execute();
-            item.IveprName = "ИВЭПР 12/3 адр";
+            item.IveprName = "ИВЭПР 24/2 2х7";
             item.ReplaceIveprCommand.Execute();
-            Assert.Equal("(\"ivepr-acad-export\" ((\"ИВЭПР 12/3 адр\") (\"Табло\" \"0.05\" \"0.1\" \"2\" \"0.1\" \"0.2\" \"2.6\") " +
-                         "(\"Собственное потребление ИВЭПР от АКБ\" \"0.07\" \"0.07\" \"1\" \"0.07\" \"0.07\" \"1.75\")))\n",
+            Assert.Equal("(\"ivepr-acad-export\" ((\"ИВЭПР 24/2 2х7\") (\"Sonar МБ-30\" \"0.3\" \"1.5\" \"2\" \"0.6\" \"3\" \"17.4\") " +
+                         "(\"Собственное потребление ИВЭПР от АКБ\" \"0.04\" \"0.04\" \"1\" \"0.04\" \"0.04\" \"1\")))\n",
                 _project.Host.Run("(ExportIveprAcad)\n"));
         }
 
@@ -106,10 +107,10 @@ namespace WELLATIA.Tests
             {
                 var text = doc.MainDocumentPart.Document.Body.InnerText;
                 Assert.Contains("24 ч. в дежурном режиме + 1 ч. в режиме тревоги", text);
-                Assert.Contains("ИВЭПР 12/1 адр - 1 шт,", text);
-                // Табло: 3 pcs, 0.05/0.15 A on standby, 0.1/0.3 A in alarm; supply's own 1.75 Ah
-                Assert.Contains("Табло30.050.150.10.3", text);
-                Assert.Contains("Собственное потребление ИВЭПР от АКБ, Ач1.75", text);
+                Assert.Contains("Источник питания 12 В - 1 шт,", text);
+                // ОПОП-З: 3 pcs, 0/0 A on standby, 0.02/0.06 A in alarm; supply's own 1 Ah
+                Assert.Contains("ОПОП-З3000.020.06", text);
+                Assert.Contains("Собственное потребление ИВЭПР от АКБ, Ач1", text);
             }
 
             vm.CloseWindowCommand.Execute(null);

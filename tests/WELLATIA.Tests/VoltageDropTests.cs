@@ -80,7 +80,7 @@ namespace WELLATIA.Tests
             {
                 var sheet = new XSSFWorkbook(stream).GetSheetAt(0);
                 var row = Enumerable.Range(1, sheet.LastRowNum).Select(sheet.GetRow).Single(x => x.GetCell(0).StringCellValue == "BA3");
-                Assert.Equal(new[] { "BA3", "Громкоговоритель", "20", "98.7", "102.9", "102.9", "55", "КПСнг(А)-FRLS Производитель 1x2x1,5" },
+                Assert.Equal(new[] { "BA3", "Sonar ГН-20", "20", "98.7", "102.9", "102.9", "55", "КПСнг(А)-FRLS Производитель 1x2x1,5" },
                     row.Cells.Select(x => x.StringCellValue));
             }
         }
@@ -88,12 +88,13 @@ namespace WELLATIA.Tests
         [Fact]
         public void SavingWritesPowerAndCableAndClosingKeepsTemperatureAndReserve()
         {
-            Node(_project.SpeakerA).Power.Value = 3;
+            Node(_project.SpeakerA).Power.Value = 5;
             Assert.True(_vm.HasUnsavedChanges);
             _vm.OnSaveLs();
             Assert.False(_vm.HasUnsavedChanges);
+            _project.Host.Run("QSAVE\n");
             var equip = XDocument.Load(GenXmlHelper.GetPathToBakupIfExist(GlobalNames.EquipDbFilePath));
-            Assert.Equal("3", equip.Root.Elements().Single(x => (string)x.Attribute("handle") == _project.SpeakerA).Attribute("power").Value);
+            Assert.Equal("5", equip.Root.Elements().Single(x => (string)x.Attribute("handle") == _project.SpeakerA).Attribute("power").Value);
 
             _vm.CabTemper = 40;
             _vm.ReserveCabLength = 15;

@@ -2,7 +2,7 @@
 // and the tests: the picture is not decoded, the image keeps where it comes from.
 namespace System.Windows.Media.Imaging
 {
-    public class BitmapImage
+    public class BitmapImage : ImageSource
     {
         public BitmapImage(Uri uriSource)
         {

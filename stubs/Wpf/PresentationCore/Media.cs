@@ -1,5 +1,5 @@
-// Stand-in for WPF's PresentationCore (System.Windows.Media: Color, Colors, Brush, SolidColorBrush), which Mono
-// lacks, beside the host and the tests.
+// Stand-in for WPF's PresentationCore (System.Windows.Media: Color, Colors, Brush, SolidColorBrush,
+// ImageSource), which Mono lacks, beside the host and the tests.
 namespace System.Windows.Media
 {
     public struct Color
@@ -33,5 +33,10 @@ namespace System.Windows.Media
         }
 
         public Color Color { get; set; }
+    }
+
+    /// <summary>A picture an element shows (BitmapImage here).</summary>
+    public abstract class ImageSource
+    {
     }
 }
