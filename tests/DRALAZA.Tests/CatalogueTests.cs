@@ -43,13 +43,13 @@ namespace DRALAZA.Tests
         {
             var condition = _vm.Condition;
 
-            Assert.Equal(new[] { typeof(EquipmentItem), typeof(EquipmentItem), typeof(EquipmentItem), typeof(EquipmentItem), typeof(KrkItem), typeof(FittingItem) },
+            Assert.Equal(new[] { typeof(EquipmentItem), typeof(EquipmentItem), typeof(EquipmentItem), typeof(EquipmentItem), typeof(EquipmentItem), typeof(KrkItem), typeof(FittingItem) },
                 condition.Equipment.Select(x => x.GetType()));
             var ppk = (EquipmentItem)condition.Equipment[1];
             Assert.Equal(("ППК", "1.5", "2.5", "4"), (ppk.PositText, ppk.MountingHeight, ppk.CableHeight, ppk.PortsCount));
             Assert.EndsWith("RC_UGO_PPK_01.png", ppk.Image.UriSource.LocalPath);
             Assert.True(condition.Equipment[3].IsObsolete && !condition.Equipment[3].IsInpVis);
-            Assert.Equal("XD", condition.Equipment[5].PositText);
+            Assert.Equal("XD", condition.Equipment[6].PositText);
 
             Assert.Equal(new[] { "11", "41" }, condition.TreeViewItems[0].IdCat);
             Assert.True(condition.TreeViewItems[1].Items.Single().IsFavorite);
@@ -66,7 +66,7 @@ namespace DRALAZA.Tests
 
             _vm.Condition.SearchRow = "";
             _vm.SearchCommand.Execute();
-            Assert.Equal(new[] { "PPK-01", "OZ-01", "BOX-01", "$$$1111" }, _vm.Condition.CurrentEquipment.Select(x => x.Article));
+            Assert.Equal(new[] { "PPK-01", "OZ-01", "KRK-01", "BOX-01", "$$$1111" }, _vm.Condition.CurrentEquipment.Select(x => x.Article));
         }
 
         /// <summary>The next number not yet used in the project under the item's prefix.</summary>

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using ModulesLibrary.utils;
 using Xunit;
 
@@ -10,8 +12,9 @@ namespace DRALAZA.Tests
 {
     /// <summary>
     /// One project in a temp folder for all tests: the global settings (current project, UGO section) found through
-    /// XDG_DATA_HOME, the project's catalogue (RCL), databases (RCPD) and SETTINGS. The category tree and the
-    /// pictures sit in the program folder, the parent of the tests' folder.
+    /// XDG_DATA_HOME, the project's catalogue (RCL), databases (RCPD) and SETTINGS. The radio unit is the shipped
+    /// KRK-01 with its UGO settings. The category tree and the pictures sit in the program folder, the parent of the
+    /// tests' folder.
     /// </summary>
     internal static class TestProject
     {
@@ -23,14 +26,16 @@ namespace DRALAZA.Tests
             Write(Path.Combine(Folder, "SelvetraCad", "RP_Settings.xml"),
                 $"<Settings><PATHS><CurrentProject>{project}</CurrentProject></PATHS><UGO>" +
                 "<RC-UGO-PPK-01><v>RC-EQUIP</v><v>1.5</v><v>2.5</v><v>ППК</v><v>*</v></RC-UGO-PPK-01>" +
-                "<RC-UGO-OS-01><v>RC-EQUIP</v><v>2.3</v><v>2.5</v><v>НА</v><v>*</v></RC-UGO-OS-01></UGO></Settings>");
+                "<RC-UGO-OS-01><v>RC-EQUIP</v><v>2.3</v><v>2.5</v><v>НА</v><v>*</v></RC-UGO-OS-01>" +
+                Shipped(Path.Combine("Modules", "Assets", "RP_Settings.xml")).Element("UGO").Element("RC-UGO-KRK-01") + "</UGO></Settings>");
             Write(Path.Combine(project, "SETTINGS", "RP_Settings.xml"), "<RPSettings />");
             Write(Path.Combine(project, "RCL", "db_equip.xml"), "<EquipmentList>" +
                 "<Equipment article='$$$1111' name='Прочее' brand='Прочее' idCat='11' type='equipment' ugoName='RC-UGO-OTHER' positType='none' />" +
                 "<Equipment article='PPK-01' name='Прибор приемно-контрольный' brand='ППК-А' idCat='11' type='equipment' ugoName='RC-UGO-PPK-01' positType='incr'><ports count='4' /></Equipment>" +
                 "<Equipment article='OZ-01' name='Оповещатель звуковой' brand='ОПОП-З' idCat='41' type='equipment' ugoName='RC-UGO-OS-01' positType='noaddress'><ports count='1' /></Equipment>" +
                 "<Equipment article='OZ-00' name='Оповещатель звуковой' brand='ОПОП-З' idCat='41' type='equipment' ugoName='RC-UGO-OS-01' positType='noaddress' isObsol='true' isInpVis='false' />" +
-                "<Equipment article='RK-01' name='Радиорасширитель' idCat='11' type='radio1' ugoName='RC-UGO-RK-01' positType='noaddress' isMaster='true' />" +
+                "<Equipment article='OZ-02' name='Оповещатель без марки' idCat='41' type='equipment' ugoName='RC-UGO-OS-01' positType='noaddress' />" +
+                Shipped(Path.Combine("_RCL", "db_equip.xml")).Elements().Single(x => (string)x.Attribute("article") == "KRK-01") +
                 "</EquipmentList>");
             Write(Path.Combine(project, "RCL", "db_fittings.xml"),
                 "<EquipmentList><Equipment idCat='900' article='BOX-01' name='Коробка' brand='КРП' type='box' ugoName='RC-UGO-BOX-01' positText='XD' /></EquipmentList>");
@@ -42,7 +47,6 @@ namespace DRALAZA.Tests
             Write(Path.Combine(Utils.AssemblyDirectoryParent, "EquipmentTreeView.xml"), "<deviceTreeView>" +
                 "<category name='Оборудование'><category name='Приборы' idCat='11' /><category name='Оповещатели'><category name='Звуковые' idCat='41' /></category></category>" +
                 "<category name='Избранное'><category name='Оповещатели' idCat='41' /></category></deviceTreeView>");
-            Write(Path.Combine(Utils.AssemblyDirectoryParent, "Images", "RC_UGO_PPK_01.png"), "");
             Directory.CreateDirectory(Path.Combine(Folder, "Temp"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
         }
@@ -51,6 +55,9 @@ namespace DRALAZA.Tests
         public static void Ensure()
         {
         }
+
+        /// <summary>The root of a shipped file, as the build copied it into the program folder.</summary>
+        private static XElement Shipped(string path) => XDocument.Load(Path.Combine(Utils.AssemblyDirectoryParent, path)).Root;
 
         private static void Write(string path, string text)
         {

@@ -15,14 +15,14 @@ namespace SelviVo.Tests
     public class SpecificationTests
     {
         private const string Pc = " Персональный компьютер в составе(Системный блок=1 Монитор=1 Клавиатура=1 Мышь=1) Программное обеспечение(KEY-01=1))";
-        private const string WholeProject = "Оборудование(PPK-01=1 IDT-01=4 OZ-01=1 IP-01=1 AKB-7=2 RBZ-172778=1" + Pc
+        private const string WholeProject = "Оборудование(PPK-01=1 IDT-01=4 OZ-01=1 IP12-N=1 AKB-7=2 RBZ-172778=1" + Pc
             + " Кабели и провода(CAB-01=5) Кабеленесущие системы и монтажные изделия(Коробка=1)";
 
         // Devices in symbol order with the reserve rounded up, cables by total length in metres plus
         // reserve, boxes; then the programmer, the PC with its parts and software, the batteries.
         [Theory]
         [InlineData("1##", "plan.dwg", WholeProject)]
-        [InlineData("2##", "plan.dwg", "Оборудование(PPK-01=1 IDT-01=3 OZ-01=1 IP-01=1 AKB-7=2 RBZ-172778=1" + Pc
+        [InlineData("2##", "plan.dwg", "Оборудование(PPK-01=1 IDT-01=3 OZ-01=1 IP12-N=1 AKB-7=2 RBZ-172778=1" + Pc
             + " Кабели и провода(CAB-01=4) Кабеленесущие системы и монтажные изделия(Коробка=1)")]
         [InlineData("3##1##", "Этаж 1||A2$$A3$$L1$$B1\nЭтаж 2||A4$$L2", "Этаж 1(Оборудование(IDT-01=3) Кабели и провода(CAB-01=3)"
             + " Кабеленесущие системы и монтажные изделия(Коробка=1)) Этаж 2(Оборудование(PPK-01=1) Кабели и провода(CAB-01=3)) RBZ-172778=1")]

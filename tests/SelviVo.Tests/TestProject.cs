@@ -15,7 +15,8 @@ namespace SelviVo.Tests
 {
     /// <summary>
     /// A project made for the tests: a control panel, three smoke detectors (one on the second
-    /// drawing), a sounder, a power supply with batteries and a PC with a licence key; one cable in
+    /// drawing), a sounder, the shipped 12 V supply IP12-N with its symbol settings (batteries from its
+    /// akbInfo) and a PC with a licence key; one cable in
     /// three segments (1500 and 1200 mm on plan.dwg, 700 mm on floor2.dwg), a box. The global
     /// settings (under a temporary XDG_DATA_HOME) rank the symbols and give the detectors 10 % reserve.
     /// </summary>
@@ -27,13 +28,14 @@ namespace SelviVo.Tests
         static TestProject()
         {
             ProjectFolder.UserSettings(Root, Dir, settings => settings.Element("UGO").ReplaceNodes(new[] { "PPK-01", "IDT-01", "OS-01", "IP12-01", "PC-01" }
-                .Select(x => new XElement("RC-UGO-" + x, new XElement("Layer", "RC-EQUIP"), new XElement("InstallHeight", "1"), new XElement("CableHeight", "1"),
-                    new XElement("PositText", "."), new XElement("Reserve", x == "IDT-01" ? "10" : "0")))));
+                .Select(x => x == "IP12-01" ? settings.Element("UGO").Element("RC-UGO-" + x) : new XElement("RC-UGO-" + x, new XElement("Layer", "RC-EQUIP"),
+                    new XElement("InstallHeight", "1"), new XElement("CableHeight", "1"), new XElement("PositText", "."), new XElement("Reserve", x == "IDT-01" ? "10" : "0")))));
             Write("RCL/db_equip.xml", "<EquipmentList>" + Equip("PPK-01", "RC-UGO-PPK-01", "ППК") + Equip("IDT-01", "RC-UGO-IDT-01", "ИП 212")
-                + Equip("OZ-01", "RC-UGO-OS-01", "ОПОП") + Equip("IP-01", "RC-UGO-IP12-01", "ИП-12 2х7", "akbInfo='AKB-7||7'")
+                + Equip("OZ-01", "RC-UGO-OS-01", "ОПОП")
+                + XDocument.Load(Path.Combine(ProjectFolder.InstallDir, "_RCL", "db_equip.xml")).Root.Elements().First(x => (string)x.Attribute("article") == "IP12-N")
                 + Equip("PC-01", "RC-UGO-PC-01", "АРМ", "keyInfo='KEY-01||Ключ ПО'") + "</EquipmentList>");
             Write("RCL/db_cables.xml", "<Cables reserve='10'><Cable id='1' name='Кабель' brand='КПС' standard='ГОСТ' article='CAB-01' manufacturer='М' weight='0,05'/></Cables>");
-            Write("RCPD/db_proj_equip.xml", "<EquipmentList>" + string.Concat(new[] { "A1 OZ-01 1", "A2 IDT-01 1", "A3 IDT-01 1", "A4 PPK-01 1", "A5 IDT-01 2", "A6 IP-01 1", "A7 PC-01 1" }
+            Write("RCPD/db_proj_equip.xml", "<EquipmentList>" + string.Concat(new[] { "A1 OZ-01 1", "A2 IDT-01 1", "A3 IDT-01 1", "A4 PPK-01 1", "A5 IDT-01 2", "A6 IP12-N 1", "A7 PC-01 1" }
                 .Select(x => x.Split(' ')).Select(x => $"<Equipment handle='{x[0]}' article='{x[1]}' dwgId='{x[2]}'/>")) + "</EquipmentList>");
             Write("RCPD/db_proj_ls.xml", "<CommunicLines><CommunicLine lsName='ШС1'><CableSegment handle='L1' id='1' length='1500' dwgId='1'/>"
                 + "<CableSegment handle='L2' id='1' length='1200' dwgId='1'/><CableSegment handle='L3' id='1' length='700' dwgId='2'/></CommunicLine></CommunicLines>");
