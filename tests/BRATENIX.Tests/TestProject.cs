@@ -37,13 +37,6 @@ namespace BRATENIX.Tests
             : base(TempRoot("bratenix"), 100, settings, installDir)
         {
             var dwg = new Drawing { Time = 100, Step = 1 };
-            using (var tr = dwg.Db.TransactionManager.StartTransaction())
-            {
-                var layer = new LayerTableRecord { Name = "RC-EQUIP" };
-                ((LayerTable)tr.GetObject(dwg.Db.LayerTableId, OpenMode.ForWrite)).Add(layer);
-                tr.AddNewlyCreatedDBObject(layer, true);
-                tr.Commit();
-            }
             string Add(Entity e, string type) { e.Layer = "RC-EQUIP"; return dwg.Add(e, type); }
             string Block(string name, double x, double y, string type) => Add(new BlockReference(new Point3d(x, y, 0), dwg.Block(name)), type);
             string Cable(double x1, double y1, double x2, double y2) => Add(new Line(new Point3d(x1, y1, 0), new Point3d(x2, y2, 0)), "cable");

@@ -27,13 +27,6 @@ namespace DALVORIX.Tests
             // A new session: the databases are read from disk until 009's runtime loads them (an earlier test's may still be in memory).
             ModulesLibrary.utils.GenXmlHelper.IsUseDbInMemory = false;
             var dwg = new Drawing { Time = 101, Step = 1 };
-            using (var tr = dwg.Db.TransactionManager.StartTransaction())
-            {
-                var layer = new LayerTableRecord { Name = "RC-CABLE" };
-                ((LayerTable)tr.GetObject(dwg.Db.LayerTableId, OpenMode.ForWrite)).Add(layer);
-                tr.AddNewlyCreatedDBObject(layer, true);
-                tr.Commit();
-            }
             string Cable(double x1, double x2, double y) => dwg.Add(new Line(new Point3d(x1, y, 0), new Point3d(x2, y, 0)) { Layer = "RC-CABLE" }, "cable");
             H["seg1"] = Cable(0, 10, 0);
             H["seg2"] = Cable(0, 10, 5);

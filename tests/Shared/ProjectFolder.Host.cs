@@ -87,7 +87,7 @@ namespace TestShared
     /// <summary>
     /// A stand-in drawing. Each entity goes into model space in a transaction of its own and gets the full
     /// handle "handle#Time" (then Time += Step); one given a type is marked as the program marks its objects
-    /// (XData of the application "selvetra": type and Time). Blocks are made on first use.
+    /// (XData of the application "selvetra": type and Time). Blocks and layers are made on first use.
     /// </summary>
     public class Drawing
     {
@@ -118,6 +118,7 @@ namespace TestShared
         {
             using (var tr = Db.TransactionManager.StartTransaction())
             {
+                Symbol(tr, Db.LayerTableId, new LayerTableRecord { Name = entity.Layer });
                 ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Db), OpenMode.ForWrite)).AppendEntity(entity);
                 tr.AddNewlyCreatedDBObject(entity, true);
                 if (type != null)
