@@ -225,7 +225,7 @@ namespace ModulesLibrary.DWG
         public static void SaveProjectDwgs()
         {
             DocumentCollection docCollect = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;
-            var curDoc = docCollect.MdiActiveDocument.Name;
+            var curDoc = docCollect.MdiActiveDocument?.Name;
             foreach (Document doc in docCollect)
             {
                 if (IsDwgInProject(doc.Name) && !doc.IsReadOnly)
