@@ -181,12 +181,13 @@ namespace ModulesLibrary.Items.Equip
 			var isTlp = true;
 			while (tlpId < 10000)
 			{
-				if (addedTelpIdsByTypes.ContainsKey(tlpId.ToString()))
+				if (addedTelpIdsByTypes.ContainsKey(tlpId.ToString()) || (busyPositNames != null && busyPositNames.Contains(PositionText + tlpId.ToString() + ".1")))
 				{
 					for (int i = 1; i <= MaxCountInGroup; i++)
 					{
 						string posName = PositionText + tlpId.ToString() + "." + i;
-						if (!addedTelpIdsByTypes[tlpId.ToString()].Contains(posName))
+						if ((!addedTelpIdsByTypes.ContainsKey(tlpId.ToString()) || !addedTelpIdsByTypes[tlpId.ToString()].Contains(posName))
+							&& (busyPositNames == null || !busyPositNames.Contains(posName)))
 						{
 							retVal = posName;
 							telepId = tlpId.ToString();
