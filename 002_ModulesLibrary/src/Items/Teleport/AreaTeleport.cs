@@ -153,7 +153,7 @@ namespace ModulesLibrary.Items.Teleport
                   // needs its own erase call.
                   if (tlp.IsBorder)
                      // УДАЛИТЬ ЕГО НА ЧЕРТЕЖЕ
-                     AcDbHelper.ErasePolyline(id, DwgHelper.GetDwgPathById(DwgId));
+                     AcDbHelper.ErasePolyline(id, DwgHelper.GetDwgPathById(tlp.DwgId));
                   else
                      AcDbHelper.EraseBlock(id);
                }
