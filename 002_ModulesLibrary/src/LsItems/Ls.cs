@@ -253,7 +253,7 @@ namespace ModulesLibrary.LsItems
             List<Box> allBox = null, List<Box> boxSequence = null, string positType = "", bool isCabChanging = true, Dictionary<string, List<Teleport>> telepsLs = null)
         {
             List<BaseItemDb> sequenceEquip = null;
-            sequenceEquip = allEquips == null ? GetEquipments(positType) : allEquips.OfType<BaseItemDb>().ToList();
+            sequenceEquip = allEquips == null ? GetEquipments(positType).ToList() : allEquips.OfType<BaseItemDb>().ToList();
             // A lone device is marked as the last item on this line's branch before the early
             // return, because no walk will run to mark it.
             if (sequenceEquip.Count == 1)
@@ -775,6 +775,8 @@ namespace ModulesLibrary.LsItems
                 segmHandles.AddRange(segmentsFromFirst.Select(x => x.Handle).ToList());
             }
 
+            Segments.ResetIsWatched();
+            teleports.SelectMany(teleportInfo => teleportInfo.Value).ResetIsWatched();
             // Handles are joined with "||" as the separator.
             return string.Join("||", segmHandles.ToArray());
         }
