@@ -100,9 +100,10 @@ namespace ModulesLibrary.StructSchema
             {
                 return string.CompareOrdinal(schemaLsItem1.EquipInfos.First().UgoName, schemaLsItem2.EquipInfos.First().UgoName);
             } else
-            if (schemaLsItem2.LsType == "power12" && schemaLsItem1.LsType != "power12")
+            if (schemaLsItem2.LsType == "power12" && schemaLsItem1.LsType != "power12" &&
+                schemaLsItem1.EquipInfos.Any() && schemaLsItem2.EquipInfos.Any())
             {
-                return 1;
+                return string.CompareOrdinal(schemaLsItem1.EquipInfos.First().UgoName, schemaLsItem2.EquipInfos.First().UgoName);
             }
 
             // Lines with a non-empty start label sort before lines whose start labels are all
