@@ -259,7 +259,7 @@ namespace ModulesLibrary.StructSchema
             {
                 if (LsType == "none1" || LsType == "interface_485")
                 {
-                    equipInfosForSaveText.AddRange(EquipInfos);
+                    equipInfosForSaveText.AddRange(EquipInfos.Where(x => !Equals(x, ParentEquip)));
                 }
                 else
                 {
