@@ -557,6 +557,11 @@ namespace ModulesLibrary.utils
                                     {
                                         bodies.Add(lsSegm.Line, 0);
                                     }
+
+                                    foreach (var lsSegm in onBlockExitSegments)
+                                    {
+                                        bodies.Add(new LineSegment3d(startPntInfo.Key, lsSegm.Line.EndPoint), 0);
+                                    }
                                 }
                                 else
                                 {
@@ -766,7 +771,9 @@ namespace ModulesLibrary.utils
                                     }
                                     else if (onBlockExitSegments.Any())
                                     {
-                                        var lsExitSegm = onBlockExitSegments.First();
+                                        var lsExitSegm = onBlockExitSegments.FirstOrDefault(x =>
+                                            x.Line.StartPoint.IsToleranEqualTo(line.EndPoint) ||
+                                            x.Line.EndPoint.IsToleranEqualTo(line.EndPoint));
                                         if (lsExitSegm != null)
                                         {
                                             if (wathedTeleports == null)
