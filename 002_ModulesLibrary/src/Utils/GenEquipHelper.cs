@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -200,7 +201,7 @@ namespace ModulesLibrary.utils
                 return;
             }
 
-            var cdate = Application.GetSystemVariable("CDATE").ToString().Split('.');
+            var cdate = Convert.ToString(Application.GetSystemVariable("CDATE"), CultureInfo.InvariantCulture).Split('.');
             if (cdate.Count() != 2)
                 return;
             var timeFirstInsert = "1" + cdate[1] + _handlePartCounter++ % 99;
