@@ -227,7 +227,20 @@ namespace ModulesLibrary.utils
             // {A,C}, so B is removed.
             List<string> keyAttrListForRemove = mainDbKeyAttrList.Except(bakDbKeyAttrList).ToList();
             if (keyAttrListForRemove.Count > 0) // удалены линии или обозначения из основной базы
-                GenXmlHelper.ChangeXelementsByKey(mainDoc, mainTagKeyAttr, keyAttrListForRemove, mainTag, childTag, false);
+            {
+                if (isDbLs)
+                {
+                    // Only this drawing's segments are removed; a line left without segments is removed too.
+                    foreach (XElement lsEl in GenXmlHelper.GetXElementListByAttrKeys(mainDoc, new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("dwgId", dwgId) }, mainTag, childTag, true).Where(x => keyAttrListForRemove.Contains((string)x.Attribute(mainTagKeyAttr))))
+                    {
+                        lsEl.Elements("CableSegment").Where(x => (string)x.Attribute("dwgId") == dwgId).Remove();
+                        if (!lsEl.Elements("CableSegment").Any())
+                            lsEl.Remove();
+                    }
+                }
+                else
+                    GenXmlHelper.ChangeXelementsByKey(mainDoc, mainTagKeyAttr, keyAttrListForRemove, mainTag, childTag, false);
+            }
 
             // Only items changed since the last save and belonging to this drawing are carried
             // over.
@@ -259,7 +272,8 @@ namespace ModulesLibrary.utils
         /// <summary>
         /// Used when the drawing closes without saving: the backup returns to the main file's state
         /// for this drawing. Its current entries for the drawing are dropped and the main-file
-        /// entries are re-added, marked isSaved=true.
+        /// entries are re-added, marked isSaved=true; a line still in the backup takes back only
+        /// this drawing's segments.
         /// </summary>
         public static void SynkBakDbIfCloseDwgWithoutSave(string pathToDb)
         {
@@ -274,14 +288,28 @@ namespace ModulesLibrary.utils
             string mainTag = isDbLs ? "CommunicLines" : "EquipmentList";
             string childTag = isDbLs ? "CommunicLine" : "Equipment";
 
-            // For lines, watchChildren removes any line with a segment on this drawing;
-            // isRemoveParent defaults to true, so the whole line goes, including segments that
-            // belong to other drawings.
-            GenXmlHelper.ChangeXelementsByKey(xDoc, "dwgId", new List<string> { dwgId }, mainTag, childTag, isDbLs);
+            // For lines, watchChildren with isRemoveParent false removes only the segments on this
+            // drawing; a line left without segments is then removed.
+            List<XElement> touchedLs = isDbLs ? GenXmlHelper.GetXElementListByAttrKeys(xDoc, new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("dwgId", dwgId) }, mainTag, childTag, true) : new List<XElement>();
+            GenXmlHelper.ChangeXelementsByKey(xDoc, "dwgId", new List<string> { dwgId }, mainTag, childTag, isDbLs, false);
+            touchedLs.Where(x => !x.Elements("CableSegment").Any()).ToList().ForEach(x => x.Remove());
             // isJustExist is false, so the dwgId value must match, on the element itself or, for
             // lines, on any of its segments.
             List<XElement> modifiedFromLastSave = GenXmlHelper.GetXElementListByAttrKeys(XDocument.Load(pathToDb),
                 new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("dwgId", dwgId) }, mainTag, childTag, isDbLs, false);
+
+            if (isDbLs)
+            {
+                foreach (XElement mainLs in modifiedFromLastSave.ToList())
+                {
+                    XElement bakLs = GenXmlHelper.GetXElementByAttrKey(xDoc, new KeyValuePair<string, string>("lsName", (string)mainLs.Attribute("lsName")), mainTag, childTag);
+                    if (bakLs != null)
+                    {
+                        bakLs.Add(mainLs.Elements("CableSegment").Where(x => (string)x.Attribute("dwgId") == dwgId));
+                        modifiedFromLastSave.Remove(mainLs);
+                    }
+                }
+            }
 
             GenXmlHelper.AddAttributeToXelemList(modifiedFromLastSave, new KeyValuePair<string, string>("isSaved", "true"));
             GenXmlHelper.AddXElementListToXDoc(xDoc, modifiedFromLastSave, mainTag);
@@ -296,14 +324,13 @@ namespace ModulesLibrary.utils
             List<BaseItemDb> outEquipmentPosNameInfos = new List<BaseItemDb>();
 
             string pathToDbFile = GenXmlHelper.GetPathToBakupIfExist(GlobalNames.EquipDbFilePath);
-            // The document is loaded before the existence check, so a missing file on disk with
-            // memory mode off makes XDocument.Load throw before the check is reached.
-            XDocument xDoc = GenXmlHelper.GetDbXD(pathToDbFile, out bool isUseDbInMemory);
 
             // In memory mode the document comes from the cache, but this check still looks at the
             // disk file, so a missing file returns an empty list even when the data is cached.
             if (!File.Exists(pathToDbFile))
                 return outEquipmentPosNameInfos;
+
+            XDocument xDoc = GenXmlHelper.GetDbXD(pathToDbFile, out bool isUseDbInMemory);
 
             if (del != null)
                 del.DynamicInvoke(xDoc.Descendants("EquipmentList").Elements("Equipment").Count());
