@@ -400,6 +400,10 @@ namespace ModulesLibrary.utils
                 Logger.Error(ex, "Ошибка метода IsHandleValid:", fullHandle, db.Filename);
                 AcadApp.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода IsHandleValid: " + ex.Message + "\n");
             }
+            catch (System.Exception ex) when (ex is FormatException || ex is ArgumentException || ex is OverflowException)
+            {
+                Logger.Error(ex, "Ошибка метода IsHandleValid:", fullHandle, db.Filename);
+            }
             return res;
         }
 
