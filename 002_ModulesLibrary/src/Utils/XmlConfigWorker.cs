@@ -238,6 +238,10 @@ namespace ModulesLibrary.utils
 			{
 				_rcSettings = GetLocalSettings();
 			}
+			else
+			{
+				_rcSettings = null;
+			}
 
 			_rcSettingsGlobal = GetGlobalSettings();
 
@@ -336,8 +340,7 @@ namespace ModulesLibrary.utils
 				_rcSettings?.Root?.Element(section)?.Add(xKey);
 			}
 
-			// Without a project file _rcSettings stays as loaded by an earlier call or null; with
-			// null nothing is saved.
+			// Without a project file _rcSettings is null and nothing is saved.
 			_rcSettings?.Save(GlobalNames.RcSettingsLocalPath);
 		}
 
@@ -641,6 +644,10 @@ namespace ModulesLibrary.utils
 			{
 				_rcSettings = GetLocalSettings();
 			}
+			else
+			{
+				_rcSettings = null;
+			}
 
 			_rcSettingsGlobal = GetGlobalSettings();
 
@@ -707,6 +714,10 @@ namespace ModulesLibrary.utils
 			if (File.Exists(GlobalNames.RcSettingsLocalPath))
 			{
 				_rcSettings = GetLocalSettings();
+			}
+			else
+			{
+				_rcSettings = null;
 			}
 
 			_rcSettingsGlobal = GetGlobalSettings();
