@@ -128,8 +128,8 @@ namespace CYDATRO
 
         /// <summary>
         /// Takes no arguments. USERS3 holds pending port records joined by "$$", and this undoes
-        /// the record added last. With one record, USERS3 is cleared. With two, only the first is
-        /// kept.
+        /// the record added last. With one record, USERS3 is cleared. With more, all but the last
+        /// are kept.
         /// </summary>
         [LispFunction("RemoveLastPortInfoOnError")]
         public string RemoveLastPortInfoOnError(ResultBuffer args)
@@ -141,15 +141,14 @@ namespace CYDATRO
                 {
                     string lastUsers3 = Application.GetSystemVariable("USERS3").ToString();
                     string[] portInfosFromUsers3 = lastUsers3.Split(new string[] { "$$" }, StringSplitOptions.None);
-                    // Three or more records leave USERS3 unchanged, so only the two-entry case is
-                    // trimmed.
+                    // With two or more records, every record except the last is kept.
                     if (portInfosFromUsers3.Count() == 1)
                     {
                         Application.SetSystemVariable("USERS3", "");
                     }
-                    else if (portInfosFromUsers3.Count() == 2)
+                    else if (portInfosFromUsers3.Count() >= 2)
                     {
-                        Application.SetSystemVariable("USERS3", portInfosFromUsers3[0]);
+                        Application.SetSystemVariable("USERS3", string.Join("$$", portInfosFromUsers3.Take(portInfosFromUsers3.Count() - 1)));
                     }
                 }
                 catch (Exception ex)
