@@ -367,7 +367,7 @@ namespace CYDATRO.forms
         {
             if (this.cbUserLsName.Text != null
                 && this.lbLsType.Text != null
-                && this.SelectedCablesInfo != "")
+                && !string.IsNullOrEmpty(this.SelectedCablesInfo))
             {
                 // Close raises FormClosing synchronously, so the flag must be set before Close and
                 // is only true while the handler runs; it tells the handler the dialog was
