@@ -288,7 +288,7 @@ internal static class CalcHelper
                         node.PreviousWire = new(curWire.StartPoint) 
                         {
                             EndPoint = startPnt,
-                            SegmBetweenNodes = curWire.SegmBetweenNodes                            
+                            SegmBetweenNodes = new(curWire.SegmBetweenNodes)
                         };
                         orderedNodes.Add(node);
                         curWire = null;
