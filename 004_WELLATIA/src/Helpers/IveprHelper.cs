@@ -515,11 +515,10 @@ namespace WELLATIA.Helpers
                         {
                             // The capacity still needed after the supply's own batteries is split
                             // into whole 80 Ah blocks plus a remainder. Example: c = 200, IveprC =
-                            // 34 gives akbMulti = 2 and akbDiff = 6. A negative shortfall floors
-                            // to a negative akbMulti, so the remainder must be read together with
-                            // it.
-                            var akbMulti = (int)Math.Floor((c - suggestedIvepr.IveprC) / 80);
-                            var akbDiff = c - suggestedIvepr.IveprC - 80 * akbMulti;
+                            // 34 gives akbMulti = 2 and akbDiff = 6. A negative shortfall is
+                            // treated as zero, so no extension boxes are added for it.
+                            var akbMulti = (int)Math.Floor(Math.Max(c - suggestedIvepr.IveprC, 0) / 80);
+                            var akbDiff = Math.Max(c - suggestedIvepr.IveprC, 0) - 80 * akbMulti;
 
                             // Exactly one of the first four small boxes gets 1, chosen by
                             // remainder band (0–14, 14–24, 24–34, 34–52 Ah). A zero or negative
@@ -539,14 +538,14 @@ namespace WELLATIA.Helpers
                             // For 24 V the block size is 17 Ah. Example: c = 60, IveprC = 14 gives
                             // akbMulti = 2 and akbDiff = 12, so the bands below pick one "БР24
                             // 2х12".
-                            var akbMulti = (int)Math.Floor((c - suggestedIvepr.IveprC) / 17);
-                            var akbDiff = c - suggestedIvepr.IveprC - 17 * akbMulti;
+                            var akbMulti = (int)Math.Floor(Math.Max(c - suggestedIvepr.IveprC, 0) / 17);
+                            var akbDiff = Math.Max(c - suggestedIvepr.IveprC, 0) - 17 * akbMulti;
 
                             // A remainder above 12 Ah adds one more box of this kind on top of the
                             // whole-block count.
-                            suggestedIvepr.Brs["БР24 2х12 с АКБ 2х7"] = akbDiff > 12 ? akbMulti + 1 : akbMulti;
+                            suggestedIvepr.Brs["БР24 2х17"] = akbDiff > 12 ? akbMulti + 1 : akbMulti;
                             suggestedIvepr.Brs["БР24 2х12"] = akbDiff <= 12 && akbDiff > 7 ? 1 : 0;
-                            suggestedIvepr.Brs["БР24 2х17"] = akbDiff <= 7 && akbDiff > 0 ? 1 : 0;
+                            suggestedIvepr.Brs["БР24 2х12 с АКБ 2х7"] = akbDiff <= 7 && akbDiff > 0 ? 1 : 0;
 
                             break;
                         }
