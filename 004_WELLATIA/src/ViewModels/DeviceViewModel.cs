@@ -267,14 +267,14 @@ namespace WELLATIA.ViewModels
         #region IDataErrorInfo Implementation
 
         /// <summary>
-        /// Read by WPF bindings per column; only Count is checked, and any other column sets
-        /// IsValid back to true.
+        /// Read by WPF bindings per column; only Count is checked, and IsValid follows the Count
+        /// range whichever column is read.
         /// </summary>
         public string this[string columnName]
         {
             get
             {
-                IsValid = true;
+                IsValid = Count >= 1 && Count <= 1000;
                 string result = string.Empty;
                 if (columnName != "Count") return result;
                 if (Count > 1000 || Count < 1)
