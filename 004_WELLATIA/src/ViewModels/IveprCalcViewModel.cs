@@ -269,9 +269,9 @@ namespace WELLATIA.ViewModels
 				iveprItemViewModel.SaveParamsOnClose();
 			}
 
-			// Main parameters are stored only when the last validated field was valid; device
+			// Main parameters are stored only when all validated fields are valid; device
 			// currents and per-line parameters above are saved regardless.
-			if (_isValid)
+			if (new[] { "CurrentReserveValue", "TimeReserveValue", "UserDefinedOrderTime", "UserDefinedAlarmTime" }.All(c => string.IsNullOrEmpty(this[c])))
 			{
 				UserParamsSerializer.Current.MainParams.CopyParams(GetUserParams());
 			}
@@ -298,8 +298,8 @@ namespace WELLATIA.ViewModels
 				// and "2.5.1" fails.
 				Regex r = new Regex(@"(^[0-9]+[\.\,][0-9]+$)|(^[0-9]+$)");
 				// _isValid reflects only the column asked about last, so a valid field checked
-				// after an invalid one resets it to true; OnCloseWindow relies on this flag to
-				// decide whether main parameters are saved.
+				// after an invalid one resets it to true; OnCloseWindow checks every column
+				// itself to decide whether main parameters are saved.
 				_isValid = true;
 				string result = string.Empty;
 
