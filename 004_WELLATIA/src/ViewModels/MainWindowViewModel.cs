@@ -885,6 +885,7 @@ namespace WELLATIA.ViewModels
             // The current unsaved-changes flag is stored and put back at the end, because this
             // search does not edit the open line.
             var curHasUnsavedChanges = HasUnsavedChanges;
+            var curMainEquipOpen = CurMainEquip;
             var lsNames = LsNamesDict.Keys.ToList();
             
             if (CurLs != null && lsNames.Contains(CurLs.Name))
@@ -919,8 +920,8 @@ namespace WELLATIA.ViewModels
                     equip.ConnectedLsSegments.ForEach(x => x.VertLength += equip.VertLength);
                 }
 
-                // This overwrites CurMainEquip, so after the search it refers to the last line
-                // processed, not the open line.
+                // This overwrites CurMainEquip for each line processed; the open line's value is
+                // put back at the end of the search.
                 CurMainEquip = curLsEq.FirstOrDefault(x => x.IsSonarMainEquip) as BaseFullEquipment;
                 if (CurMainEquip == null)
                 {
@@ -1052,6 +1053,7 @@ namespace WELLATIA.ViewModels
             StatBar = resCnt == lsList.Count + 1 ? new StatusBar(Status.Ok, "Поиск успешно произведен для всех выбранных линий связи", isAppend: true)
                 : new StatusBar(Status.Error, "Поиск произведен не для всех выбранных линий связи", isAppend: true);
             HasUnsavedChanges = curHasUnsavedChanges;
+            CurMainEquip = curMainEquipOpen;
             BackupHelper.IsBackupCreationEnabled = true;
         }
 
