@@ -79,6 +79,7 @@ namespace ALVENIX.PackageHelper
             // цикл определения координат и размещения блоков до их исчерпания
             while (_mark)
             {
+                int countBefore = blocks.Count;
                 // размещение блоков слева направо
                 outBlocks.AddRange(Stack(blocks));
 
@@ -93,9 +94,9 @@ namespace ALVENIX.PackageHelper
                 _firstElementX = 0;
                 outBlocks.AddRange(Stack(blocks));
 
-                // A block larger than any free area is never taken by Max, so this count never
-                // drops to zero and the loop keeps adding pages.
-                if (blocks.Count == 0)
+                // A block larger than any free area is never taken by Max; once a page after the
+                // first places nothing, later pages are identical and the loop stops.
+                if (blocks.Count == 0 || (blocks.Count == countBefore && _pageNum > 1))
                 {
                     _mark = false;
                 }
