@@ -312,7 +312,7 @@ namespace DALVORIX
                                             {
                                                 kvpGroupHandle.Add(itemType.ToLower(), new List<string> { handlerr });
                                             }
-                                            else
+                                            else if (!kvpGroupHandle[itemType.ToLower()].Contains(handlerr))
                                             {
                                                 kvpGroupHandle[itemType.ToLower()].Add(handlerr);
                                             }
