@@ -137,12 +137,12 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 
         /// <summary>
         /// Validates every row before it accepts anything. On an empty or unparsable height it
-        /// stops at the first bad row, and heights already written for earlier rows stay in the
-        /// database.
+        /// stops at the first bad row, and no height is written to the database.
         /// </summary>
         private void OnEdit(Window window)
         {
             List<string> riserInfoList = new List<string>();
+            List<Action> pendingUpdates = new List<Action>();
             foreach (RiserViewModel riser in Risers)
             {
                 
@@ -184,13 +184,12 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
                     
                     // The height is written even when only a label or the brand changed, so an
                     // unchanged value is written again.
-                    curRiser.UpdateInDb("distance", height.ToString(CultureInfo.InvariantCulture));
+                    pendingUpdates.Add(() => curRiser.UpdateInDb("distance", height.ToString(CultureInfo.InvariantCulture)));
 
                     // Output record: handle##riserId##topText##lowerText##ugoName##brand; records
                     // are joined with "||".
                     riserInfoList.Add(curRiser.Handle + "##" + curRiser.TelepId + "##" + topLeadText + "##" + lowerLeadText + "##" + ugoName + "##" + brand);
                 }
-                Result = String.Join("||", riserInfoList.ToArray());
             }
             // With no changed rows the dialog stays open and Result keeps its previous value.
             if (!riserInfoList.Any())
@@ -198,6 +197,11 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
                 MessageBox.Show("Не изменены данные ни по одному из стояков", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
+            foreach (Action update in pendingUpdates)
+            {
+                update();
+            }
+            Result = String.Join("||", riserInfoList.ToArray());
             OnCloseWindow(window);
         }
         private void UpdatePicture(string riserBrand)
