@@ -75,7 +75,8 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.Views
 
             (sender as ComboBox)?.Let(x =>
             {
-                (DataContext as TypicalAreaEditingViewModel)?.RiserImageSelectionChangedCommand.Execute(x.SelectedItem.ToString());
+                if (x.SelectedItem != null)
+                    (DataContext as TypicalAreaEditingViewModel)?.RiserImageSelectionChangedCommand.Execute(x.SelectedItem.ToString());
             });
         }
 
