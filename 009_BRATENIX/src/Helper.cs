@@ -33,7 +33,7 @@ namespace BRATENIX
             // The search always starts at 1 and reads the project's equipment database.
             int freePosNum = GetFreePositionNum(positionNamePrefix, 1, limit, positType, GlobalNames.EquipDbFilePath);
             string freePosName = "-";
-            if (freePosNum == SearchRezult.ErrorEquipType || freePosNum == SearchRezult.NoFound)
+            if (freePosNum == SearchRezult.ErrorEquipType || freePosNum == SearchRezult.NoFound || freePosNum == SearchRezult.AdressEquip)
             {
                 freePosName = "-";
             }
@@ -47,7 +47,7 @@ namespace BRATENIX
         {
             if (positionNamePrefix == "")
             {
-                // An empty prefix yields AdressEquip, which is not handled below as an error.
+                // An empty prefix yields AdressEquip.
                 return SearchRezult.AdressEquip;
             }
             if (positionNamePrefix == "-")
