@@ -476,8 +476,7 @@ namespace ALVENIX
 
 			try
 			{
-				// Backups are turned off while the journal file is saved. On an exception they
-				// stay off until the next call that enables them.
+				// Backups are turned off while the journal file is saved.
 				BackupHelper.IsBackupCreationEnabled = false;
 
 				var xDoc = DocsHelper.GetCabJornalXmlData();
@@ -489,6 +488,7 @@ namespace ALVENIX
 			}
 			catch (Exception ex)
 			{
+				BackupHelper.IsBackupCreationEnabled = true;
 				Logger.Error(ex, "Ошибка метода CreateCableJournal:");
 				Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода CreateCableJournal: " + ex.Message + "\n");
 			}

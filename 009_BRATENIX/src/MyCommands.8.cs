@@ -324,6 +324,7 @@ namespace BRATENIX
                 }
                 catch (System.Exception e)
                 {
+                    BackupHelper.IsBackupCreationEnabled = true;
                     Logger.Error(e, "Ошибка метода CalcCableSegmentsLength:");
                     Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода CalcCableSegmentsLength: " + e.Message + "\n");
                 }
@@ -372,7 +373,7 @@ namespace BRATENIX
         }
 
 
-        [CommandMethod(nameof(ProjectClose), CommandFlags.UsePickSet)]
+        [CommandMethod(nameof(ProjectClose), CommandFlags.UsePickSet | CommandFlags.Session)]
         public static void ProjectClose()
         {
             try

@@ -16,6 +16,7 @@ namespace Autodesk.AutoCAD.Runtime
     {
         Modal = 0,
         UsePickSet = 2,
+        Session = 0x200000,
     }
 
     /// <summary>Marks a method as a command of the host's command line.</summary>
