@@ -115,7 +115,7 @@ namespace BRATENIX
                     list.Insert(0, "Список dwg файлов созданных в SelvetraCAD:");
                     // The output file name carries only the date, so running again on the same day
                     // overwrites the earlier list.
-                    string outPath = @"C:\Rcad dwg list " + DateTime.Now.ToString(@"yyyy\-MM\-dd") + ".txt";
+                    string outPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Rcad dwg list " + DateTime.Now.ToString(@"yyyy\-MM\-dd") + ".txt");
                     File.WriteAllLines(outPath, list, Encoding.UTF8);
                     if (MessageBox.Show("Открыть файл?", "Результаты экспорта") == DialogResult.OK)
                     {
@@ -172,14 +172,17 @@ namespace BRATENIX
                 GlobalNames.CopyLsList.Clear();
                 resbuf = AcDbHelper.UpdateTelepsNames(true);
                 // The undo history is cleared after renumbering, and undo recording is switched
-                // back on by the next line.
+                // back on in the finally block.
                 UndoHelper.ClearAllUndoStack(DwgHelper.GetDwgId(""), "Мультиплицирование этажей");
-                HostApplicationServices.WorkingDatabase.DisableUndoRecording(false);
             }
             catch (System.Exception ex)
             {
                 Logger.Error(ex, "Ошибка метода CopyPostAction:");
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода CopyPostAction: " + ex.Message + "\n");
+            }
+            finally
+            {
+                HostApplicationServices.WorkingDatabase.DisableUndoRecording(false);
             }
             return resbuf;
         }

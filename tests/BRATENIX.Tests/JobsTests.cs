@@ -304,8 +304,7 @@ namespace BRATENIX.Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, name)));
                     db.SaveAs(Path.Combine(folder, name), DwgVersion.Current);
                 }
-                var cwd = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(p.Root, "C:")).Parent.FullName;
+                var desktop = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
                 p.Run(Lisp("SearchRCadDwg"), f =>
                 {
                     var tree = f.Controls.OfType<TreeView>().Single();
@@ -314,10 +313,9 @@ namespace BRATENIX.Tests
                     tree.SelectedNode = home.Nodes.Cast<TreeNode>().First(n => n.Text == Path.GetFileName(folder));
                     f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
                 }, Closes("Результаты экспорта"));
-                Environment.CurrentDirectory = cwd;
                 Directory.Delete(folder, true);
                 Assert.Equal(new[] { "Список dwg файлов созданных в SelvetraCAD:", Path.Combine(folder, "a.dwg"), Path.Combine(folder, "sub/b.dwg") },
-                    File.ReadAllLines(Path.Combine(p.Root, "C:", $"Rcad dwg list {DateTime.Now:yyyy-MM-dd}.txt")).OrderBy(x => x.Length));
+                    File.ReadAllLines(Path.Combine(desktop, $"Rcad dwg list {DateTime.Now:yyyy-MM-dd}.txt")).OrderBy(x => x.Length));
 
                 output = p.Host.Run(Lisp("QSAVE", "ProjectClose"));
                 Assert.Equal("", output);
