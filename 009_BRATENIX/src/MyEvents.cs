@@ -433,11 +433,10 @@ namespace BRATENIX
                                 indexesToDelete.Insert(0, index);
                     }
 
-                    // indexesToDelete is filled with Insert(0, ...), so later positions usually
-                    // come first and removing one does not shift the rest. Duplicates or
-                    // out-of-order inserts (riser lines and image indexes are added after the
-                    // loop) can break that order.
-                    foreach (var index in indexesToDelete) e.Remove(index);
+                    // indexesToDelete is filled with Insert(0, ...), but riser lines and image
+                    // indexes are added after the loop, so positions are removed from last to
+                    // first, once each, so that removing one does not shift the rest.
+                    foreach (var index in indexesToDelete.Distinct().OrderByDescending(x => x)) e.Remove(index);
                 }
             }
             catch (System.Exception)
