@@ -181,6 +181,7 @@ namespace BRATENIX
                         // result has the form "bak_yyyy-MM-dd HH_mm_ss".
                         var bakFolderName = "bak_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss");
                         var zipBakPath = Path.Combine(GlobalNames.ProjectDbDirectoryPath, bakFolderName + ".zip");
+                        var isBakSaved = false;
                         using (var zip = new Ionic.Zip.ZipFile())
                         {
                             // With AsNecessary, UTF-8 is used only for entry names that the
@@ -195,15 +196,19 @@ namespace BRATENIX
                             try
                             {
                                 zip.Save(zipBakPath);
+                                isBakSaved = true;
                             }
-                            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                            catch (System.Exception ex)
                             {
                                 Logger.Error(ex, "Ошибка сохранения архива с bak файлами.");
                             }
                         }
-                        foreach (var bak in newBak)
+                        if (isBakSaved)
                         {
-                            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(bak);
+                            foreach (var bak in newBak)
+                            {
+                                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(bak);
+                            }
                         }
                     }
 
@@ -467,7 +472,7 @@ namespace BRATENIX
                 // Regenerates the drawing so that changes written above show on screen.
                 Application.DocumentManager.MdiActiveDocument.Editor.Regen();
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            catch (System.Exception ex)
             {
                 Logger.Error(ex, "Ошибка метода DocumentCreatedHandle:");
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Ошибка метода DocumentCreatedHandle: " + ex.Message + "\n");
