@@ -236,10 +236,18 @@ namespace BRATENIX.ViewModels
                         {
                             if (MessageBox.Show($"Для получения объектов из области \"{area.Name}\" требуется открытие чертежа {IO.Path.GetFileName(area.DwgPath)}. \n Открыть чертеж?", "Внимание", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK)
                             {
-                                // Unlike the drawing branch, an exception here is not caught. It
-                                // leaves OnOk and the dialog stays open.
-                                DocumentCollectionExtension.Open(acDocMgr, area.DwgPath, false);
-                                areas.Add(IO.Path.GetFileName(area.DwgPath) + "$$" + area.Name);
+                                // As in the drawing branch, a failure to open is reported and the
+                                // area is left out.
+                                try
+                                {
+                                    DocumentCollectionExtension.Open(acDocMgr, area.DwgPath, false);
+                                    areas.Add(IO.Path.GetFileName(area.DwgPath) + "$$" + area.Name);
+                                }
+                                catch (System.Exception e)
+                                {
+                                    MessageBox.Show("Ошибка открытия dwg файла: \n" + e.Message + "\n", "Внимание", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                    Logger.Error(e, "Ошибка открытия dwg файла");
+                                }
                             }
                         }
                         else
