@@ -76,12 +76,12 @@ namespace BRATENIX.forms
                 {
                     for (int j = ProjectAreas.Count - 1; j >= 0; j--)
                     {
-                        // Only the first area with a matching name is erased per checked item.
-                        if (ProjectAreas[j].Name == сhLtBxAreas.CheckedItems[i].ToString())
+                        // Only the area at the checked item's position is erased per checked item.
+                        if (j == сhLtBxAreas.CheckedIndices[i])
                         {
                             AcDbHelper.EraseArea(ProjectAreas[j].Handle, ProjectAreas[j].DwgPath);
                             ProjectAreas.RemoveAt(j);
-                            сhLtBxAreas.Items.Remove(сhLtBxAreas.CheckedItems[i]);
+                            сhLtBxAreas.Items.RemoveAt(j);
                             break;
                         }
                     }
@@ -144,7 +144,7 @@ namespace BRATENIX.forms
                 return;
             }
 
-            var area = ProjectAreas.First(y => y.Name == checkedAreaName);
+            var area = ProjectAreas[сhLtBxAreas.CheckedIndices[0]];
 
             // Comparison uses the trimmed old name, so a rename that only removes spaces is
             // skipped.
@@ -152,10 +152,10 @@ namespace BRATENIX.forms
             {
                 area.Name = newName;
                 AcDbHelper.RenameArea(area.DwgPath, area.Handle, newName);
-                var checkboxIndex = сhLtBxAreas.Items.IndexOf(checkedAreaName);
+                var checkboxIndex = сhLtBxAreas.CheckedIndices[0];
                 // Inserted before removing the old entry so the new name keeps its position.
                 сhLtBxAreas.Items.Insert(checkboxIndex, newName);
-                сhLtBxAreas.Items.Remove(checkedAreaName);
+                сhLtBxAreas.Items.RemoveAt(checkboxIndex + 1);
             }
         }
 
