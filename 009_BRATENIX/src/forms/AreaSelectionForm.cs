@@ -216,7 +216,18 @@ namespace BRATENIX.forms
                                     "Внимание", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning);
                                 if (res == System.Windows.Forms.DialogResult.OK)
                                 {
-                                    docs.Open(area.DwgPath, false);
+                                    try
+                                    {
+                                        docs.Open(area.DwgPath, false);
+                                    }
+                                    catch (System.Exception ex)
+                                    {
+                                        MessageBox.Show($"Ошибка открытия dwg файла: \n" +
+                                            $"{ex.Message}\n",
+                                             "Внимание", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                                        Logger.Error(ex, "Ошибка открытия dwg файла");
+                                        continue;
+                                    }
                                     // The entry is built from the file name and the area name, for
                                     // example "plan.dwg$$Zone A". Declined areas are left out.
                                     checkedAreaDataNames.Add(Path.GetFileName(area.DwgPath) + "$$" + area.Name);
