@@ -117,7 +117,7 @@ namespace RP_OPS_RAM
 					for (int i = 0; i < this.TBS.Count; i++)
 					{
 						streamWriter.WriteLine(string.Format("{0}###{1}", 
-						                                     Convert.ToString(this.TBS[i]), Convert.ToString(this.Controls.Find(this.TBS[i], false)[0].Text)));
+						                                     Convert.ToString(this.TBS[i]), Convert.ToString(this.Controls.Find(this.TBS[i], false)[0].Text).Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ')));
 					}
 					// Items in CB are exactly two characters such as "A3", so Substring(0, 2)
 					// writes the whole item. A longer item would be cut.
@@ -176,7 +176,7 @@ namespace RP_OPS_RAM
 			{
 				for (int i = 0; i < this.TBS.Count; i++)
 				{
-					streamWriter.WriteLine(string.Format("{0}###{1}", Convert.ToString(this.TBS[i]), Convert.ToString(this.Controls.Find(this.TBS[i], false)[0].Text)));
+					streamWriter.WriteLine(string.Format("{0}###{1}", Convert.ToString(this.TBS[i]), Convert.ToString(this.Controls.Find(this.TBS[i], false)[0].Text).Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ')));
 				}
 				streamWriter.WriteLine(string.Format("{0}###{1}", "FORM", Convert.ToString(this.CB.Items[this.CB.SelectedIndex]).Substring(0, 2)));
 				streamWriter.WriteLine(string.Format("{0}###{1}", "COUNT", Convert.ToString(this.CB2.Items[this.CB2.SelectedIndex])));
