@@ -55,7 +55,7 @@ namespace DRALAZA.Misc
                 // This caps the depth at the distance where the horizontal resolution divided by
                 // recognitionCoefficient still fits. A zero coefficient makes it infinite, so the
                 // cap has no effect.
-                double far_val_H = (double)resW / recognitionCoefficient / Math.Tan(Math.PI / 2 - angle_H / 2); //дальняя граница по горизонтали
+                double far_val_H = (double)resW / recognitionCoefficient / 2 * Math.Tan(Math.PI / 2 - angle_H / 2); //дальняя граница по горизонтали
                 double h_far = height * Math.Tan(Math.PI / 2 - angleBottom_V); //высота проекции дальнего края по горизонтали
                 // The far edge is clamped to whichever is nearer: the geometric ground distance or
                 // the recognition limit.
