@@ -241,7 +241,7 @@ namespace DRALAZA.Models.DatabaseModels {
 
       if (Resolutions != null) {
         condition.CameraResolutions = Resolutions.Select(x => x.Replace(":", "x")).ToList();
-        condition.CameraResolution = (Resolution ?? Resolutions[0]).Replace(":", "x");
+        condition.CameraResolution = (Resolution ?? Resolutions.FirstOrDefault())?.Replace(":", "x");
       }
 
       condition.RecognitionCoefficients = GlobalData.RecognitionCoeffiDict
