@@ -459,10 +459,9 @@ namespace DRALAZA.ViewModels
                 // The sort relies on the items' own comparison. Afterwards only the entry sitting
                 // at index 0 is treated as last inserted.
                 Condition.LastInsertedList.Sort();
-                // Every entry receives the same value: true for all of them when the touched item
-                // sorted to the front, false for all of them otherwise.
+                // Only the entry at index 0 is flagged as last inserted; every other entry is cleared.
                 foreach (var lastInserted in Condition.LastInsertedList)
-                    lastInserted.IsLastInserted = Condition.LastInsertedList.IndexOf(alreadyExist) == 0;
+                    lastInserted.IsLastInserted = Condition.LastInsertedList.IndexOf(lastInserted) == 0;
                 // CurrentEquipItem is pointed at the instance held in the last-inserted list. When
                 // the item was new, that instance is a fresh database read, not the catalogue
                 // object.
