@@ -97,6 +97,8 @@ namespace DalraNor.ViewModels
         /// </summary>
         private void ZoomToCable()
         {
+            if (SelectedCableJournalViewModel == null)
+                return;
             var checkDwgCommand = "(ZoomToCableCheckDwg \"" + SelectedCableJournalViewModel.DwgId + "\") ";
             var openOrFocusDwgCommand = "(ZoomToCable \"" + SelectedCableJournalViewModel.Handle + "\") ";
 
