@@ -56,7 +56,17 @@ namespace DalraNor.ViewModels
             WindowState = WindowState.Normal;
         }
 
-        public StatusBar StatBar { get; set; }
+        private StatusBar _statBar;
+
+        public StatusBar StatBar
+        {
+            get { return _statBar; }
+            set
+            {
+                _statBar = value;
+                OnPropertyChanged(nameof(StatBar));
+            }
+        }
 
         public ProgressBar ProgBar { get; set; }
 
