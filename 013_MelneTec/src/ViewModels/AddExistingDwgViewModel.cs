@@ -132,7 +132,7 @@ namespace MelneTec.ViewModels
             {
                 // Any stops at the first name match, so the question is asked at most once.
                 // Answering No cancels, and Yes overwrites.
-                if (System.IO.Directory.EnumerateFiles(System.IO.Path.Combine(Project.ProjectFolderPath, @"DWG")).Where(file => System.IO.Path.GetFileName(file) == DestinationFileName).Any(file => MessageBox.Show("Заменить существующий файл новым?", "Файл с таким названием уже существует.", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes))
+                if (System.IO.Directory.EnumerateFiles(System.IO.Path.Combine(Project.ProjectFolderPath, @"DWG")).Where(file => string.Equals(System.IO.Path.GetFileName(file), DestinationFileName, System.StringComparison.OrdinalIgnoreCase)).Any(file => MessageBox.Show("Заменить существующий файл новым?", "Файл с таким названием уже существует.", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes))
                 {
                     return;
                 }

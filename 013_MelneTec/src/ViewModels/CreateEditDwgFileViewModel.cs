@@ -320,7 +320,7 @@ namespace MelneTec.ViewModels
 					// Replacing an existing file of the same name needs confirmation; any answer
 					// other than Yes leaves without writing.
 					foreach (string file in Directory.EnumerateFiles(Path.Combine(Project.ProjectFolderPath, @"DWG")))
-						if (Path.GetFileName(file) == FileName)
+						if (string.Equals(Path.GetFileName(file), FileName, StringComparison.OrdinalIgnoreCase))
 							if (MessageBox.Show(@"Заменить существующий файл пустым?", @"Файл с таким названием уже существует.", MessageBoxButton.YesNo,
 									MessageBoxImage.Exclamation) != MessageBoxResult.Yes)
 								return;
