@@ -95,7 +95,8 @@ namespace MelneTec.ViewModels
 			{
 				GlobalSettingsWrite(projectPath);
 				UpdateLastProjects();
-				MergedModuleManagerViewModel.SetOpenProjectViewModel();
+				if (GlobalSettings.Project != null)
+					MergedModuleManagerViewModel.SetOpenProjectViewModel();
 			}
 			else
 			{
@@ -114,10 +115,13 @@ namespace MelneTec.ViewModels
 				project = Project.Load(projectPath);
 				project.LastAccessTime = DateTime.Now;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
 				GlobalSettings.Current.Projects.Remove(
 					GlobalSettings.Current.Projects.Where(p => p.ProjectFolderPath == projectPath).FirstOrDefault());
+				GlobalSettings.Project = null;
+				MessageBox.Show(@"Не удалось загрузить проект " + projectPath + ": " + ex.Message,
+					@"Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
 				return;
 			}
 			UpdateXmlFile(project.ProjectFolderPath);

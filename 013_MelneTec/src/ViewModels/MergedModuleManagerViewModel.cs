@@ -31,7 +31,7 @@ namespace MelneTec.ViewModels
             {
                 Logger.Info("Открыт проект " + MainWindowViewModel.CommandParameter);
                 MainWindowViewModel.GlobalSettingsWrite(MainWindowViewModel.CommandParameter);
-                Current.SwitchView = 2;
+                Current.SwitchView = GlobalSettings.Project != null ? 2 : 1;
             }
             else
             {
