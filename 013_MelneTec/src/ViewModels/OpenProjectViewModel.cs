@@ -102,7 +102,7 @@ namespace MelneTec.ViewModels
                     {
                         // Deleting first lets Copy succeed, since File.Copy without overwrite
                         // throws on an existing target.
-                        if (projectFileToSave != saveFileDialog.FileName)
+                        if (!string.Equals(Path.GetFullPath(projectFileToSave), Path.GetFullPath(saveFileDialog.FileName), System.StringComparison.OrdinalIgnoreCase))
                         {
                             File.Delete(saveFileDialog.FileName);
                             File.Copy(projectFileToSave, saveFileDialog.FileName);
@@ -155,7 +155,7 @@ namespace MelneTec.ViewModels
         public static void AddExistingDwg(string sourceFile, string destinationFileName, ProjectFile projectFile)
         {
             File.Copy(sourceFile, Path.Combine(Project.ProjectFolderPath, "DWG",  destinationFileName), true);
-            Project.DwgFiles.Remove(Project.DwgFiles.Find((x) => { return x.FileName == destinationFileName; }));
+            Project.DwgFiles.Remove(Project.DwgFiles.Find((x) => { return string.Equals(x.FileName, destinationFileName, System.StringComparison.OrdinalIgnoreCase); }));
             // Marks the drawing as just added.
             projectFile.IsDwgNew = true;
             Project.DwgFiles.Add(projectFile);
@@ -179,7 +179,7 @@ namespace MelneTec.ViewModels
         public static void WriteToDwgFiles (  ProjectFile projectFile , string fileName )
         {
             File.Copy(Path.Combine(AppPaths.ExeFolder, "Assets\\Empty.dwg"), Path.Combine(Project.ProjectFolderPath + "\\DWG\\"+fileName), true);
-            Project.DwgFiles.Remove(Project.DwgFiles.Find((x) => { return x.FileName == fileName; }));
+            Project.DwgFiles.Remove(Project.DwgFiles.Find((x) => { return string.Equals(x.FileName, fileName, System.StringComparison.OrdinalIgnoreCase); }));
             Project.DwgFiles.Add(projectFile);
             Project.Save();
             ProjectFiles = new ObservableCollection<ProjectFile>(Project.DwgFiles);
