@@ -58,11 +58,13 @@ namespace MiteTor.ViewModels
             // CanUserApply is static and shared by every node, so building any node resets it to
             // true.
             EquipmentSettingsViewModel.CanUserApply = true;
+            _invalidNodes.Clear();
         }
 
         public EquipmentSettingsViewModel(List<LayerViewModel> layers)
         {
             EquipmentSettingsViewModel.CanUserApply = true;
+            _invalidNodes.Clear();
 
             CableHeightBorderVisibility = Visibility.Collapsed;
             InstallHeightBorderVisibility = Visibility.Collapsed;
@@ -221,6 +223,7 @@ namespace MiteTor.ViewModels
             if (val < 0d || InstallHeight == "" || !_regex.IsMatch(InstallHeight.Trim()))
             {
                 InstallHeightBorderVisibility = Visibility.Visible;
+                _invalidNodes.Add(this);
                 EquipmentSettingsViewModel.CanUserApply = false;
                 MainWindowView.EnableToolTip("installheight", true);
             }
@@ -229,10 +232,13 @@ namespace MiteTor.ViewModels
                 MainWindowView.EnableToolTip("installheight", false);
                 InstallHeightBorderVisibility = Visibility.Collapsed;
                 // The shared CanUserApply goes back to true only when none of the four fields of
-                // this node is flagged.
+                // this node is flagged and no other node is still flagged.
                 if (CableHeightBorderVisibility == Visibility.Collapsed && ReserveBorderVisibility == Visibility.Collapsed &&
                    PositTextBorderVisibility == Visibility.Collapsed)
-                    EquipmentSettingsViewModel.CanUserApply = true;
+                {
+                    _invalidNodes.Remove(this);
+                    EquipmentSettingsViewModel.CanUserApply = _invalidNodes.Count == 0;
+                }
             }
         }
 
@@ -297,6 +303,7 @@ namespace MiteTor.ViewModels
             if (val < 0d || CableHeight == "" || !_regex.IsMatch(CableHeight.Trim()))
             {
                 CableHeightBorderVisibility = Visibility.Visible;
+                _invalidNodes.Add(this);
                 EquipmentSettingsViewModel.CanUserApply = false;
                 MainWindowView.EnableToolTip("cableheight", true);
             }
@@ -306,7 +313,10 @@ namespace MiteTor.ViewModels
                 CableHeightBorderVisibility = Visibility.Collapsed;
                 if (InstallHeightBorderVisibility == Visibility.Collapsed && ReserveBorderVisibility == Visibility.Collapsed &&
                     PositTextBorderVisibility == Visibility.Collapsed)
-                    EquipmentSettingsViewModel.CanUserApply = true;
+                {
+                    _invalidNodes.Remove(this);
+                    EquipmentSettingsViewModel.CanUserApply = _invalidNodes.Count == 0;
+                }
             }
         }
 
@@ -383,6 +393,8 @@ namespace MiteTor.ViewModels
 
         public static bool CanUserApply { get; set; }
 
+        private static readonly HashSet<EquipmentSettingsViewModel> _invalidNodes = new HashSet<EquipmentSettingsViewModel>();
+
         public void ReserveHeightChange()
         {
             double val;
@@ -390,6 +402,7 @@ namespace MiteTor.ViewModels
             if (val < 0d || Reserve == "" || !_regex.IsMatch(Reserve.Trim()))
             {
                 ReserveBorderVisibility = Visibility.Visible;
+                _invalidNodes.Add(this);
                 EquipmentSettingsViewModel.CanUserApply = false;
                 MainWindowView.EnableToolTip("reserve", true);
             }
@@ -399,7 +412,10 @@ namespace MiteTor.ViewModels
                 ReserveBorderVisibility = Visibility.Collapsed;
                 if (CableHeightBorderVisibility == Visibility.Collapsed && InstallHeightBorderVisibility == Visibility.Collapsed &&
                     PositTextBorderVisibility == Visibility.Collapsed)
-                    EquipmentSettingsViewModel.CanUserApply = true;
+                {
+                    _invalidNodes.Remove(this);
+                    EquipmentSettingsViewModel.CanUserApply = _invalidNodes.Count == 0;
+                }
             }
         }
 
@@ -413,6 +429,7 @@ namespace MiteTor.ViewModels
                 || MyExtensions.LastNum(PositText) != null)
             {
                 PositTextBorderVisibility = Visibility.Visible;
+                _invalidNodes.Add(this);
                 EquipmentSettingsViewModel.CanUserApply = false;
                 MainWindowView.EnableToolTip("posittext", true);
             }
@@ -422,7 +439,10 @@ namespace MiteTor.ViewModels
                 PositTextBorderVisibility = Visibility.Collapsed;
                 if (CableHeightBorderVisibility == Visibility.Collapsed && InstallHeightBorderVisibility == Visibility.Collapsed
                     && ReserveBorderVisibility == Visibility.Collapsed)
-                    EquipmentSettingsViewModel.CanUserApply = true;
+                {
+                    _invalidNodes.Remove(this);
+                    EquipmentSettingsViewModel.CanUserApply = _invalidNodes.Count == 0;
+                }
             }
         }
 
