@@ -283,9 +283,16 @@ namespace MiteTor.ViewModels
                     var result = MessageBox.Show("Сохранить изменения?", "Внимание", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                     if (result == MessageBoxResult.Yes)
                     {
-                        // If validation fails here, OnApply shows an error but the application
-                        // still shuts down below, so the unsaved edits are lost.
+                        // If validation fails here, OnApply shows an error and the dialog stays
+                        // open, so the unsaved edits are kept.
                         OnApply();
+                        if (!(TextSettingsViewModel.CanUserApply
+                            && EquipmentSettingsViewModel.CanUserApply
+                            && LinesSettingsViewModel.CanUserApply
+                            && OtherSettingsViewModel.CanUserApply))
+                        {
+                            return;
+                        }
                     }
                     else if (result == MessageBoxResult.No)
                     {
