@@ -36,8 +36,8 @@ namespace MiteTor.ViewModels
         }
 
         /// <summary>
-        /// A file that fails to load is logged and reported, but the document stays empty, so the
-        /// DocumentElement access after it throws a NullReferenceException.
+        /// A file that fails to load is logged and reported, and its document stays empty, so its
+        /// category is added with no children.
         /// </summary>
         private void LoadEquipment()
         {
@@ -72,7 +72,7 @@ namespace MiteTor.ViewModels
                 MessageBox.Show($"Файл '{Path.Combine(AppPaths.ParentDirectory, @"_RCL\db_fittings.xml")}' не найден или повреждён.");
             }
 
-            var equip = dbEquip.DocumentElement.SelectNodes("/EquipmentList/Equipment");
+            var equip = dbEquip.SelectNodes("/EquipmentList/Equipment");
 
             //1
             var eSystem = new EquipmentSettingsViewModel
@@ -94,7 +94,7 @@ namespace MiteTor.ViewModels
             }
 
 
-            var eCables = dbCable.DocumentElement.SelectNodes("/Cables/Cable");
+            var eCables = dbCable.SelectNodes("/Cables/Cable");
 
             //2
             var cableSystem = new EquipmentSettingsViewModel
@@ -115,7 +115,7 @@ namespace MiteTor.ViewModels
 
 
             // The fittings file uses the same root and element names as the equipment file.
-            var eFittings = dbFittings.DocumentElement.SelectNodes("/EquipmentList/Equipment");
+            var eFittings = dbFittings.SelectNodes("/EquipmentList/Equipment");
 
             //3
             var cableMountingSystem = new EquipmentSettingsViewModel
