@@ -100,7 +100,7 @@ namespace MiteTor.ViewModels
                 MessageBox.Show($"Файл '{System.IO.Path.Combine(AppPaths.ParentDirectory, "_RCL", "db_equip.xml")}' не найден или повреждён.");
             }
 
-            XmlNodeList list = doc.DocumentElement.SelectNodes("/EquipmentList/Equipment");
+            XmlNodeList list = doc.SelectNodes("/EquipmentList/Equipment");
             foreach (XmlNode node in list)
             {
                 // Symbols are grouped by category id; both catalog files feed the same dictionary,
@@ -126,7 +126,7 @@ namespace MiteTor.ViewModels
                 Logger.Error(e, "Ошибка при загрузке файла");
                 MessageBox.Show($"Файл '{System.IO.Path.Combine(AppPaths.ParentDirectory, "_RCL", "db_fittings.xml")}' не найден или повреждён.");
             }
-            list = doc.DocumentElement.SelectNodes("/EquipmentList/Equipment");
+            list = doc.SelectNodes("/EquipmentList/Equipment");
             foreach (XmlNode node in list)
             {
                 string posit = node.Attributes["idCat"].Value;
@@ -154,10 +154,9 @@ namespace MiteTor.ViewModels
                 {
                     level1.IsCategory = true;
                 }
-                else
+                else if (dbEquips.ContainsKey(n.Attributes["idCat"].Value))
                 {
-                    // Levels one and two index the dictionary directly and throw on an unknown id;
-                    // level three skips unknown ids and leaves the node without symbols.
+                    // Every level skips unknown ids and leaves the node without symbols.
                     level1.UgoName = dbEquips[n.Attributes["idCat"].Value];
                     SetPropertiesToUgo(level1);
                     EquipmentList.Add(level1);
@@ -174,7 +173,7 @@ namespace MiteTor.ViewModels
                     {
                         level2.IsCategory = true;
                     }
-                    else
+                    else if (dbEquips.ContainsKey(node.Attributes["idCat"].Value))
                     {
                         level2.UgoName = dbEquips[node.Attributes["idCat"].Value];
                         SetPropertiesToUgo(level2);
