@@ -43,9 +43,10 @@ namespace MiteTor.Views
 			InitializeComponent();
 			Width = Properties.User.Default.Width;
 			Height = Properties.User.Default.Height;
-			// The point is truncated to integer pixels only for the screen test; the real position
-			// keeps its double values.
-			Point topLeftPnt = new Point((int)Properties.User.Default.Left, (int)Properties.User.Default.Top);
+			// The point is scaled to physical pixels and truncated only for the screen test; the real
+			// position keeps its double values.
+			double dpiScale = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;
+			Point topLeftPnt = new Point((int)(Properties.User.Default.Left * dpiScale), (int)(Properties.User.Default.Top * dpiScale));
 			if (Properties.User.Default.FirstRun || !System.Windows.Forms.Screen.AllScreens.Any(x => x.WorkingArea.Contains(topLeftPnt)))
 				CenterWindowOnScreen();
 			else
