@@ -379,9 +379,8 @@ namespace SelviVo.Helpers
 				}
 			}
 
-			// When no item matched a ranked UGO key, the whole devices group is dropped, even if
-			// unranked items were collected.
-			if (rankedResult.Count > 0)
+			// When no item was collected, ranked or unranked, the whole devices group is dropped.
+			if (rankedResult.Count > 0 || results.Count > 0)
 			{
 				foreach (var specificationItem in rankedResult.OrderBy(x => x.Order))
 				{
