@@ -205,13 +205,15 @@ namespace SelviVo.ViewModels
 
                 // Battery count comes from the first space-separated Brand token containing 'х'
                 // (the Cyrillic letter, not Latin x), e.g. "2х7" gives 2; a Brand with no such
-                // token adds no battery. A token whose part before 'х' is not a number makes
-                // int.Parse throw.
+                // token adds no battery. A token whose part before 'х' is not a number also
+                // adds no battery.
                 var quantityStr = item.Brand.Split(' ').FirstOrDefault(x => x.Contains('х'));
                 if (quantityStr == null || item.AkbInfo == null || item.AkbInfo.Count != 2)
                     continue;
 
-                var quantityAkb = int.Parse(quantityStr.Split('х')[0]);
+                int quantityAkb;
+                if (!int.TryParse(quantityStr.Split('х')[0], out quantityAkb))
+                    continue;
                 // AkbInfo is read as article then capacity; the capacity is put into both Brand
                 // and Name.
                 var article = item.AkbInfo[0];
@@ -270,7 +272,7 @@ namespace SelviVo.ViewModels
                 }
             }
 
-            foreach (var item in SelectedSpecificationViewModels)
+            foreach (var item in SelectedSpecificationViewModels.Where(x => x.IsNew || x.IsSpecDel).ToList())
             {
                 item.Remove();
             }
