@@ -42,7 +42,7 @@ namespace SelviVo.Views
 
         /// <summary>
         /// Remembers the last Ctrl-clicked row and the state it was toggled to, so a repeated
-        /// selection event for the same row restores that state instead of toggling it back.
+        /// selection event for the same row toggles that state back.
         /// </summary>
         private bool _lastClickedItemSelectionState;
         private SpecificationViewModel _lastClickedItem;
@@ -61,10 +61,11 @@ namespace SelviVo.Views
                     ObservableCollectionAdv<SpecificationViewModel> selectedItems =
                         ViewModels.SpecificationsViewModel.Current.SelectedSpecificationViewModels;
                     
-                    // Same row again: reapply the stored state rather than flip it a second time.
+                    // Same row again: flip the stored state.
                     if (item == _lastClickedItem)
                     {
-                        item.IsRowSelected = _lastClickedItemSelectionState;
+                        item.IsRowSelected = !_lastClickedItemSelectionState;
+                        _lastClickedItemSelectionState = item.IsRowSelected;
                     }
                     else
                     {
