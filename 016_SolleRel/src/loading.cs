@@ -32,9 +32,9 @@ namespace SolleRel
 
         void InstallRc()
         {
-            // Reads MdiActiveDocument before the try block, so a missing active document throws
-            // outside the handler.
-            Editor ed = AcApplication.DocumentManager.MdiActiveDocument.Editor;
+            // Reads MdiActiveDocument before the try block; with no active document the editor is
+            // null and messages are skipped.
+            Editor ed = AcApplication.DocumentManager.MdiActiveDocument?.Editor;
 
             string catalog = AssemblyDirectory;
 
@@ -42,7 +42,7 @@ namespace SolleRel
             {
                 if (!File.Exists(GlobalNames.RcSettingsProgPath))
                 {
-                    ed.WriteMessage("Не найдем файл настроек " + GlobalNames.RcSettingsProgPath + "\n");
+                    ed?.WriteMessage("Не найдем файл настроек " + GlobalNames.RcSettingsProgPath + "\n");
                     return;
                 }
                 // Records whether the user copy predates this start; a freshly copied file already
@@ -93,13 +93,26 @@ namespace SolleRel
                 // Lisp string.
                 string pathToVlx = catalog.Replace("\\", "/") + "/" + GlobalNames.MainVlxName;
 
-                RunSelvetraCad(acDoc, pathToVlx);
+                if (acDoc != null)
+                {
+                    RunSelvetraCad(acDoc, pathToVlx);
+                }
+                else
+                {
+                    DocumentCollectionEventHandler onActivated = null;
+                    onActivated = (s, e) =>
+                    {
+                        AcApplication.DocumentManager.DocumentActivated -= onActivated;
+                        RunSelvetraCad(e.Document, pathToVlx);
+                    };
+                    AcApplication.DocumentManager.DocumentActivated += onActivated;
+                }
 
                 AcApplication.SetSystemVariable("FILEDIA", 1);
             }
             catch (System.Exception ex)
             {
-                ed.WriteMessage("Ошибка запуска SelvetraCad: " + ex.Message + "\n");
+                ed?.WriteMessage("Ошибка запуска SelvetraCad: " + ex.Message + "\n");
             }
         }//-----------------------------------------
 
