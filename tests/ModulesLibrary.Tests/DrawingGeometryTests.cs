@@ -34,6 +34,13 @@ namespace ModulesLibraryTests
         }
 
         [Fact]
+        public void HandleTextThatIsNotHexIsNotValid()
+        {
+            Assert.False("".IsHandleValid(out _));
+            Assert.False("ZZ#5".IsHandleValid(out _));
+        }
+
+        [Fact]
         public void FloorOutlineFindsAreasCablesCrossingsAndBlocks()
         {
             string path = TestProject.DwgPath, crossing, inside, outside, detector;

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Items.Teleport;
@@ -18,8 +21,8 @@ namespace ModulesLibraryTests
         public LinesAndDatabaseTests() => TestProject.Create();
         public void Dispose() => TestProject.Delete();
 
-        private static LsSegment Segment(string lsName, string handle, double length) =>
-            new LsSegment(lsName, lsName, LsTypes.Noaddress, handle, "1", "", "", TestProject.DwgId)
+        private static LsSegment Segment(string lsName, string handle, double length, string dwgId = TestProject.DwgId) =>
+            new LsSegment(lsName, lsName, LsTypes.Noaddress, handle, "1", "", "", dwgId)
             {
                 _line = new LineSegment3d(new Point3d(0, 0, 0), new Point3d(length, 0, 0))
             };
@@ -75,6 +78,46 @@ namespace ModulesLibraryTests
             Assert.Equal("НШС1", MainLines());
             GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
             Assert.Equal("", MainLines());
+        }
+
+        [Fact]
+        public void SavingOneDrawingKeepsOtherDrawingsSegmentsOfSharedLine()
+        {
+            var ls = new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3, "2") }, false);
+            GenXmlHelper.AppendToDb(new List<Ls> { ls });
+            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
+
+            GenXmlHelper.DeleteSegmemntLsDb(GlobalNames.LsDbFilePath, "НШС1", "10#1");
+            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
+            Assert.Equal(new[] { "11#2" }, XDocument.Load(GlobalNames.LsDbFilePath).Descendants("CableSegment").Select(x => (string)x.Attribute("handle")));
+        }
+
+        [Fact]
+        public void ClosingDrawingWithoutSaveKeepsOtherDrawingsUnsavedSegments()
+        {
+            GenXmlHelper.AppendToDb(new List<Ls> { new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3, "2") }, false) });
+            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
+            GenXmlHelper.AppendToDb(new List<Ls> { new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "12#2", 4, "2") }, false) });
+
+            using (var db = new Database(true, true))
+                db.SaveAs(TestProject.DwgPath, DwgVersion.Current);
+            var doc = Application.DocumentManager.Open(TestProject.DwgPath);
+            try
+            {
+                GenXmlHelper.SynkBakDbIfCloseDwgWithoutSave(GlobalNames.LsDbFilePath);
+            }
+            finally
+            {
+                doc.CloseAndDiscard();
+            }
+            Assert.Equal(new[] { "10#1", "11#2", "12#2" }, GenXmlHelper.Read("НШС1", true, false).Segments.Select(x => x.Handle).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void MissingEquipmentDatabaseReadsAsEmpty()
+        {
+            File.Delete(GlobalNames.EquipDbFilePath);
+            Assert.Empty(GenXmlHelper.GetEquipments());
         }
 
         [Fact]

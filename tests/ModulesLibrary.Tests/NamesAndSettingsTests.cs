@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using ModulesLibrary.Items.Equip;
@@ -38,6 +39,14 @@ namespace ModulesLibraryTests
             Assert.Equal("", Utils.GetFirstFreeName(3, new List<string> { "1", "2" }));
             Assert.Equal("ИП", "ИП12".PrefixPosName());
             Assert.Equal(12, "ИП12".LastNum());
+        }
+
+        [Fact]
+        public void CopiedModuleSkipsGroupSlotsReservedInTheSameCopy()
+        {
+            var msr = new Msr("1", "МС", "МС1.1", "M#1", PositionTypes.NOADDRESS, "1", "", "", "", 0, 0, 0, "MS-01", "", "", "");
+            Assert.Equal("МС1.2", msr.GetCopyPositName(out var telepId, new List<string> { "МС1.1" }));
+            Assert.Equal("1", telepId);
         }
 
         [Fact]
@@ -101,6 +110,12 @@ namespace ModulesLibraryTests
 
             Assert.Equal("АЛС1", Ls.GetFreeName("address"));
             Assert.Equal("АЛС2", Ls.GetFreeName("address", new List<string> { "АЛС1" }));
+
+            // a project without a settings file gets none from the file read before
+            File.Delete(GlobalNames.RcSettingsLocalPath);
+            address[1] = "ЛС";
+            XmlConfigWorker.WriteChunkSettings(new Dictionary<string, string[]> { { "address", address } }, SettingsNames.SectionCommLines);
+            Assert.False(File.Exists(GlobalNames.RcSettingsLocalPath));
         }
     }
 }
