@@ -56,6 +56,22 @@ namespace DalraNor.Tests
             }
         }
 
+        [Fact]
+        public void ZoomWithAnEmptyJournalDoesNothing()
+        {
+            File.Move(GlobalNames.СabJournDbPath, GlobalNames.СabJournDbPath + ".bak");
+            try
+            {
+                var vm = TestProject.Build();
+                Assert.Null(vm.SelectedCableJournalViewModel);
+                vm.ZoomToCableCommand.Execute();
+            }
+            finally
+            {
+                File.Move(GlobalNames.СabJournDbPath + ".bak", GlobalNames.СabJournDbPath);
+            }
+        }
+
         // A row is wrong when its start or end is blank, or both are the same device (but a
         // crossing "XD" or two "...z" points).
         [Theory]

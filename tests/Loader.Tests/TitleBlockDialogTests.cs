@@ -81,6 +81,19 @@ namespace Loader.Tests
         }
 
         [Fact]
+        public void MultiLineFieldIsSavedOnOneLine()
+        {
+            string home = Install.TempDir(), template = Path.Combine(home, "t2.rct");
+            string[] loaded = null;
+            RunDialog(home, "", template,
+                f => { Find(f, "RTB1").Text = "ШИФР\nЛИСТ"; Find(f, "TB6").Text = "П"; Click(f, "AddButton"); },
+                f => { Find(f, "TB6").Text = ""; Click(f, "ImportButton"); },
+                f => { loaded = new[] { Find(f, "RTB1").Text, Find(f, "TB6").Text }; Click(f, "button4"); });
+
+            Assert.Equal(new[] { "ШИФР ЛИСТ", "П" }, loaded);
+        }
+
+        [Fact]
         public void Users3AndUsers4PresetAndLockTheSheet()
         {
             object[] sheet = null;

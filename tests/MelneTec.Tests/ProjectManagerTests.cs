@@ -73,6 +73,19 @@ namespace MelneTec.Tests
         }
 
         [Fact]
+        public void NewDrawing_NamedLikeAnExistingOneInOtherCase_AsksBeforeReplacingIt()
+        {
+            var folder = CreateProject();
+            NewDrawing("План");
+
+            Console.SetIn(new StringReader("No\n"));
+            NewDrawing("план");
+
+            Assert.Equal(new[] { "План.dwg" }, Files(Path.Combine(folder, "DWG")));
+            Assert.Single(Project.Load(folder).DwgFiles);
+        }
+
+        [Fact]
         public void AddExistingDrawing_CopiesItUnderTheGivenName()
         {
             var folder = CreateProject();
@@ -154,6 +167,18 @@ namespace MelneTec.Tests
 
             Assert.Empty(OpenProjectViewModel.ProjectFiles);
             Assert.Empty(Project.Load(folder).DwgFiles);
+        }
+
+        [Fact]
+        public void OpenProject_ThatCannotBeLoaded_StaysOnTheMainWindow()
+        {
+            var folder = CreateProject();
+            File.WriteAllText(Path.Combine(folder, "RCP.rcad"), "not a project");
+            MergedModuleManagerViewModel.SetMainWindowView();
+
+            new MainWindowViewModel().OpenProjectCommand.Execute(folder);
+
+            Assert.Equal(1, MergedModuleManagerViewModel.Current.SwitchView);
         }
 
         [Fact]

@@ -84,6 +84,27 @@ namespace SelviVo.Tests
             Assert.Same(e, vm.SelectedSpecificationViewModel);
         }
 
+        // Of several selected rows only the user-added or deletable ones are removed.
+        [Fact]
+        public void DeletingASelectionKeepsLoadedRows()
+        {
+            var vm = TestProject.Build("1##", "plan.dwg");
+            var loaded = vm.Specifications.First().Children.First();
+            Assert.False(loaded.IsNew || loaded.IsSpecDel);
+            vm.AddCategoryCommand.Execute();
+            var cat = vm.Specifications.Last();
+            vm.SelectedSpecificationViewModel = cat;
+            vm.AddItemCommand.Execute();
+            var added = cat.Children.First();
+
+            vm.SelectedSpecificationViewModel = added;
+            vm.SelectedSpecificationViewModels.Add(added);
+            vm.SelectedSpecificationViewModels.Add(loaded);
+            vm.DeleteItemCommand.Execute();
+            Assert.Empty(cat.Children);
+            Assert.Contains(loaded, vm.Specifications.First().Children);
+        }
+
         // The xlsx, the Word table and the CAD table file carry the same rows (the Word and Excel
         // files leave the mass blank); the xml lists the items only.
         [Fact]
