@@ -70,6 +70,18 @@ namespace ALVENIX.Tests
         }
 
         [Fact]
+        public void WiringDiagramLeavesOutASchemeWiderThanAnySheet()
+        {
+            using (var p = new TestProject(x =>
+                   {
+                       var schemes = XDocument.Load(Path.Combine(x.Dir, "RCL", "db_scheme.xml"));
+                       schemes.Root.Elements().Single(e => (string)e.Attribute("schemeName") == "RC-UGO-OS-01").SetAttributeValue("horSpace", "400");
+                       schemes.Save(Path.Combine(x.Dir, "RCL", "db_scheme.xml"));
+                   }))
+                Assert.Equal("((\"1\" \"RC-UGO-PPK-01\" (27.0 167.0 0.0)))", p.Call("CreateWiringDiagramTmpFile"));
+        }
+
+        [Fact]
         public void CableJournalDataListsTheRunsBetweenBlocksOfEachLine()
         {
             using (var p = new TestProject())

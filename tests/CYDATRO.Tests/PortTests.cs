@@ -34,6 +34,16 @@ namespace CYDATRO.Tests
         }
 
         [Fact]
+        public void RemoveLastPortInfoOnErrorKeepsTheEarlierOfThreeRecords()
+        {
+            using (var p = new TestProject())
+            {
+                p.Run("(setvar \"USERS3\" \"a!!ШС##L1$$b!!ШС##L2$$c!!ШС##L3\")\n(RemoveLastPortInfoOnError)\n");
+                Assert.Equal("a!!ШС##L1$$b!!ШС##L2", Users3);
+            }
+        }
+
+        [Fact]
         public void PortQueriesAnswerFromTheEquipmentDatabase()
         {
             using (var p = new TestProject())

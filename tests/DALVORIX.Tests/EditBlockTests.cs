@@ -45,6 +45,26 @@ namespace DALVORIX.Tests
             }
         }
 
+        [Fact]
+        public void TwoCopiesOfOneWellAreCountedOnce()
+        {
+            using (var p = new TestProject())
+            {
+                var wells = new[] { "B1#1", "B2#1" };
+                p.AddTo("db_proj_fittings.xml", wells.Select(h =>
+                {
+                    var well = p.Record("BREAK-01", h, null);
+                    well.SetAttributeValue("id", "Р1");
+                    well.SetAttributeValue("distance", "5");
+                    return well;
+                }).ToArray());
+                var file = Path.Combine(p.Dir, "edit.tmp");
+                File.WriteAllText(file, string.Join("||", wells));
+                p.Host.Run("(EditBlockWindow \"" + file + "\")\n");
+                Assert.Equal("5##2", EditBlockMainWindowViewModel.ItemsEditParameters["break"]);
+            }
+        }
+
         [Theory]
         [InlineData("1.2", false)]
         [InlineData("a1", true)]

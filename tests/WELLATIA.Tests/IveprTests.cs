@@ -58,7 +58,8 @@ namespace WELLATIA.Tests
         [InlineData(2, 21, IveprType.Noaddr12, "IP12-N", "БР12 2х12 с АКБ 2х7=1")]
         [InlineData(2, 127, IveprType.Noaddr12, "IP12-N", "БР12 2х40 с АКБ 2х26=1 БР12 2х40=1")]
         [InlineData(2, 67, IveprType.Noaddr12, "IP12-N", "БР12 2х40=1")]
-        [InlineData(1, 60, IveprType.Noaddr24, "IP24-N", "БР24 2х12 с АКБ 2х7=3 БР24 2х17=1")]
+        [InlineData(1, 60, IveprType.Noaddr24, "IP24-N", "БР24 2х17=3 БР24 2х12 с АКБ 2х7=1")]
+        [InlineData(1, 1, IveprType.Noaddr24, "IP24-N", "")]
         [InlineData(3, 5, IveprType.Noaddr12, null, null)]
         public void BoxesFillTheCapacityGapInBands(double current, double capacity, IveprType type, string article, string boxes)
         {
