@@ -6,17 +6,17 @@ namespace BRATENIX
 {
     public static class Helper
     {
-        public static string GetPositionName(string positionFrefix, int positionNum, string positType)
+        public static string GetPositionName(string positionNamePrefix, int positionNum, string positType)
         {
             string positionName = string.Empty;
             // Any other type gets an empty name.
             if (positType == PositionTypes.NOADDRESS || positType == PositionTypes.INCR)
             {
-                positionName = positionFrefix + positionNum.ToString();
+                positionName = positionNamePrefix + positionNum.ToString();
             }
             else if (positType == PositionTypes.NONE)
             {
-                positionName = positionFrefix + positionNum.ToString();
+                positionName = positionNamePrefix + positionNum.ToString();
             }
             return positionName;
         }
