@@ -50,11 +50,11 @@ namespace BRATENIX
                             // Trim is applied to the whole string and not to each field. As a
                             // result, fields in the middle keep any surrounding spaces, and empty
                             // fields are kept as empty strings.
-                            string[] strs = typedValue.Value.ToString().Trim().Split(new string[1] { "###" }, StringSplitOptions.None);
+                            string[] argFields = typedValue.Value.ToString().Trim().Split(new string[1] { "###" }, StringSplitOptions.None);
 
                             // Fewer than 5 fields means the basic information is incomplete. This
-                            // check also guarantees that strs[2] and strs[3] exist.
-                            if (strs.Length < 5) // основная информация
+                            // check also guarantees that argFields[2] and argFields[3] exist.
+                            if (argFields.Length < 5) // основная информация
                             {
                                 return 0;
                             }
@@ -62,13 +62,13 @@ namespace BRATENIX
                             // No more than 9 fields are allowed. A record with exactly 9 fields is
                             // the only one that carries the four extra camera values read further
                             // down.
-                            if (strs.Length > 9) // доп. информация по ОРС
+                            if (argFields.Length > 9) // доп. информация по ОРС
                             {
                                 return 0;
                             }
 
-                            string telepHandle = strs[2];
-                            string currLayoutHandle = strs[3];
+                            string telepHandle = argFields[2];
+                            string currLayoutHandle = argFields[3];
                             string currDwgId = DwgHelper.GetDwgId();
                             string itemType = Application.GetSystemVariable("USERS3")
                                 .ToString().ToLower();
@@ -87,13 +87,13 @@ namespace BRATENIX
                             {
                                 string dbFilePath = itemType == ItemTypes.Unit ? GlobalNames.FittingsDbFilePath : GlobalNames.EquipDbFilePath;
 
-                                // Cabinets and units also need strs[5] and strs[6] (the border
+                                // Cabinets and units also need argFields[5] and argFields[6] (the border
                                 // block and its layout). If fewer than 7 fields arrive, an
                                 // IndexOutOfRange exception is caught and the method still returns
                                 // 1.
-                                string borderHandle1 = strs[5];
-                                string currLayoutHandle2 = strs[6];
-                                string[] strr = Application.GetSystemVariable("USERS4").ToString().Split(new string[1]
+                                string borderHandle1 = argFields[5];
+                                string currLayoutHandle2 = argFields[6];
+                                string[] users4Fields = Application.GetSystemVariable("USERS4").ToString().Split(new string[1]
                                 {
                                     "###"
                                 }, StringSplitOptions.None);
@@ -101,14 +101,14 @@ namespace BRATENIX
                                 // Index 0 holds the product name, index 1 the LS code of the line
                                 // being added (it may be empty), and index 2 the link text. With
                                 // any other count the record is rejected.
-                                if (strr.Count() != 3) // ###НАИМЕНОВАНИЕ_ИЗДЕЛИЯ###HQ_КОД_LS_ДОБАВЛЯЕМОГО_АЛС_ЕСЛИ_ЕСТЬ###ТЕКСТ_ДЛЯ_СВЯЗИ
+                                if (users4Fields.Count() != 3) // ###НАИМЕНОВАНИЕ_ИЗДЕЛИЯ###HQ_КОД_LS_ДОБАВЛЯЕМОГО_АЛС_ЕСЛИ_ЕСТЬ###ТЕКСТ_ДЛЯ_СВЯЗИ
                                 {
                                     return 0;
                                 }
 
-                                string name = strr[0];
-                                string lsType = strr[1];
-                                string text = strr[2];
+                                string name = users4Fields[0];
+                                string lsType = users4Fields[1];
+                                string text = users4Fields[2];
                                 string currTelepId = Application.GetSystemVariable("USERS2").ToString();
                                 string teleport1Handle = telepHandle + "#" + currLayoutHandle;
 
@@ -151,35 +151,35 @@ namespace BRATENIX
                             }
                             else if ((itemType == ItemTypes.Equipment) || (itemType == ItemTypes.Akp))
                             {
-                                string[] strr = Application.GetSystemVariable("USERS4")
+                                string[] users4Fields = Application.GetSystemVariable("USERS4")
                                    .ToString().Split(new string[1] { "###" }, StringSplitOptions.None);
 
                                 // The field count must be 10 or 11. Index 9 is never read. Index
                                 // 10, if present, is the ceiling height.
-                                if (strr.Count() < 10 || strr.Count() > 11)
+                                if (users4Fields.Count() < 10 || users4Fields.Count() > 11)
                                 {
                                     return 0;
                                 }
 
-                                string cablingHeight = strr[0];
-                                string mountingHeight = strr[1];
-                                string factoryName = strr[2];
-                                string currLocationCode = strr[3];
-                                string equipType = strr[4];
-                                string maxDevCount = strr[5];
-                                string telephText = strr[6];
+                                string cablingHeight = users4Fields[0];
+                                string mountingHeight = users4Fields[1];
+                                string factoryName = users4Fields[2];
+                                string positPrefix = users4Fields[3];
+                                string equipType = users4Fields[4];
+                                string positType = users4Fields[5];
+                                string positText = users4Fields[6];
                                 // bool.Parse throws on anything other than "True" or "False"
                                 // (case-insensitive), which sends the whole call to the catch
                                 // block.
-                                bool isComplexEquip = bool.Parse(strr[7]);
-                                string htqLs = strr[8];
+                                bool isComplexEquip = bool.Parse(users4Fields[7]);
+                                string power = users4Fields[8];
                                 int ceilingHeight = 0;
-                                if (strr.Count() == 11)
+                                if (users4Fields.Count() == 11)
                                 {
                                     // The ceiling height is kept only if it is a whole number from
                                     // 1 to 5. Anything else becomes 0, and 0 is then written as a
                                     // null attribute.
-                                    if (!int.TryParse(strr[10], out ceilingHeight) || ceilingHeight < 1 || ceilingHeight > 5)
+                                    if (!int.TryParse(users4Fields[10], out ceilingHeight) || ceilingHeight < 1 || ceilingHeight > 5)
                                     {
                                         ceilingHeight = 0;
                                     }
@@ -193,7 +193,7 @@ namespace BRATENIX
                                 {
                                     new KeyValuePair<string, string>("handle", equipHandle),
                                     new KeyValuePair<string, string>("positName", positName == "none" ? "" : positName),
-                                    new KeyValuePair<string, string>("positText", telephText),
+                                    new KeyValuePair<string, string>("positText", positText),
                                     new KeyValuePair<string, string>("cablingHeight", isComplexEquip ? null : cablingHeight),
                                     new KeyValuePair<string, string>("mountingHeight", isComplexEquip ? null : mountingHeight),
                                     new KeyValuePair<string, string>("isSaved", "false"),
@@ -213,19 +213,19 @@ namespace BRATENIX
                                 // A non-empty value at index 8 becomes the "power" attribute. It
                                 // is also appended to the next position text with the unit "Вт",
                                 // for example "HL2\\15Вт".
-                                if (htqLs != string.Empty)
+                                if (power != string.Empty)
                                 {
-                                    attrs.Add(new KeyValuePair<string, string>("power", htqLs));
+                                    attrs.Add(new KeyValuePair<string, string>("power", power));
                                 }
 
                                 // Only records with exactly 9 fields carry tilt, resolution, focus
                                 // length and recognition, at positions 5 to 8.
-                                if (strs.Length == 9) // 15.12.22
+                                if (argFields.Length == 9)
                                 {
-                                    attrs.Add(new KeyValuePair<string, string>("tilt", strs[5]));
-                                    attrs.Add(new KeyValuePair<string, string>("resolution", strs[6]));
-                                    attrs.Add(new KeyValuePair<string, string>("focusLength", strs[7]));
-                                    attrs.Add(new KeyValuePair<string, string>("recognition", strs[8]));
+                                    attrs.Add(new KeyValuePair<string, string>("tilt", argFields[5]));
+                                    attrs.Add(new KeyValuePair<string, string>("resolution", argFields[6]));
+                                    attrs.Add(new KeyValuePair<string, string>("focusLength", argFields[7]));
+                                    attrs.Add(new KeyValuePair<string, string>("recognition", argFields[8]));
                                 }
 
                                 GenXmlHelper.AddToProjectDb(equipType, GlobalNames.EquipDbFilePath, factoryName, attrs);
@@ -235,12 +235,12 @@ namespace BRATENIX
                                 // The next free designation is searched after the current device
                                 // has been added to the database, so the name just used is not
                                 // offered again.
-                                string newPositName = Helper.GetFreePositionName(positName, currLocationCode, 100000, maxDevCount);
+                                string newPositName = Helper.GetFreePositionName(positName, positPrefix, 100000, positType);
 
                                 string newPositText = newPositName;
-                                if (htqLs != string.Empty)
+                                if (power != string.Empty)
                                 {
-                                    newPositText = newPositText + "\\" + htqLs + "Вт";
+                                    newPositText = newPositText + "\\" + power + "Вт";
                                 }
 
                                 // USERS5 - позиционное обозначение извещателя
@@ -250,34 +250,34 @@ namespace BRATENIX
                             }
                             else if ((itemType == ItemTypes.Krk) || (itemType == ItemTypes.Msr) || (itemType == ItemTypes.Mrk))
                             {
-                                string[] strr = Application.GetSystemVariable("USERS4")
+                                string[] users4Fields = Application.GetSystemVariable("USERS4")
                                     .ToString().Split(new string[1] { "###" }, StringSplitOptions.None);
 
                                 // The field count must be 8 to 10: an Msr reads 8, a Krk also its
                                 // master flag (index 8) and an Mrk also its ceiling height (index 9).
-                                if (strr.Length < (itemType == ItemTypes.Msr ? 8 : itemType == ItemTypes.Mrk ? 10 : 9) || strr.Length > 10)
+                                if (users4Fields.Length < (itemType == ItemTypes.Msr ? 8 : itemType == ItemTypes.Mrk ? 10 : 9) || users4Fields.Length > 10)
                                 {
                                     return 0;
                                 }
 
-                                string cablingHeight = strr[0];
-                                string mountingHeight = strr[1];
-                                string factoryName = strr[2];
-                                string currLocationCode = strr[3];
-                                string equipType = strr[4];
-                                string maxDevCount = strr[5];
-                                string telephText = strr[6];
-                                bool isComplexEquip = bool.Parse(strr[7]);
+                                string cablingHeight = users4Fields[0];
+                                string mountingHeight = users4Fields[1];
+                                string factoryName = users4Fields[2];
+                                string positPrefix = users4Fields[3];
+                                string equipType = users4Fields[4];
+                                string positType = users4Fields[5];
+                                string positText = users4Fields[6];
+                                bool isComplexEquip = bool.Parse(users4Fields[7]);
                                 // USERI5 holds the current teleport id as an integer. Its text
                                 // form is parsed, and anything that is not numeric throws.
                                 int telepId = int.Parse(Application.GetSystemVariable("USERI5").ToString().Trim());
-                                // An Msr is never a master. For that type, strr[8] is not parsed
+                                // An Msr is never a master. For that type, users4Fields[8] is not parsed
                                 // because of the short-circuit.
-                                bool isMain = itemType != ItemTypes.Msr && bool.Parse(strr[8]);
+                                bool isMain = itemType != ItemTypes.Msr && bool.Parse(users4Fields[8]);
                                 int ceilingHeight = 0;
                                 if (itemType == ItemTypes.Mrk)
                                 {
-                                    if (!int.TryParse(strr[9], out ceilingHeight) || ceilingHeight < 1 || ceilingHeight > 5)
+                                    if (!int.TryParse(users4Fields[9], out ceilingHeight) || ceilingHeight < 1 || ceilingHeight > 5)
                                     {
                                         ceilingHeight = 0;
                                     }
@@ -300,7 +300,7 @@ namespace BRATENIX
                                     new KeyValuePair<string, string>("positName", positName == "none" ? "" : positName),
                                     new KeyValuePair<string, string>("cablingHeight", isComplexEquip ? null : cablingHeight),
                                     new KeyValuePair<string, string>("mountingHeight", isComplexEquip ? null : mountingHeight),
-                                    new KeyValuePair<string, string>("positText", telephText),
+                                    new KeyValuePair<string, string>("positText", positText),
                                     new KeyValuePair<string, string>("id", telepId.ToString()),
                                     new KeyValuePair<string, string>("isSaved", "false"),
                                     new KeyValuePair<string, string>("dwgId", currDwgId),
@@ -359,7 +359,7 @@ namespace BRATENIX
                                 }
                                 else
                                 {
-                                    newPositName = Helper.GetFreePositionName(positName, currLocationCode, 100000, maxDevCount);
+                                    newPositName = Helper.GetFreePositionName(positName, positPrefix, 100000, positType);
                                 }
 
                                 Application.SetSystemVariable("USERS2", newPositName);
@@ -369,19 +369,19 @@ namespace BRATENIX
                             }
                             else if ((itemType == ItemTypes.Riser) || (itemType == ItemTypes.Break))
                             {
-                                string[] strr = Application.GetSystemVariable("USERS4")
+                                string[] users4Fields = Application.GetSystemVariable("USERS4")
                                 .ToString().Split(new string[1] { "###" }, StringSplitOptions.None);
                                 // The four fields are factory name, type, distance and position
                                 // text.
-                                if (strr.Count() != 4)
+                                if (users4Fields.Count() != 4)
                                 {
                                     return 0;
                                 }
 
-                                string factoryName = strr[0];
-                                string type = strr[1];
-                                string distance = strr[2];
-                                string positionName = strr[3];
+                                string factoryName = users4Fields[0];
+                                string type = users4Fields[1];
+                                string distance = users4Fields[2];
+                                string positionName = users4Fields[3];
                                 string telepId = Application.GetSystemVariable("USERS2").ToString();
 
                                 // A break also writes its distance onto every fittings record that
@@ -410,20 +410,20 @@ namespace BRATENIX
                             }
                             else if (itemType == ItemTypes.TermEquipment)
                             {
-                                string[] strr = Application.GetSystemVariable("USERS4")
+                                string[] users4Fields = Application.GetSystemVariable("USERS4")
                                     .ToString().Split(new string[1] { "###" }, StringSplitOptions.None);
 
                                 // Only a factory name and a description are expected. The
                                 // description is passed as the record type.
-                                if (strr.Count() != 2)
+                                if (users4Fields.Count() != 2)
                                 {
                                     return 0;
                                 }
 
-                                string factoryName = strr[0];
+                                string factoryName = users4Fields[0];
                                 string dbFilePath = GlobalNames.EquipDbFilePath;
                                 string resHandle = telepHandle + "#" + currLayoutHandle;
-                                string description = strr[1];
+                                string description = users4Fields[1];
 
                                 GenXmlHelper.AddToProjectDb(description, dbFilePath, factoryName,
                                 new List<KeyValuePair<string, string>>
@@ -495,15 +495,15 @@ namespace BRATENIX
 
                                 Als als = ls1 as Als;
 
-                                BaseEquipment dragboti = connect as BaseEquipment;
+                                BaseEquipment equipment = connect as BaseEquipment;
 
                                 // A free address designation is assigned only for an addressable
                                 // line that already has a main handle, and only when the device is
                                 // full equipment. It is queued and written by DrawAlsCabPostAction
                                 // once the cable is drawn.
-                                if (als != null && ((Ls)als).MainHandle != string.Empty && dragboti != null)
+                                if (als != null && als.MainHandle != string.Empty && equipment != null)
                                 {
-                                    als.SetFreeAddrPosName(new List<BaseEquipment> { dragboti }, isPostWriteInDb: true);
+                                    als.SetFreeAddrPosName(new List<BaseEquipment> { equipment }, isPostWriteInDb: true);
                                 }
 
                                 // The port is assigned after the address, so the designation is
