@@ -39,11 +39,11 @@ namespace BRATENIX
 
                         // Type code 5005 is a LISP string. All three arguments must be strings, or
                         // the call returns Cancel.
-                        if (rbLs1.TypeCode == 5005 && rbAkp.TypeCode == 5005 && rbLs2.TypeCode == 5005)
+                        if (rbLs1.TypeCode == (int)LispDataType.Text && rbAkp.TypeCode == (int)LispDataType.Text && rbLs2.TypeCode == (int)LispDataType.Text)
                         {
-                            string akp = args.AsArray()[0].Value.ToString();
-                            string ls1 = args.AsArray()[1].Value.ToString();
-                            string ls2 = args.AsArray()[2].Value.ToString();
+                            string akp = rbAkp.Value.ToString();
+                            string ls1 = rbLs1.Value.ToString();
+                            string ls2 = rbLs2.Value.ToString();
 
                             Ls tls1 = GenXmlHelper.Read(ls1);
                             if (tls1 == null)
@@ -161,10 +161,9 @@ namespace BRATENIX
                                         int sumAddrCnt = eqs.Sum(x => x.AddressCnt);
                                         var maxAddrCntStr = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipLibFilePath,
                                             new KeyValuePair<string, string>("article", als2Ls.MainEquip.Article), "maxAddressCnt", "EquipmentList", "Equipment");
-                                        int maxAddrCnt = 0;
                                         // If the library has no readable maxAddressCnt, the limit
                                         // stays 0, so any nonzero load is rejected.
-                                        if (int.TryParse(maxAddrCntStr, out int z)) maxAddrCnt = z;
+                                        int.TryParse(maxAddrCntStr, out int maxAddrCnt);
                                         // The AKP takes one address for itself on top of its
                                         // slaves, so its count is the slave total plus one; for
                                         // example 10 slaves already on the line and 5 joining
@@ -239,10 +238,10 @@ namespace BRATENIX
                 {
                     if (args.AsArray().Count() == 1)
                     {
-                        TypedValue rbAkp = args.AsArray()[0];
-                        if (rbAkp.TypeCode == 5005)
+                        TypedValue lsNameArg = args.AsArray()[0];
+                        if (lsNameArg.TypeCode == (int)LispDataType.Text)
                         {
-                            string ls1 = args.AsArray()[0].Value.ToString();
+                            string ls1 = lsNameArg.Value.ToString();
                             // The second argument to Read differs from the one used in
                             // CheckLimits. Renumbering the line is reported as failed only when
                             // Renumber returns false.
@@ -267,13 +266,13 @@ namespace BRATENIX
             {
                 // The progress meter is handed to the helper that builds the tree file.
                 var progress = new utils.ProgressMeterWrapper(30, "Формирование дерева устройств:", true);
-                string errLsItems = utils.DocsHelper.CreateEquipTreeFile(progress);
+                string treeFilePath = utils.DocsHelper.CreateEquipTreeFile(progress);
 
                 // The success message is written only when the helper returns a path; an empty
                 // string means the file was not made.
-                if (errLsItems != string.Empty)
+                if (treeFilePath != string.Empty)
                 {
-                    DocumentManager.MdiActiveDocument.Editor.WriteMessage("Файл с деревом устройств успешно сформирован: " + errLsItems);
+                    DocumentManager.MdiActiveDocument.Editor.WriteMessage("Файл с деревом устройств успешно сформирован: " + treeFilePath);
                 }
             }
             catch (Exception ex)
@@ -294,7 +293,7 @@ namespace BRATENIX
                     if (args.AsArray().Count() == 1)
                     {
                         var rbIsShowTypicalArea = args.AsArray()[0];
-                        if (rbIsShowTypicalArea.TypeCode == 5005)
+                        if (rbIsShowTypicalArea.TypeCode == (int)LispDataType.Text)
                         {
                             string isShowTypicalArea_temp = rbIsShowTypicalArea.Value.ToString().Trim();
                             // The text "0" turns on typical-area mode. Any other text turns it
@@ -396,7 +395,7 @@ namespace BRATENIX
                         TypedValue rbTl = args.AsArray()[0];
                         TypedValue rbP1 = args.AsArray()[1];
                         TypedValue rbP2 = args.AsArray()[2];
-                        if (rbTl.TypeCode == 5005 && rbP1.TypeCode == 5005 && rbP2.TypeCode == 5005)
+                        if (rbTl.TypeCode == (int)LispDataType.Text && rbP1.TypeCode == (int)LispDataType.Text && rbP2.TypeCode == (int)LispDataType.Text)
                         {
                             string tl_temp = rbTl.Value.ToString().Trim();
                             // The first argument picks the data file: "1" is equipment, "2" is
@@ -416,14 +415,14 @@ namespace BRATENIX
                             // An empty lookup result means there is nothing to zoom to.
                             if (handle != string.Empty)
                             {
-                                var doc = utils.AcDbHelper.GetDb(DocumentManager.MdiActiveDocument.Name);
-                                if (doc != null)
+                                var db = utils.AcDbHelper.GetDb(DocumentManager.MdiActiveDocument.Name);
+                                if (db != null)
                                 {
-                                    using (var transaction = doc.TransactionManager.StartTransaction())
+                                    using (var transaction = db.TransactionManager.StartTransaction())
                                     {
                                         try
                                         {
-                                            if (handle.IsHandleValid(out var objId, doc))
+                                            if (handle.IsHandleValid(out var objId, db))
                                             {
                                                 var dbObj = transaction.GetObject(objId, OpenMode.ForRead);
                                                 Autodesk.AutoCAD.Geometry.Point3d p1 = new Autodesk.AutoCAD.Geometry.Point3d();
