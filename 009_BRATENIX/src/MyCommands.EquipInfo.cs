@@ -55,10 +55,10 @@ namespace BRATENIX
                // result without an error message.
                if (args.AsArray().Count() == 1)
                {
-                  TypedValue TypedValue = args.AsArray()[0];
-                  if (TypedValue.TypeCode == (int)LispDataType.Text)
+                  TypedValue arg = args.AsArray()[0];
+                  if (arg.TypeCode == (int)LispDataType.Text)
                   {
-                     var equipHandle = TypedValue.Value.ToString();
+                     var equipHandle = arg.Value.ToString();
                      // Handle comparison is exact and case-sensitive; with duplicate handles only
                      // the first entry is used.
                      var structSchemaEquip = StructSchemaEquips.FirstOrDefault(x => x.Handle == equipHandle);
@@ -97,17 +97,17 @@ namespace BRATENIX
             {
                if (args.AsArray().Count() == 1)
                {
-                  TypedValue TypedValue = args.AsArray()[0];
-                  if (TypedValue.TypeCode == (int)LispDataType.Text)
+                  TypedValue arg = args.AsArray()[0];
+                  if (arg.TypeCode == (int)LispDataType.Text)
                   {
-                     var equipHandle = TypedValue.Value.ToString();
+                     var equipHandle = arg.Value.ToString();
                      // Reads from the file on disk at EquipDbFilePath, not from the in-memory
                      // list, so values reflect only what was last saved by SaveDbMemToDisk.
                      var tmpStr = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipDbFilePath, new KeyValuePair<string, string>("handle", equipHandle), "ceilingHeight", "EquipmentList", "Equipment");
 
                      // TryParse sets result to 0 on failure, but an in-range parse such as 7 must
                      // also be reset, so every invalid case ends at 0.
-                     if (!(int.TryParse(tmpStr, out result)) || result < 1 || result > 5)
+                     if (!int.TryParse(tmpStr, out result) || result < 1 || result > 5)
                      {
                         result = 0;
                      }
