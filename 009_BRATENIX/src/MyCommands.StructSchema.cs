@@ -32,7 +32,7 @@ namespace BRATENIX
       // visible to other code.
       StructSchemaEquips.Clear();
       string fileFullPath = null;
-      ProgressMeter pm = null;
+      ProgressMeter progressMeter = null;
       if (args != null)
         try
         {
@@ -57,7 +57,7 @@ namespace BRATENIX
               ? (SsFilterSystemsType) arg2Int
               : SsFilterSystemsType.OnlyKom;
 
-          pm = new ProgressMeter(30, "Создание СС:", true);
+          progressMeter = new ProgressMeter(30, "Создание СС:", true);
           var equipTreeFilePath = Path.Combine(GlobalNames.ProjectDbDirectoryPath, "EquipTree.rdt");
           //Если файл базы не был восстановлен из резервной копии(новый файл базы), то проверяем, изменился ли
           //файл по сравнению с сохраненной в реестре md5хэшем бакап файла.
@@ -94,7 +94,7 @@ namespace BRATENIX
           }
 
           if (shouldRecreateDbProj)
-            equipTreeFilePath = DocsHelper.CreateEquipTreeFile(pm);
+            equipTreeFilePath = DocsHelper.CreateEquipTreeFile(progressMeter);
           // An empty path means creating the tree file failed. The hashes are then not saved, so
           // the next run tries again.
           if (equipTreeFilePath != String.Empty)
@@ -119,7 +119,7 @@ namespace BRATENIX
             // back to .rdt so the next run finds it.
             if (fullPath == String.Empty)
             {
-              pm.Stop();
+              progressMeter.Stop();
               return null;
             }
             var doc = XDocument.Load(fullPath);
@@ -253,7 +253,7 @@ namespace BRATENIX
             // Handle appears on an alarm line, and a line left empty is dropped.
             if (StructSchemaLsItem.SsFilterSystemsType == SsFilterSystemsType.OnlyOps)
             {
-              var dictAmRm = structSchemaLsItems
+              var alarmEquipCountByHandle = structSchemaLsItems
                 .Where(x => lsTypesAlarmSchema.Contains(x.LsType))
                 .Where(x => x.LsType != "power12")
                 .SelectMany(x => x.EquipInfos)
@@ -265,7 +265,7 @@ namespace BRATENIX
               powerLines.Where(x => x.ParentEquip != null).ToList().ForEach(x => x.EquipInfos.Remove(x.ParentEquip));
               foreach (var powerLine in powerLines)
               {
-                powerLine.EquipInfos.RemoveAll(x => !dictAmRm.ContainsKey(x.Handle));
+                powerLine.EquipInfos.RemoveAll(x => !alarmEquipCountByHandle.ContainsKey(x.Handle));
                 powerLine.LsType = "none3";
                 powerLine.BeginBreakInfo = new List<LsBreakInfo>();
                 powerLine.EndBreakInfo = new LsBreakInfo(null, null, null, SsType.None, null, false, false);
@@ -275,7 +275,7 @@ namespace BRATENIX
                 }
               }
               // Lines whose parent device is not on any alarm line are dropped as well.
-              var notUsedLsItems = structSchemaLsItems.Where(x => x.ParentEquip != null && !dictAmRm.ContainsKey(x.ParentEquip.Handle));
+              var notUsedLsItems = structSchemaLsItems.Where(x => x.ParentEquip != null && !alarmEquipCountByHandle.ContainsKey(x.ParentEquip.Handle));
               lsItemsToRemove.AddRange(notUsedLsItems);
             }
             // All the deferred removals are applied here in one pass, after every loop that
@@ -303,12 +303,12 @@ namespace BRATENIX
             // Each distinct location of auto-placed or autonomous equipment becomes one "none2"
             // group. The devices are ordered by catalog category, then symbol, then position name in
             // descending order.
-            foreach (var position in notAssignedEquips.Select(x => x.Location).Distinct())
+            foreach (var location in notAssignedEquips.Select(x => x.Location).Distinct())
             {
-              var nesseccaryEquips = notAssignedEquips.Where(x => x.Location.Equals(position)).ToList();
-              if (nesseccaryEquips.Any())
+              var locationEquips = notAssignedEquips.Where(x => x.Location.Equals(location)).ToList();
+              if (locationEquips.Any())
               {
-                structSchemaLsItems.Add(new StructSchemaLsItem(null, String.Empty, String.Empty, "none2", nesseccaryEquips
+                structSchemaLsItems.Add(new StructSchemaLsItem(null, String.Empty, String.Empty, "none2", locationEquips
                   .OrderBy(x => x.IdCat)
                   .ThenBy(x => x.UgoName)
                   .ThenByDescending(x => x, new SsEquipPosnameComparer())
@@ -326,7 +326,7 @@ namespace BRATENIX
                               string.Join(", ", wrongPowerLsItems.Select(x => x.UserLsName).Distinct()) +
                               ". БР не должен быть подключен в одну линию связи с ППК или КАУ.\n  Подключите БР через отдельную линию связи к источнику питания (ИВЭПР). Если у ИВЭПР нет второго порта питания, то ИВЭПР нужно заново вставить из модуля вставки УГО.",
                 "Ошибка формирования СС", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-              pm.Stop();
+              progressMeter.Stop();
               Utils.ChangeFileExtension(fullPath, "rdt");
               return String.Empty;
             }
@@ -338,32 +338,32 @@ namespace BRATENIX
             for (int i = structSchemaLsItemsForPower.Count - 1; i >= 0; i--)
             {
               var pwLs = structSchemaLsItemsForPower.ElementAt(i);
-              var pwSourse = pwLs.EquipInfos.FirstOrDefault(x => x.IsPowerSourse);
-              if (pwSourse != null)
+              var powerSource = pwLs.EquipInfos.FirstOrDefault(x => x.IsPowerSourse);
+              if (powerSource != null)
               {
                 if (!pwLs.EquipInfos.Any(x => x.IsPowerBr))
                 {
                   // A source that cannot connect to an addressed loop gets its own "none3" group.
                   // The group is inserted before another power line that uses the same source, or
                   // appended when there is none.
-                  if (!pwSourse.IsAlsConnectible)
+                  if (!powerSource.IsAlsConnectible)
                   {
-                    pwSourse.BreakFromInfo.LsNameList.Add(pwLs.UserLsName);
-                    var otherPwLs = structSchemaLsItemsForPower.FirstOrDefault(x => x != pwLs && x.EquipInfos.Contains(pwSourse));
+                    powerSource.BreakFromInfo.LsNameList.Add(pwLs.UserLsName);
+                    var otherPwLs = structSchemaLsItemsForPower.FirstOrDefault(x => x != pwLs && x.EquipInfos.Contains(powerSource));
                     if (otherPwLs != null)
                     {
                       var index = structSchemaLsItems.IndexOf(otherPwLs);
                       if (index != -1)
                       {
                         var newNoneGroup = new StructSchemaLsItem(new StructSchemaEquip(pwLs.ParentEquip), pwLs.LsName, pwLs.UserLsName, "none3",
-                          new List<StructSchemaEquip> { pwSourse });
+                          new List<StructSchemaEquip> { powerSource });
                         structSchemaLsItems.Insert(index, newNoneGroup);
                       }
                     }
                     else
                     {
                       structSchemaLsItems.Add(new StructSchemaLsItem(new StructSchemaEquip(pwLs.ParentEquip), pwLs.LsName, pwLs.UserLsName, "none3",
-                        new List<StructSchemaEquip> { pwSourse }));
+                        new List<StructSchemaEquip> { powerSource }));
                     }
                   }
 
@@ -416,7 +416,7 @@ namespace BRATENIX
             {
               MessageBox.Show("Не найдено оборудование для создания выбранного типа структурной схемы. Возможно оборудование не было включено в рамки этажей.",
                 "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-              pm.Stop();
+              progressMeter.Stop();
               Utils.ChangeFileExtension(fullPath, "rdt");
               return String.Empty;
             }
@@ -424,7 +424,7 @@ namespace BRATENIX
                 MessageBox.Show("В проекте найдено оборудование, не попавшее в рамки этажей. Структурная схема будет построена без учёта этого оборудования!\n\n Продолжить формирование структурной схемы?",
                   "Внимание", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
             {
-              pm.Stop();
+              progressMeter.Stop();
               Utils.ChangeFileExtension(fullPath, "rdt");
               return String.Empty;
             }
@@ -536,11 +536,11 @@ namespace BRATENIX
               Utils.ChangeFileExtension(fullPath, "rdt");
             }
           }
-          pm.Stop();
+          progressMeter.Stop();
         }
         catch (Exception ex)
         {
-          pm?.Stop();
+          progressMeter?.Stop();
           fileFullPath = null;
           Logger.Error(ex, "Ошибка метода CreateDataFileStructSchema:", args.ToStringExtended());
           Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor
