@@ -34,8 +34,8 @@ namespace BRATENIX
                 var arg2 = args.AsArray()[1];
                 var arg3 = args.AsArray()[2];
                 var arg4 = args.AsArray()[3];
-                if (arg1.TypeCode != (short)(LispDataType.Text) || arg2.TypeCode != (short)(LispDataType.Text)
-                    || arg3.TypeCode != (short)(LispDataType.Text) || arg4.TypeCode != (short)(LispDataType.Text))
+                if (arg1.TypeCode != (short)LispDataType.Text || arg2.TypeCode != (short)LispDataType.Text
+                    || arg3.TypeCode != (short)LispDataType.Text || arg4.TypeCode != (short)LispDataType.Text)
                     return;
                 string oldHandle = arg1.Value.ToString();
                 string newHandle = arg2.Value.ToString();
@@ -43,17 +43,17 @@ namespace BRATENIX
                 string newManufacturer = arg4.Value.ToString();
 
                 // The article is taken from the library record whose ugoName matches the new name.
-                string inLibrary = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.FittingsLibFilePath, new KeyValuePair<string, string>("ugoName", newName), "article", "EquipmentList", "Equipment");
+                string libraryArticle = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.FittingsLibFilePath, new KeyValuePair<string, string>("ugoName", newName), "article", "EquipmentList", "Equipment");
 
-                Riser riserToDelPos = GenXmlHelper.GetItemByHandle(oldHandle, GlobalNames.FittingsDbFilePath, false, false) as Riser;
+                Riser riser = GenXmlHelper.GetItemByHandle(oldHandle, GlobalNames.FittingsDbFilePath, false, false) as Riser;
                 // Nothing changes when the old handle does not resolve to a Riser in the fittings
                 // database.
-                if (riserToDelPos != null)
+                if (riser != null)
                 {
                     // Name, article and brand are written in one call. The handle is then changed
                     // to the new one.
-                    riserToDelPos.UpdateInDb(new Dictionary<string, string> { { "ugoName", newName }, { "article", inLibrary }, { "brand", newManufacturer } }, false);
-                    riserToDelPos.UpdateInDb("handle", newHandle, false);
+                    riser.UpdateInDb(new Dictionary<string, string> { { "ugoName", newName }, { "article", libraryArticle }, { "brand", newManufacturer } }, false);
+                    riser.UpdateInDb("handle", newHandle, false);
                 }
             }
             catch (Exception ex)
@@ -73,13 +73,13 @@ namespace BRATENIX
                     if (args.AsArray().Count() != 1 && args.AsArray().Count() != 2)
                         return;
                     var arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return;
                     var flag = arg.Value.ToString().Trim();
                     if (flag == "start" && args.AsArray().Count() == 2)
                     {
                         var arg2 = args.AsArray()[1];
-                        if (arg2.TypeCode != (short)(LispDataType.Text))
+                        if (arg2.TypeCode != (short)LispDataType.Text)
                             return;
                         // A non-numeric floor number throws here and is only logged by the catch
                         // below, so the copy state is left as it was before this call.
@@ -253,9 +253,9 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return;
                     TypedValue arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return;
-                    var flag = args.AsArray()[0].Value.ToString();
+                    var flag = arg.Value.ToString();
 
                     if (flag == "1")
                     {
@@ -287,7 +287,7 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return telepName;
                     TypedValue arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return telepName;
                     string oldHandle = arg.Value.ToString();
                     
@@ -338,7 +338,7 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return false;
                     TypedValue arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return false;
                     string handle = arg.Value.ToString();
                     // This is true only when the line of the cable with this handle has segments on
@@ -424,7 +424,7 @@ namespace BRATENIX
                         return retBufferObj;
                     TypedValue arg0 = args.AsArray()[0];
                     TypedValue arg1 = args.AsArray()[1];
-                    if (arg0.TypeCode != (short)(LispDataType.Text) || arg1.TypeCode != (short)(LispDataType.Text))
+                    if (arg0.TypeCode != (short)LispDataType.Text || arg1.TypeCode != (short)LispDataType.Text)
                         return retBufferObj;
                     string handle = arg0.Value.ToString();
                     string src = arg1.Value.ToString();
@@ -436,19 +436,19 @@ namespace BRATENIX
                     {
                         var groupmates = telep.Groupmate;
                         string idFromGroup = String.Empty;
-                        AreaTeleport loa = telep as AreaTeleport;
-                        if (loa != null)
+                        AreaTeleport areaTeleport = telep as AreaTeleport;
+                        if (areaTeleport != null)
                         {
-                            var loaGroupmates = groupmates.OfType<AreaTeleport>().ToList();
+                            var areaGroupmates = groupmates.OfType<AreaTeleport>().ToList();
                             // A pair exists only between a border teleport and a groupmate area
                             // teleport. A border teleport takes its first area groupmate; a
                             // non-border one takes the first border groupmate.
-                            if ((loa.IsBorder && loaGroupmates.Any())|| loaGroupmates.Any(x => x.IsBorder))
+                            if ((areaTeleport.IsBorder && areaGroupmates.Any())|| areaGroupmates.Any(x => x.IsBorder))
                             {
                                 // Only the part of the handle before '#' is returned.
-                                idFromGroup = loa.IsBorder
-                                    ? loaGroupmates.First().Handle.Split('#')[0]
-                                    : loaGroupmates.First(x => x.IsBorder).Handle.Split('#')[0];
+                                idFromGroup = areaTeleport.IsBorder
+                                    ? areaGroupmates.First().Handle.Split('#')[0]
+                                    : areaGroupmates.First(x => x.IsBorder).Handle.Split('#')[0];
                             }
                         }
 
@@ -479,9 +479,9 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return retBufferObj;
                     TypedValue arg0 = args.AsArray()[0];
-                    if (arg0.TypeCode != (short)(LispDataType.Point3d))
+                    if (arg0.TypeCode != (short)LispDataType.Point3d)
                         return retBufferObj;
-                    Point3d point = (Point3d)args.AsArray()[0].Value;
+                    Point3d point = (Point3d)arg0.Value;
 
                     // The segments are looked up in the current drawing only.
                     List<string> handles = AcDbHelper.GetLsSegmentHandlesInPoint(DwgHelper.GetDwgId(), point);
@@ -490,17 +490,17 @@ namespace BRATENIX
                     // list, which may still be empty if no handle is valid.
                     if (handles.Count > 0)
                     {
-                        retBufferObj.Add(new TypedValue((short)(LispDataType.ListBegin)));
-                        foreach (string fserHandle in handles)
+                        retBufferObj.Add(new TypedValue((short)LispDataType.ListBegin));
+                        foreach (string segmentHandle in handles)
                         {
                             ObjectId tmpId;
                             // Handles that do not resolve to an object id are skipped.
-                            if (fserHandle.IsHandleValid(out tmpId))
+                            if (segmentHandle.IsHandleValid(out tmpId))
                             {
-                                retBufferObj.Add(new TypedValue((short) (LispDataType.ObjectId), tmpId));
+                                retBufferObj.Add(new TypedValue((short)LispDataType.ObjectId, tmpId));
                             }
                         }
-                        retBufferObj.Add(new TypedValue((short)(LispDataType.ListEnd)));
+                        retBufferObj.Add(new TypedValue((short)LispDataType.ListEnd));
                     }
                 }
                 catch (Exception ex)
@@ -525,9 +525,9 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return;
                     TypedValue arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return;
-                    var flag = args.AsArray()[0].Value.ToString();
+                    var flag = arg.Value.ToString();
 
                     if (flag == "1")
                     {
@@ -559,9 +559,9 @@ namespace BRATENIX
                     if (args.AsArray().Length != 1)
                         return;
                     TypedValue arg = args.AsArray()[0];
-                    if (arg.TypeCode != (short)(LispDataType.Text))
+                    if (arg.TypeCode != (short)LispDataType.Text)
                         return;
-                    var flag = args.AsArray()[0].Value.ToString();
+                    var flag = arg.Value.ToString();
 
                     if (flag == "0")
                     {
