@@ -37,7 +37,7 @@ namespace BRATENIX
 						TypedValue tv1 = args.AsArray()[0];
 						if(tv1.TypeCode == (int) LispDataType.Text)
                         {
-							string key = args.AsArray()[0].Value.ToString();
+							string key = tv1.Value.ToString();
 							// The comparison is exact, so it returns false when other modifiers
 							// are held as well, for example Shift together with Control.
 							if(key.ToLower() == "shift")
@@ -70,8 +70,8 @@ namespace BRATENIX
 						TypedValue handleValue = args.AsArray()[1];
 						if(handleType.TypeCode == (int) LispDataType.Text && handleValue.TypeCode == (int) LispDataType.Text)
 						{
-							var type = args.AsArray()[0].Value.ToString();
-							var handle = args.AsArray()[1].Value.ToString();
+							var type = handleType.Value.ToString();
+							var handle = handleValue.Value.ToString();
 
 							// Only boxes are queued for erasing; any other type is ignored and an
 							// empty string is still returned.
@@ -106,7 +106,7 @@ namespace BRATENIX
 						if(tv1.TypeCode == (int) LispDataType.Point3d)
 						{
 
-							var pnt = (Point3d) args.AsArray()[0].Value;
+							var pnt = (Point3d) tv1.Value;
 
 							// Several line segments can pass through one point; their user names
 							// are returned sorted and joined by "##", and an empty string means
@@ -264,13 +264,11 @@ namespace BRATENIX
 				 && args.AsArray().Count() == 1)
 				try
 				{
-					var caseNum = new List<string>(); // Количество вызванных табов
 					// The tab indices arrive as one text joined by "##", for example "1##3" gives
 					// the tabs "1" and "3".
-					var argsArr = args.AsArray()[0].Value.ToString().Split(new string[] { "##" }, StringSplitOptions.None);
-					caseNum = argsArr.ToList();
+					var appliedTabIndexes = args.AsArray()[0].Value.ToString().Split(new string[] { "##" }, StringSplitOptions.None).ToList();
 
-					if(caseNum.Contains(SettingsNames.TabOtherIndex))
+					if(appliedTabIndexes.Contains(SettingsNames.TabOtherIndex))
 					{
 						// bool.Parse throws on a missing or non-boolean setting, which stops all
 						// later tabs from being applied.
@@ -281,13 +279,13 @@ namespace BRATENIX
 					List<BaseItemDb> equips = null;
 					// Equipment is read once and shared by the UGO and line tabs, since both need
 					// it.
-					if(caseNum.Contains(SettingsNames.TabConnLinesIndex) || caseNum.Contains(SettingsNames.TabUgoIndex))
+					if(appliedTabIndexes.Contains(SettingsNames.TabConnLinesIndex) || appliedTabIndexes.Contains(SettingsNames.TabUgoIndex))
 					{
 						//Получаем все оборудование
 						equips = GenXmlHelper.GetEquipments();
 					}
 
-					if(caseNum.Contains(SettingsNames.TabUgoIndex))
+					if(appliedTabIndexes.Contains(SettingsNames.TabUgoIndex))
 					{
 						//А теперь в каждом dwg файле меняем на обрудовании
 						var allTeleports = GenFittingHelper.GetAllTeleports() // Получаем все теллепорты
@@ -301,28 +299,28 @@ namespace BRATENIX
 						{
 							// Группируем по имени пути
 							var dictUgoPath = dictUgo[ugo].GroupBy(x => x.DwgId).ToDictionary(x => x.Key, x => x.ToList());
-							foreach(var dwgp in dictUgoPath)
+							foreach(var dwgGroup in dictUgoPath)
 							{
-								var dwg = DwgHelper.GetDwgPathById(dwgp.Key);
-								var db = AcDbHelper.GetDb(dwg);
+								var dwgPath = DwgHelper.GetDwgPathById(dwgGroup.Key);
+								var db = AcDbHelper.GetDb(dwgPath);
 								if(db != null)
 								{
-									foreach(var ff in dwgp.Value)
+									foreach(var item in dwgGroup.Value)
 									{
 										// A teleport keeps its current position text when its UGO
 										// has no entry in the configured dictionary, so the
 										// comparisons below then find nothing to change.
-										var positionText = (positionTexts.TryGetValue(ugo, out string nt)) ? nt : ff.PositionText; // Если нет имени в словаре, то оставляем все как есть
-										var oldName = ff.ModelPositName();
+										var positionText = positionTexts.TryGetValue(ugo, out string configuredText) ? configuredText : item.PositionText; // Если нет имени в словаре, то оставляем все как есть
+										var oldName = item.ModelPositName();
 
-										if(ff is Teleport)
+										if(item is Teleport)
 										{
 
-											if(ff is Unit)
+											if(item is Unit)
 											{
-												if(ff.PositionText != positionText)
+												if(item.PositionText != positionText)
 												{
-													ff.UpdateInDb("positText", positionText, false);
+													item.UpdateInDb("positText", positionText, false);
 												}
 											}
 											else
@@ -336,8 +334,8 @@ namespace BRATENIX
 												var newName = oldName.Replace(prefix, positionText);
 												if(newName != oldName)
 												{
-													ff.SetPositName(newName, true, db);
-													ff.UpdateInDb("positText", positionText, false);
+													item.SetPositName(newName, true, db);
+													item.UpdateInDb("positText", positionText, false);
 												}
 											}
 										}
@@ -346,16 +344,16 @@ namespace BRATENIX
 											// Equipment with an empty position text is skipped,
 											// because replacing an empty string would fail or
 											// corrupt the name.
-											if(ff.PositionText != positionText && ff.PositionText != string.Empty)
+											if(item.PositionText != positionText && item.PositionText != string.Empty)
 											{
-												var newName = oldName.Replace(ff.PositionText, positionText);
+												var newName = oldName.Replace(item.PositionText, positionText);
 												if(newName != oldName)
 												{
-													ff.SetPositName(newName, true, db);
-													ff.UpdateInDb("positText", positionText, false);
+													item.SetPositName(newName, true, db);
+													item.UpdateInDb("positText", positionText, false);
 												}
 											}
-											else if(ff.PositionText == positionText)
+											else if(item.PositionText == positionText)
 											{
 												// Также как и вышестоящие, игнорируем дывайсы...
 												continue;
@@ -368,7 +366,7 @@ namespace BRATENIX
 					}
 
 
-					if(caseNum.Contains(SettingsNames.TabConnLinesIndex))
+					if(appliedTabIndexes.Contains(SettingsNames.TabConnLinesIndex))
 					{
 						// The indexer throws when the line settings hold no "address" key; the
 						// catch below then logs and reports the error.
@@ -415,8 +413,6 @@ namespace BRATENIX
 					//вывод сообщения о лиспе
 					Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage($"Ошибка метода ApplySettings: {exHandle.Message}\n");
 				}
-
-			return;
 		}
 
 		[LispFunction("StTmr")]
@@ -427,14 +423,12 @@ namespace BRATENIX
 			{
 				EventTimer.Start(args.AsArray()[0].Value.ToString(), true);
 			}
-			return;
 		}
 
 		[LispFunction("SpTmr")]
 		public static void StopTimer(ResultBuffer args)
 		{
 			EventTimer.Stop(true, false);
-			return;
 		}
 
 		[LispFunction(nameof(StProgBar))]
@@ -457,8 +451,6 @@ namespace BRATENIX
 					//вывод сообщения о лиспе
 					Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage($"Ошибка метода StProgBar: {exHandle.Message}\n");
 				}
-
-			return;
 		}
 
 		[LispFunction(nameof(IncProgBar))]
@@ -487,8 +479,8 @@ namespace BRATENIX
 					if(tv1.TypeCode == (int) LispDataType.Text &&
 							tv2.TypeCode == (int) LispDataType.Text)
 					{
-						var type = args.AsArray()[0].Value.ToString();
-						var str = args.AsArray()[1].Value.ToString();
+						var type = tv1.Value.ToString();
+						var str = tv2.Value.ToString();
 						switch(type.ToLower())
 						{
 							case "info":
@@ -517,8 +509,6 @@ namespace BRATENIX
 				//вывод сообщения о лиспе
 				Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Неверное число аргументов команды WriteLog \n");
 			}
-
-			return;
 		}
 
 		[LispFunction(nameof(GetCurrentGroupCnt))]
@@ -531,15 +521,15 @@ namespace BRATENIX
 					TypedValue tv1 = args.AsArray()[0];
 					if(tv1.TypeCode == (int) LispDataType.Text)
 					{
-						var type = args.AsArray()[0].Value.ToString();
+						var type = tv1.Value.ToString();
 						// Type "0" reads the group id from USERS2 and searches the fittings
 						// database; any other type reads USERI5 and searches the equipment
 						// database.
-						string constNmae = type == "0" ? "USERS2" : "USERI5";
+						string sysVarName = type == "0" ? "USERS2" : "USERI5";
 						string dbPath = type == "0" ? GlobalNames.FittingsDbFilePath : GlobalNames.EquipDbFilePath;
 						//id из сист переменной
-						var idEq = Application.GetSystemVariable(constNmae).ToString();
-						var handles = GenXmlHelper.GetAttrListTagByKey(dbPath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", idEq), "handle");
+						var groupId = Application.GetSystemVariable(sysVarName).ToString();
+						var handles = GenXmlHelper.GetAttrListTagByKey(dbPath, "EquipmentList", "Equipment", new KeyValuePair<string, string>("id", groupId), "handle");
 						if(type == "0")
 						{
 							//Получаем кол-во разрывов
