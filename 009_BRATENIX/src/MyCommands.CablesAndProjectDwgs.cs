@@ -36,28 +36,28 @@ namespace BRATENIX
                 {
                     if (args.AsArray().Count() == 1)
                     {
-                        var a = args.AsArray()[0];
+                        var arg = args.AsArray()[0];
 
-                        if (a.TypeCode == (Int16)LispDataType.Text)
+                        if (arg.TypeCode == (Int16)LispDataType.Text)
                         {
-                            var id = a.Value.ToString();
-                            var item = GenXmlHelper.GetItemByHandle(id, GlobalNames.FittingsDbFilePath) 
-                                ?? GenXmlHelper.GetItemByHandle(id, GlobalNames.EquipDbFilePath);
+                            var handle = arg.Value.ToString();
+                            var item = GenXmlHelper.GetItemByHandle(handle, GlobalNames.FittingsDbFilePath) 
+                                ?? GenXmlHelper.GetItemByHandle(handle, GlobalNames.EquipDbFilePath);
                             if (item == null) return string.Empty;
                             if (item is ITeleport tlp)
                             {
-                                var ConnectedInGroupLsSegments = new List<LsSegment>();
+                                var connectedInGroupLsSegments = new List<LsSegment>();
                                 var groupMembers = tlp.Groupmate.OfType<ITeleport>();
                                 // Cable lines are loaded in one query covering only the distinct
                                 // drawings that hold group members, then shared out to each member
                                 // below.
                                 var projectLeadSegments = GenXmlHelper.GetLsList(dwgIds: groupMembers.Select(x => x.DwgId).Distinct().ToList())
                                     .SelectMany(x => x.Segments).ToList();
-                                foreach (var itgrp in groupMembers)
+                                foreach (var groupMember in groupMembers)
                                 {
                                     //Заполнение FilterSegments у каждого члена группы
-                                    itgrp.FilterSegments = projectLeadSegments.Where(x => x.DwgId == itgrp.DwgId).ToList();
-                                    ConnectedInGroupLsSegments.AddRange(itgrp.ConnectedLsSegments);
+                                    groupMember.FilterSegments = projectLeadSegments.Where(x => x.DwgId == groupMember.DwgId).ToList();
+                                    connectedInGroupLsSegments.AddRange(groupMember.ConnectedLsSegments);
                                 }
                                 // Only the first border area teleport in the group is used. Only
                                 // its segments with both ends on its connection points are taken,
@@ -65,16 +65,16 @@ namespace BRATENIX
                                 var borderTelep = tlp.Groupmate.OfType<AreaTeleport>().FirstOrDefault(x => x.IsBorder);
                                 if (borderTelep != null)
                                 {
-                                    ConnectedInGroupLsSegments.AddRange(
-                                        ((Teleport)borderTelep).ConnectedLsSegments.Where(x =>
-                                    ((Teleport)borderTelep).ConnectionPoints().Any(y => y.IsEqualTo(x.Line.StartPoint)) &&
-                                    ((Teleport)borderTelep).ConnectionPoints().Any(y => y.IsEqualTo(x.Line.EndPoint)))
+                                    connectedInGroupLsSegments.AddRange(
+                                        borderTelep.ConnectedLsSegments.Where(x =>
+                                    borderTelep.ConnectionPoints().Any(y => y.IsEqualTo(x.Line.StartPoint)) &&
+                                    borderTelep.ConnectionPoints().Any(y => y.IsEqualTo(x.Line.EndPoint)))
                                         .ToList());
                                 }
                                 // When no group member has connected lines, only equipment
                                 // teleports go on to list their own lines. Other teleports return
                                 // an empty result.
-                                if (ConnectedInGroupLsSegments.Count > 0 || tlp is IEquipTelep)
+                                if (connectedInGroupLsSegments.Count > 0 || tlp is IEquipTelep)
                                 {
                                     var tlpLsSegments = tlp.ConnectedLsSegments;
                                     // For a riser, the result lists only group lines whose name is
@@ -91,7 +91,7 @@ namespace BRATENIX
                                         // Duplicates within the group are not dropped here. The
                                         // Distinct call at the end is applied to the segments
                                         // themselves.
-                                        foreach (var segm in ConnectedInGroupLsSegments)
+                                        foreach (var segm in connectedInGroupLsSegments)
                                         {
                                             if (!lsNames.Contains(segm.LsName))
                                                 lsInfo.Add(segm);
@@ -99,7 +99,7 @@ namespace BRATENIX
                                     }
                                     else if (tlp is Break || tlp is AreaTeleport)
                                     {
-                                        if (tlp is AreaTeleport && (tlp as AreaTeleport).IsBorder)
+                                        if (tlp is AreaTeleport areaTlp && areaTlp.IsBorder)
                                         {
                                             // A border teleport adds its own segments that lie
                                             // between two of its connection points, with the same
@@ -115,31 +115,31 @@ namespace BRATENIX
                                         // the result.
                                         foreach (var mainLsSegm in tlpLsSegments)
                                         {
-                                            var tb = ConnectedInGroupLsSegments.FirstOrDefault(x => x.LsName == mainLsSegm.LsName);
-                                            if (tb != null)
+                                            var sameLsSegment = connectedInGroupLsSegments.FirstOrDefault(x => x.LsName == mainLsSegm.LsName);
+                                            if (sameLsSegment != null)
                                             {
-                                                ConnectedInGroupLsSegments.Remove(tb);
+                                                connectedInGroupLsSegments.Remove(sameLsSegment);
                                             }
                                         }
 
                                         //Если граничная телепорта найдена и если параметр текуш телепорта  IsBorder=false
                                         //то для этого элемента к ее коннектирующим линиям связи добавляем коннект.линии связи от всех элементов в грп (кроме текущего объекта)
-                                        var at = tlp as AreaTeleport;
+                                        var areaTeleport = tlp as AreaTeleport;
                                         // A non-border area teleport also drops every line name
                                         // found on any non-border member of its group. Only lines
                                         // reaching it through a border teleport remain.
-                                        if (at != null && !at.IsBorder)
+                                        if (areaTeleport != null && !areaTeleport.IsBorder)
                                         {
 
-                                            foreach (var gm in at.Groupmate.Where(x => !(x as AreaTeleport).IsBorder))
+                                            foreach (var groupmate in areaTeleport.Groupmate.Where(x => !(x as AreaTeleport).IsBorder))
                                             {
-                                                foreach (var lsSegm in ((Teleport)(gm as AreaTeleport)).ConnectedLsSegments)
+                                                foreach (var lsSegm in (groupmate as AreaTeleport).ConnectedLsSegments)
                                                 {
-                                                    ConnectedInGroupLsSegments.RemoveAll(x => x.LsName == lsSegm.LsName);
+                                                    connectedInGroupLsSegments.RemoveAll(x => x.LsName == lsSegm.LsName);
                                                 }
                                             }
                                         }
-                                        lsInfo.AddRange(ConnectedInGroupLsSegments);
+                                        lsInfo.AddRange(connectedInGroupLsSegments);
                                     }
                                     else if (tlp is IEquipTelep)
                                     {
@@ -150,11 +150,11 @@ namespace BRATENIX
                                         // appended after the teleport's own lines.
                                         if (tlp is Krk)
                                         {
-                                            needLsSegment = ConnectedInGroupLsSegments.FirstOrDefault(x => x.LsType == "address");
+                                            needLsSegment = connectedInGroupLsSegments.FirstOrDefault(x => x.LsType == "address");
                                         }
                                         else
                                         {
-                                            needLsSegment = ConnectedInGroupLsSegments.FirstOrDefault(x => x.LsType == "interface_485");
+                                            needLsSegment = connectedInGroupLsSegments.FirstOrDefault(x => x.LsType == "interface_485");
                                         }
                                         if (needLsSegment != null)
                                         {
@@ -233,14 +233,14 @@ namespace BRATENIX
                             // The text argument has the form "<first>##<segment handle>". It needs
                             // exactly two parts and a non-empty first part, and only the second
                             // part is used.
-                            var handleAndDocName = args.AsArray()[0].Value.ToString().Trim().Split(new string[] { "##" }, StringSplitOptions.None);
+                            var handleAndDocName = arg0.Value.ToString().Trim().Split(new string[] { "##" }, StringSplitOptions.None);
 
                             if (handleAndDocName.Count() != 2) return;
                             if (handleAndDocName[0] == "") return;
 
                             var segmHandle = handleAndDocName[1];
-                            var p1 = (Point3d)args.AsArray()[1].Value;
-                            var p2 = (Point3d)args.AsArray()[2].Value;
+                            var p1 = (Point3d)arg1.Value;
+                            var p2 = (Point3d)arg2.Value;
                             // The handle is recorded whatever the user option. The segment's
                             // geometry is queued for line update only when auto-update is on.
                             GlobalNames.EraseSegmentHandles.Add(segmHandle);
@@ -271,10 +271,10 @@ namespace BRATENIX
             {
                 try
                 {
-                    var a = args.AsArray()[0];
-                    if (a.TypeCode == (Int32)LispDataType.Text)
+                    var arg = args.AsArray()[0];
+                    if (arg.TypeCode == (Int32)LispDataType.Text)
                     {
-                        ret = Utils.SetActiveIfAlreadyRun(a.Value.ToString());
+                        ret = Utils.SetActiveIfAlreadyRun(arg.Value.ToString());
                     }
                 }
                 catch (System.Exception e)
@@ -357,10 +357,10 @@ namespace BRATENIX
             {
                 try
                 {
-                    var a = args.AsArray()[0];
-                    if (a.TypeCode == (Int32)LispDataType.Text)
+                    var arg = args.AsArray()[0];
+                    if (arg.TypeCode == (Int32)LispDataType.Text)
                     {
-                        var dwgName = a.Value.ToString();
+                        var dwgName = arg.Value.ToString();
                         GenXmlHelper.DeleteDwgFromDb(dwgName);
                     }
                 }
@@ -379,7 +379,7 @@ namespace BRATENIX
             try
             {
                 var docs = Application.DocumentManager;
-                var openDocs = new List<Document>();
+                var modifiedDocs = new List<Document>();
                 var projectDocCount = 0;
                 // DBMOD is read from the active document, so each project drawing is activated
                 // before its flag is read. Read-only and non-project drawings are neither counted
@@ -397,16 +397,16 @@ namespace BRATENIX
                         // Only drawings with unsaved changes are offered in the save dialog.
                         if (dbmod != 0)
                         {
-                            openDocs.Add(dwg);
+                            modifiedDocs.Add(dwg);
                         }
                     }
                 }
                 var dwgsToSave = "";
-                if (openDocs.Count != 0)
+                if (modifiedDocs.Count != 0)
                 {
                     var saveDlg = new SaveProjectDwgWindow();
                     var vm = saveDlg.DataContext as SaveProjectDwgViewModel;
-                    vm?.Initialize(openDocs.Select(dwg => dwg.Name).ToList());
+                    vm?.Initialize(modifiedDocs.Select(dwg => dwg.Name).ToList());
                     saveDlg.ShowDialog();
                     dwgsToSave = vm?.SelectionInfo;
                     // "exit" from the dialog cancels the whole close before anything is killed or
