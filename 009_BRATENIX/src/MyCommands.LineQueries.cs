@@ -396,10 +396,9 @@ namespace BRATENIX
                             var article = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipDbFilePath,
                                 new KeyValuePair<string, string>("handle", equipHandle), "article", "EquipmentList",
                                 "Equipment");
-                            if (int.TryParse(GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipLibFilePath,
+                            int.TryParse(GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipLibFilePath,
                                 new KeyValuePair<string, string>("article", article), "maxAddressCnt",
-                                "EquipmentList", "Equipment"), out var num))
-                                res = num;
+                                "EquipmentList", "Equipment"), out res);
                         }
                     }
                 }
@@ -510,10 +509,9 @@ namespace BRATENIX
                             var article = GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipDbFilePath,
                                 new KeyValuePair<string, string>("handle", equipHandle), "article", "EquipmentList",
                                 "Equipment");
-                            if (int.TryParse(GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipLibFilePath,
+                            int.TryParse(GenXmlHelper.GetAttrValueByKeyAttr(GlobalNames.EquipLibFilePath,
                                 new KeyValuePair<string, string>("article", article), "maxLsLength", "EquipmentList",
-                                "Equipment"), out var num))
-                                res = num;
+                                "Equipment"), out res);
                         }
                     }
                 }
@@ -554,17 +552,16 @@ namespace BRATENIX
                                 typedValue3.TypeCode == (int)LispDataType.Int32)
                             {
                                 var lsName = GenXmlHelper.GetAttrValueByCableHandle(GlobalNames.LsDbFilePath, typedValue1.Value.ToString(), "lsName");
-                                var arg3Value = 0.0;
                                 // The third argument has already been checked to be an integer, so
                                 // this parse does not fail with the current culture. It still
-                                // starts from 0.0 in case it does.
-                                double.TryParse(typedValue3.Value.ToString(), out arg3Value);
-                                var arg2Value = typedValue2.Value.ToString();
+                                // gives 0 if it does.
+                                double.TryParse(typedValue3.Value.ToString(), out var lsLength);
+                                var recalcFlag = typedValue2.Value.ToString();
                                 var projectDwgsInfo = DwgHelper.GetProjectDwgsInfo(new List<string> { DwgHelper.GetDwgId("") });
                                 // Only "1" in the second argument recalculates this line's length
                                 // before the addition. Any other integer keeps the cached total,
                                 // and a line not yet in the cache then returns 0.
-                                if (arg2Value == "1")
+                                if (recalcFlag == "1")
                                     GenLsHelper.CalcLsLength(GlobalNames.LsDbFilePath, new List<string> { lsName }, true);
                                 if (GenLsHelper.LsLengths.ContainsKey(lsName))
                                 {
@@ -572,18 +569,18 @@ namespace BRATENIX
                                     // scale. For example, 250 drawing units at scale 100 add 25000
                                     // to the total.
                                     var dwgScale = projectDwgsInfo.First().ScaleDwg;
-                                    arg3Value *= dwgScale;
+                                    lsLength *= dwgScale;
                                     // Adds the picked length to the cached total for this line, so
                                     // every call with a nonzero third argument grows the cache.
                                     // When the second argument is not "1", the length is added to
                                     // whatever total earlier calls left behind.
-                                    GenLsHelper.LsLengths[lsName] += arg3Value;
-                                    arg3Value = GenLsHelper.LsLengths[lsName];
+                                    GenLsHelper.LsLengths[lsName] += lsLength;
+                                    lsLength = GenLsHelper.LsLengths[lsName];
                                     // The stored total is divided by 1000 and rounded to the
                                     // nearest integer. For example, 25499 gives 25 and 25500 gives
                                     // 26; Math.Round uses banker's rounding, so exact halves go to
                                     // the even number.
-                                    res = (int)Math.Round(arg3Value / 1000);
+                                    res = (int)Math.Round(lsLength / 1000);
                                 }
                             }
                 }
