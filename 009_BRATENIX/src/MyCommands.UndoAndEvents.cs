@@ -64,10 +64,10 @@ namespace BRATENIX
 
                         // Only a text argument is acted on; a number such as 1 or 0 passed without
                         // quotes is skipped silently.
-                        if (tv.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.Text)
+                        if (tv.TypeCode == (int)LispDataType.Text)
                         {
                             string result = tv.Value.ToString();
-                            Autodesk.AutoCAD.DatabaseServices.Database db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
+                            Database db = HostApplicationServices.WorkingDatabase;
                             // Only the texts "1" and "0" change the recording state; any other
                             // text leaves it unchanged.
                             if (result == "1")
@@ -105,7 +105,7 @@ namespace BRATENIX
                 {
                     // A non-text argument is ignored, so neither the undo mark nor the recording
                     // state changes.
-                    if (args.AsArray()[0].TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.Text)
+                    if (args.AsArray()[0].TypeCode == (int)LispDataType.Text)
                     {
                         // Only the exact word "start" in any letter case begins a block; every
                         // other text, including an empty string, ends one.
