@@ -70,13 +70,13 @@ namespace BRATENIX
             {
                 ProgressMeterWrapper? pm = null;
                 List<string> list = new List<string>();
-                using (var fdb = new FolderBrowserDialog())
+                using (var folderDialog = new FolderBrowserDialog())
                 {
-                    fdb.RootFolder = Environment.SpecialFolder.Desktop;
+                    folderDialog.RootFolder = Environment.SpecialFolder.Desktop;
 
-                    if (fdb.ShowDialog() == DialogResult.OK)
+                    if (folderDialog.ShowDialog() == DialogResult.OK)
                     {
-                        var dwgFileList = Directory.GetFiles(fdb.SelectedPath, "*.dwg", SearchOption.AllDirectories);
+                        var dwgFileList = Directory.GetFiles(folderDialog.SelectedPath, "*.dwg", SearchOption.AllDirectories);
                         // The meter is sized one step beyond the file count to leave room for the
                         // final step taken when writing the list.
                         pm = new ProgressMeterWrapper(dwgFileList.Length + 1, "Поиск dwg SelvetraCAD:", false);
@@ -236,8 +236,8 @@ namespace BRATENIX
                 {
                     // Only the first argument is read; an empty args buffer throws here and is
                     // caught by the outer handler.
-                    string argum = ((args.AsArray())[0].Value).ToString();
-                    if (!string.IsNullOrEmpty(argum))
+                    string cableHandle = args.AsArray()[0].Value.ToString();
+                    if (!string.IsNullOrEmpty(cableHandle))
                     {
                         Database db = HostApplicationServices.WorkingDatabase;
 
@@ -248,7 +248,7 @@ namespace BRATENIX
                                 // The entity is preselected only when the handle resolves to an
                                 // object in this database. Zooming below runs either way, using
                                 // segment data looked up by the same handle.
-                                if (argum.IsHandleValid(out ObjectId res, db))
+                                if (cableHandle.IsHandleValid(out ObjectId res, db))
                                 {
                                     Application.DocumentManager.MdiActiveDocument.Editor.SetImpliedSelection(new ObjectId[] { res });
                                 }
@@ -261,7 +261,7 @@ namespace BRATENIX
                             }
                         }
 
-                        var seg = GenXmlHelper.GetLsSegmByCableHandle(GlobalNames.LsDbFilePath, argum);
+                        var seg = GenXmlHelper.GetLsSegmByCableHandle(GlobalNames.LsDbFilePath, cableHandle);
                         if (seg != null)
                         {
                             Point3d point1 = seg.Line.StartPoint;
@@ -271,10 +271,10 @@ namespace BRATENIX
                             double y = point1.Y + (point2.Y - point1.Y)/2;
                             // Half-width of the zoom window is ScaleCoeff times 20; for example, a
                             // ScaleCoeff of 2 frames plus or minus 40 units around the midpoint.
-                            double scale = DwgHelper.GetProjectDwgsInfo(new List<string> { DwgHelper.GetDwgId("") }).First().ScaleCoeff*20;
+                            double halfZoomSize = DwgHelper.GetProjectDwgsInfo(new List<string> { DwgHelper.GetDwgId("") }).First().ScaleCoeff*20;
                             Point3d insPoint = new Point3d(x, y, 0);
-                            Point3d point3 = new Point3d(insPoint.X - scale, insPoint.Y + scale, 0);
-                            Point3d point4 = new Point3d(insPoint.X + scale, insPoint.Y - scale, 0);
+                            Point3d point3 = new Point3d(insPoint.X - halfZoomSize, insPoint.Y + halfZoomSize, 0);
+                            Point3d point4 = new Point3d(insPoint.X + halfZoomSize, insPoint.Y - halfZoomSize, 0);
                             MyZoom.Zoom(point3, point4, new Point3d(), 1);
                         }
                         else
@@ -298,14 +298,14 @@ namespace BRATENIX
             {
                 if (args != null)
                 {
-                    string argum = ((args.AsArray())[0].Value).ToString();
+                    string dwgId = args.AsArray()[0].Value.ToString();
                     string? filePath = null;
-                    bool res = CheckForOpenedDwg(argum, ref filePath);
+                    bool res = CheckForOpenedDwg(dwgId, ref filePath);
                     // USERS3 is emptied before any branch runs, so when no branch sets a new
                     // "0###" or "1###" value the variable stays empty rather than keeping the
                     // previous call's value.
                     Application.SetSystemVariable("USERS3", "");
-                    if (!string.IsNullOrEmpty(argum))
+                    if (!string.IsNullOrEmpty(dwgId))
                     {
                         if (res)
                         {
@@ -359,9 +359,9 @@ namespace BRATENIX
             {
                 openedDocNames.Add(doc.Name);
             }
-            var doc2 = XDocument.Load(Path.Combine(GlobalNames.CurrentProjectDirPath, GlobalNames.ProjectFileName));
+            var projectXml = XDocument.Load(Path.Combine(GlobalNames.CurrentProjectDirPath, GlobalNames.ProjectFileName));
             XElement dwgFilesList;
-            dwgFilesList = doc2.Root?.Element("DwgFiles");
+            dwgFilesList = projectXml.Root?.Element("DwgFiles");
             if (dwgFilesList != null)
             {
                 foreach (XElement file in dwgFilesList.Elements())
