@@ -22,7 +22,7 @@ namespace ModulesLibrary.Items.Equip
 
         private List<BaseItemDb> _groupmate;
 
-        private List<Point3d> _conntectionPoints;
+        private List<Point3d> _connectionPoints;
 
         public Krk(string telepId, string positionText, string positionName, string handle, string positType,
             string dwgId, string name, string brand, string manufacturer, double cablingHeight, double mountingHeight,
@@ -52,7 +52,7 @@ namespace ModulesLibrary.Items.Equip
             if (IsMaster)
             {
                 return base.ToolTipDescription(false) +
-               "<LineBreak/><Underline>Кол-во подключенных слейвов:</Underline> " + Groupmate.Count() + " из 4" +
+               "<LineBreak/><Underline>Кол-во подключенных слейвов:</Underline> " + Groupmate.Count() + " из " + MaxCountInGroup +
                (!isShowNote ? "" : "<LineBreak/><Underline>Примечание:</Underline> x" + PositionText + "y.z.k, где " +
                " x - номер приёмно-контрольного прибора, y - номер адресой линии связи, z - порядковый номер устройства, k - номер группы KRK");
             }
@@ -118,12 +118,12 @@ namespace ModulesLibrary.Items.Equip
 
         public virtual List<Point3d> ConnectionPoints(List<Point3d> additionalPoints = null)
         {
-            if (_conntectionPoints == null)
+            if (_connectionPoints == null)
             {
-                _conntectionPoints = new List<Point3d>() { InsertPoint };
-                _conntectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
+                _connectionPoints = new List<Point3d>() { InsertPoint };
+                _connectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
             }
-            return _conntectionPoints;
+            return _connectionPoints;
         }
 
         /// <summary>

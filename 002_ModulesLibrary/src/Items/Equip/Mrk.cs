@@ -30,7 +30,7 @@ namespace ModulesLibrary.Items.Equip
 
         private List<BaseItemDb> _groupmate;
 
-        private List<Point3d> _conntectionPoints;
+        private List<Point3d> _connectionPoints;
 
 
         public Mrk(string telepId, string positionText, string positionName, string handle, string positType,
@@ -122,12 +122,12 @@ namespace ModulesLibrary.Items.Equip
         /// </summary>
         public virtual List<Point3d> ConnectionPoints(List<Point3d> additionalPoints = null)
         {
-            if (_conntectionPoints == null)
+            if (_connectionPoints == null)
             {
-                _conntectionPoints = new List<Point3d>() { InsertPoint };
-                _conntectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
+                _connectionPoints = new List<Point3d>() { InsertPoint };
+                _connectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
             }
-            return _conntectionPoints;
+            return _connectionPoints;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace ModulesLibrary.Items.Equip
 	{
 		public static int MaxCountInGroup = 60;
 		private List<BaseItemDb> _groupmate;
-		private List<Point3d> _conntectionPoints = null;
+		private List<Point3d> _connectionPoints = null;
 
 		public Msr(string telepId, string positionText, string positionName, string handle, string positType,
 			string dwgId, string name, string brand, string manufacturer, double cablingHeight,
@@ -92,13 +92,13 @@ namespace ModulesLibrary.Items.Equip
 		public virtual List<Point3d> ConnectionPoints(List<Point3d> additionalPoints = null)
 		{
 			// Cached once; later arguments are ignored.
-			if (_conntectionPoints == null)
+			if (_connectionPoints == null)
 			{
-				_conntectionPoints = new List<Point3d> { InsertPoint };
-				_conntectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
+				_connectionPoints = new List<Point3d> { InsertPoint };
+				_connectionPoints.AddRange(Groupmate.Select(x => x.InsertPoint));
 			}
 
-			return _conntectionPoints;
+			return _connectionPoints;
 		}
 
 		public override void SetLsOnPort(Dictionary<string, string> portLsInfo, bool isRepeate = true)

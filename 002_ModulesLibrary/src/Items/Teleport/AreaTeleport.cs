@@ -22,7 +22,7 @@ namespace ModulesLibrary.Items.Teleport
       /// Cached connection points; null means not yet computed, and Reset clears it so the next
       /// ConnectionPoints call rebuilds it.
       /// </summary>
-      List<Point3d> _conntectionPoints;
+      List<Point3d> _connectionPoints;
 
       /// <summary>
       /// Конструктор
@@ -89,7 +89,7 @@ namespace ModulesLibrary.Items.Teleport
       {
          // All cached connections are dropped before the base reset so both levels recompute from
          // the drawing.
-         _conntectionPoints = null;
+         _connectionPoints = null;
          _connectedLsSegments = null;
          IsWatched = false;
          PrevTeleportInsPoint = new Point3d();
@@ -98,13 +98,13 @@ namespace ModulesLibrary.Items.Teleport
 
       public override List<Point3d> ConnectionPoints(List<Point3d> additionalPoints = null)
       {
-         if (_conntectionPoints == null)
+         if (_connectionPoints == null)
          {
             if (IsBorder)
             {
                // The intersection points fill the cache directly, so later calls return this list
                // and ignore any additionalPoints passed then.
-               AcDbHelper.GetAllLinesAndPointsIntersectPolyline(DwgId, Handle, out _conntectionPoints, FilterSegments);
+               AcDbHelper.GetAllLinesAndPointsIntersectPolyline(DwgId, Handle, out _connectionPoints, FilterSegments);
 
                // если есть дополнительные точки
                if (additionalPoints != null)
@@ -113,14 +113,14 @@ namespace ModulesLibrary.Items.Teleport
                      // если эта точка является частью прямоугольника
                      if (AcDbHelper.IsPointOnPolyline(DwgHelper.GetDwgPathById(DwgId), Handle, pt))
                         // и её нет в списке
-                        if (!_conntectionPoints.Contains(pt))
+                        if (!_connectionPoints.Contains(pt))
                            // добавить эту точку в список
-                           _conntectionPoints.Add(pt);
+                           _connectionPoints.Add(pt);
             }
             else
-               _conntectionPoints = base.ConnectionPoints(null);
+               _connectionPoints = base.ConnectionPoints(null);
          }
-         return _conntectionPoints;
+         return _connectionPoints;
       }
 
       /// <summary>

@@ -23,7 +23,7 @@ namespace ModulesLibrary.Items.Teleport
       /// changes after that are not seen.
       /// </summary>
       private List<BaseItemDb> _groupmate = null;
-      private List<Point3d> _conntectionPoints;
+      private List<Point3d> _connectionPoints;
       private List<LsSegment> _connectedLsSegments;
 
       /// <summary>
@@ -277,13 +277,13 @@ namespace ModulesLibrary.Items.Teleport
       /// </summary>
       public virtual List<Point3d> ConnectionPoints(List<Point3d> additionalPoints = null)
       {
-         if (_conntectionPoints == null)
+         if (_connectionPoints == null)
          {
             // как подключается телепорт
-            _conntectionPoints = new List<Point3d> { InsertPoint };
+            _connectionPoints = new List<Point3d> { InsertPoint };
          }
 
-         return _conntectionPoints;
+         return _connectionPoints;
       }
       public virtual List<LsSegment> ConnectedLsSegments
       {
@@ -304,7 +304,7 @@ namespace ModulesLibrary.Items.Teleport
       /// </summary>
       public virtual void Reset()
       {
-         _conntectionPoints = null;
+         _connectionPoints = null;
          _connectedLsSegments = null;
          IsWatched = false;
          PrevTeleportInsPoint = new Point3d();
@@ -316,8 +316,7 @@ namespace ModulesLibrary.Items.Teleport
       /// </summary>
       public override void Delete()
       {
-         // Both branches read the virtual property, so AreaTeleport's override is used either way.
-         var connectedLsSegments = this is AreaTeleport area ? area.ConnectedLsSegments : ConnectedLsSegments;
+         var connectedLsSegments = ConnectedLsSegments;
          if (connectedLsSegments.Any())
          {
             List<LsSegment> lsGroupmatedSegm = new List<LsSegment>();
