@@ -54,16 +54,16 @@ namespace ModulesLibrary.StructSchema
             {
                 // If the line already has a power break device, the source keeps its break marks
                 // as they were.
-                var pwSourse = EquipInfos.FirstOrDefault(x => x.IsPowerSourse);
+                var powerSource = EquipInfos.FirstOrDefault(x => x.IsPowerSourse);
                 var pwBr = EquipInfos.FirstOrDefault(x => x.IsPowerBr);
-                if (pwSourse != null && pwBr == null)
+                if (powerSource != null && pwBr == null)
                 {
-                    pwSourse.BreakFromInfo = new EquipBreakInfo(LsType, " ");
-                    foreach (var equipInfo in EquipInfos.Where(x => x.Handle != pwSourse.Handle))
+                    powerSource.BreakFromInfo = new EquipBreakInfo(LsType, " ");
+                    foreach (var equipInfo in EquipInfos.Where(x => x.Handle != powerSource.Handle))
                     {
                         // Every device except the source gets a break mark pointing back to it.
                         // Devices are compared by Handle, not by reference.
-                        equipInfo.BreakToInfo = new EquipBreakInfo(LsType, "От " + pwSourse.PositName);
+                        equipInfo.BreakToInfo = new EquipBreakInfo(LsType, "От " + powerSource.PositName);
                     }
                 }
             }
@@ -338,11 +338,11 @@ namespace ModulesLibrary.StructSchema
             }
 
             // Buildings outside get an empty floor field, so the "##" field count stays the same.
-            var t1 = location.BuildingName + "##" + (location.BuildingName == BuildingLocation.OutsideBuilding ? string.Empty : location.FloorNum.ToString()) + "##";
+            var locationPart = location.BuildingName + "##" + (location.BuildingName == BuildingLocation.OutsideBuilding ? string.Empty : location.FloorNum.ToString()) + "##";
             List<string> names;
             // The end break text is built after this line because it uses the names that
             // GroupUserLsNames gives back.
-            var t2 = string.Join("$", MergedLsItems.Concat(new List<StructSchemaLsItem> { this }).Select(x=>x.UserLsName).ToList().GroupUserLsNames(out names)) + "##" + LsType + "||" + (prefBreakInfo != string.Empty ? "$" + prefBreakInfo + "##" : string.Empty);
+            var namesPart = string.Join("$", MergedLsItems.Concat(new List<StructSchemaLsItem> { this }).Select(x=>x.UserLsName).ToList().GroupUserLsNames(out names)) + "##" + LsType + "||" + (prefBreakInfo != string.Empty ? "$" + prefBreakInfo + "##" : string.Empty);
 
             sufBreakInfo = EndBreakInfo.ToString(names);
             if (LsType == "interface_485")
@@ -354,10 +354,10 @@ namespace ModulesLibrary.StructSchema
                 }
             }
 
-            var t3 = string.Join("##", equipInfosForSaveText.Select(x => x.ToString(ssType)));
-            var t4 = sufBreakInfo != string.Empty ? "##$" + sufBreakInfo : string.Empty;
+            var equipsPart = string.Join("##", equipInfosForSaveText.Select(x => x.ToString(ssType)));
+            var endBreakPart = sufBreakInfo != string.Empty ? "##$" + sufBreakInfo : string.Empty;
 
-            return t1 + t2 + t3 + t4;
+            return locationPart + namesPart + equipsPart + endBreakPart;
         }
     }
 }

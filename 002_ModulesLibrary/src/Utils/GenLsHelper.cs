@@ -87,7 +87,7 @@ namespace ModulesLibrary.utils
                 var existingEquip = ls.GetEquipments("", false);
                 // GetTeleports(false, ...) with allTeleports passed in reuses the caller's
                 // teleport set instead of reloading it for every line.
-                var lsTeleportsByTelepId = ls.GetTeleports(false, null, allTeleports); //группируем по ид теле-та, чтоб не делать развозок (#20859)
+                var lsTeleportsByTelepId = ls.GetTeleports(false, null, allTeleports); //группируем по ид теле-та, чтоб не делать развозок
                 var mainBaseEquip = ls.MainHandle == String.Empty ? null : existingEquip.FirstOrDefault(x => x.Handle == ls.MainHandle);
                 var withTelepEquip = existingEquip.Any(x => x is IEquipTelep);
                 var allTeleps = lsTeleportsByTelepId.SelectMany(x => x.Value);
@@ -305,7 +305,7 @@ namespace ModulesLibrary.utils
                 db.DisableUndoRecording(true);
                 var lsList = GenXmlHelper.GetLsList(lsNames, true, true);
                 var allTeleports = GenFittingHelper.GetAllTeleports(null, null);
-                //удаление ближайших сегментов у оборудования и телепортов на текущем чертеже (#2968)
+                //удаление ближайших сегментов у оборудования и телепортов на текущем чертеже
                 foreach (var ls in lsList)
                 {
                     var curDwgSegments = ls.Segments.Where(x => x.DwgId == curDwgId).ToList();

@@ -461,9 +461,9 @@ namespace ModulesLibrary.utils
                                     if (equipTag.Attributes("resolutions").Any())
                                         resolutions = equipTag.Attribute("resolutions").Value;
 
-                                    string focLenght = string.Empty;
+                                    string focusLengthRange = string.Empty;
                                     if (equipTag.Attributes("focusLengthRange").Any())
-                                        focLenght = equipTag.Attribute("focusLengthRange").Value;
+                                        focusLengthRange = equipTag.Attribute("focusLengthRange").Value;
 
                                     double focusLength;
                                     double.TryParse(equipTag.Attribute("focusLength").Value, NumberStyles.Any, CultureInfo.InvariantCulture, out focusLength);
@@ -474,7 +474,7 @@ namespace ModulesLibrary.utils
                                     outEquipmentPosNameInfos.Add(new Camera(positText, positName, handle,
                                         posText, dwgId, name, brand, manufact, cablingHeight, mountingHeight, addressCnt, imgId, article,
                                         copyGroupId, location, ugoName, masterLsTypes, ceilingHeight,
-                                        tilt, focusLength, resolution, resolutions, recognition, matrixSize, focLenght));
+                                        tilt, focusLength, resolution, resolutions, recognition, matrixSize, focusLengthRange));
                                 }
                                 else
                                 { // просто оборудование
@@ -726,9 +726,9 @@ namespace ModulesLibrary.utils
                                     if (tempEquip.Attributes("resolutions").Any())
                                         resolutions = tempEquip.Attribute("resolutions").Value;
 
-                                    string focLenght = string.Empty;
+                                    string focusLengthRange = string.Empty;
                                     if (tempEquip.Attributes("focusLengthRange").Any())
-                                        focLenght = tempEquip.Attribute("focusLengthRange").Value;
+                                        focusLengthRange = tempEquip.Attribute("focusLengthRange").Value;
 
                                     double focusLength;
                                     double.TryParse(tempEquip.Attribute("focusLength").Value, NumberStyles.Any, CultureInfo.InvariantCulture, out focusLength);
@@ -739,7 +739,7 @@ namespace ModulesLibrary.utils
                                     outEquipInfoList.Add(new Camera(positName, positText, handle,
                                         posText, dwgId, name, brand, manufact, cablingHeight, mountingHeight, addressCnt, imgId,
                                         article, copyGroupId, location, ugoName, masterLsTypes, ceilingHeight,
-                                        tilt, focusLength, resolution, resolutions, recognition, matrixSize, focLenght));
+                                        tilt, focusLength, resolution, resolutions, recognition, matrixSize, focusLengthRange));
                                     break;
                                 }
                                 else // просто оборудование
@@ -1030,8 +1030,8 @@ namespace ModulesLibrary.utils
                                             string resolutions = reader.GetAttribute("resolutions");
                                             resolutions = resolutions ?? string.Empty;
 
-                                            string focLenght = reader.GetAttribute("focusLengthRange");
-                                            focLenght = focLenght ?? string.Empty;
+                                            string focusLengthRange = reader.GetAttribute("focusLengthRange");
+                                            focusLengthRange = focusLengthRange ?? string.Empty;
 
                                             double focusLength = 0;
                                             double.TryParse(reader.GetAttribute("focusLength"), NumberStyles.Any, CultureInfo.InvariantCulture, out focusLength);
@@ -1040,7 +1040,7 @@ namespace ModulesLibrary.utils
                                             double.TryParse(reader.GetAttribute("matrixSize"), NumberStyles.Any, CultureInfo.InvariantCulture, out matrixSize);
 
                                             outItem = new Camera(posText, posName, handle, posType, dwgId, name, brand, manufact, cablingHeight, mountingHeight, addCnt,
-                                                                 imgId, article, copyGroupId, location, ugoName, masterLsTypes, ceilingHeight, tilt, focusLength, resolution, resolutions, recognition, matrixSize, focLenght);
+                                                                 imgId, article, copyGroupId, location, ugoName, masterLsTypes, ceilingHeight, tilt, focusLength, resolution, resolutions, recognition, matrixSize, focusLengthRange);
                                             return outItem;
                                         }
                                         else
@@ -2005,12 +2005,12 @@ namespace ModulesLibrary.utils
                                         string dwgId = xmlReader.GetAttribute("dwgId");
                                         string location = xmlReader.GetAttribute("location");
                                         location = location ?? string.Empty;
-                                        int lengh = 0;
+                                        int length = 0;
                                         // A missing or non-numeric length becomes 0.
-                                        int.TryParse(xmlReader.GetAttribute("length"), out lengh);
+                                        int.TryParse(xmlReader.GetAttribute("length"), out length);
                                         string id = xmlReader.GetAttribute("id");
 
-                                        segments.Add(new LsSegment(lsName, userLsName, type, handle, id, location, copyGroupId, dwgId, lengh));
+                                        segments.Add(new LsSegment(lsName, userLsName, type, handle, id, location, copyGroupId, dwgId, length));
                                     }
                                     while (xmlReader.ReadToNextSibling("CableSegment"));
                                 }
@@ -2083,12 +2083,12 @@ namespace ModulesLibrary.utils
                                         string location = xmlReader.GetAttribute("location");
                                         location = location ?? string.Empty;
 
-                                        int lengh = 0;
-                                        int.TryParse(xmlReader.GetAttribute("length"), out lengh);
+                                        int length = 0;
+                                        int.TryParse(xmlReader.GetAttribute("length"), out length);
 
                                         string id = xmlReader.GetAttribute("id");
 
-                                        lsSegments.Add(new LsSegment(curLsName, userLsName, type, handle, id, location, copyGroupId, dwgId, lengh));
+                                        lsSegments.Add(new LsSegment(curLsName, userLsName, type, handle, id, location, copyGroupId, dwgId, length));
                                     }
                                     while (xmlReader.ReadToNextSibling("CableSegment"));
                                 }
@@ -3174,10 +3174,10 @@ namespace ModulesLibrary.utils
 
             foreach (XElement equip in xDoc.Descendants("EquipmentList").Elements("Equipment"))
             {
-                var ugAnt = equip.Attribute("ugoName");
-                if (ugAnt != null)
+                var ugoNameAttr = equip.Attribute("ugoName");
+                if (ugoNameAttr != null)
                 {
-                    string ugoOld = ugAnt.Value;
+                    string ugoOld = ugoNameAttr.Value;
                     if (ugoOld.Contains('_'))
                     {
                         equip.SetAttributeValue("ugoName", ugoOld.Replace('_', '-'));

@@ -84,22 +84,22 @@ namespace ModulesLibrary.utils
         /// </summary>
         public int Get(string ugoName)
         {
-            var rs = 0;
+            var nextNum = 0;
             var names = EquipCategDict.Where(x => x.Value.Contains(ugoName)).Select(x => x.Key);
-            var sds = names.Any() ? names.First() : "OtherNoaddressEquips";
-            if (_equipCountDict.ContainsKey(sds))
+            var category = names.Any() ? names.First() : "OtherNoaddressEquips";
+            if (_equipCountDict.ContainsKey(category))
             {
-                var i = _equipCountDict[sds];
-                _equipCountDict[sds] = ++i;
-                rs = i;
+                var i = _equipCountDict[category];
+                _equipCountDict[category] = ++i;
+                nextNum = i;
             }
             else
             {
-                _equipCountDict.Add(sds, 1);
-                rs = 1;
+                _equipCountDict.Add(category, 1);
+                nextNum = 1;
             }
 
-            return rs;
+            return nextNum;
         }
     }
 }
