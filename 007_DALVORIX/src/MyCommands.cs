@@ -349,20 +349,20 @@ namespace DALVORIX
                                     }
 
                                     string ceilingHeight = string.Empty;
-                                    var ceilHeigthEquip = eqpFulls.Where(x => x.CeilingHeightIndex != string.Empty).ToList();
-                                    if (ceilHeigthEquip.Any())
+                                    var ceilingHeightEquips = eqpFulls.Where(x => x.CeilingHeightIndex != string.Empty).ToList();
+                                    if (ceilingHeightEquips.Any())
                                     {
                                         // Keys of CellingHeightDict are prefix collections. A key
                                         // matches when one of its prefixes starts every
                                         // ceiling-height device's UgoName. A label is built only
                                         // when exactly one key matches; with none or several, the
                                         // field stays empty.
-                                        var ahtungh = ModulesLibrary.Utils.GlobalData.CellingHeightDict.Keys.Where(ugoPrefixes => ugoPrefixes.Any(x => ceilHeigthEquip.All(y => y.UgoName.StartsWith(x)))).ToList();
+                                        var matchingPrefixKeys = ModulesLibrary.Utils.GlobalData.CellingHeightDict.Keys.Where(ugoPrefixes => ugoPrefixes.Any(x => ceilingHeightEquips.All(y => y.UgoName.StartsWith(x)))).ToList();
 
-                                        if (ahtungh.Count == 1)
+                                        if (matchingPrefixKeys.Count == 1)
                                         {
-                                            var equipCeilHeightPart1 = ceilHeigthEquip.Select(x => x.CeilingHeightIndex).Distinct().Skip(1).Any() ? string.Empty : ceilHeigthEquip.Select(x => x.CeilingHeightIndex).First();
-                                            var equipCeilHeightPart2 = ModulesLibrary.Utils.GlobalData.CellingHeightDict[ahtungh.First()];
+                                            var equipCeilHeightPart1 = ceilingHeightEquips.Select(x => x.CeilingHeightIndex).Distinct().Skip(1).Any() ? string.Empty : ceilingHeightEquips.Select(x => x.CeilingHeightIndex).First();
+                                            var equipCeilHeightPart2 = ModulesLibrary.Utils.GlobalData.CellingHeightDict[matchingPrefixKeys.First()];
                                             // The format is "index##v1;v2;...". The index part is
                                             // empty when the devices carry different
                                             // CeilingHeightIndex values.
@@ -403,17 +403,17 @@ namespace DALVORIX
                                     string cameraLabels = string.Empty;
                                     if (cameras.Any())
                                     {
-                                        var sstp = cameras.Select(x => x.Article);
+                                        var cameraArticles = cameras.Select(x => x.Article);
                                         string resol = string.Empty;
-                                        string fleng = string.Empty;
+                                        string focusLength = string.Empty;
                                         // Resolution and focal length are only filled in when all
                                         // cameras have the same article. Tilt and recognition are
                                         // compared across all cameras regardless of article.
-                                        if (sstp.Distinct().Count() == 1)
+                                        if (cameraArticles.Distinct().Count() == 1)
                                         {
                                             resol = cameras.Select(x => x.Resolution).Distinct().Skip(1).Any() ? DifferentValues :
                                                 cameras.Select(x => x.Resolution).First().ToString(CultureInfo.InvariantCulture);
-                                            fleng = cameras.Select(x => x.FocusLength).Distinct().Skip(1).Any() ? DifferentValues :
+                                            focusLength = cameras.Select(x => x.FocusLength).Distinct().Skip(1).Any() ? DifferentValues :
                                                 cameras.Select(x => x.FocusLength).First().ToString(CultureInfo.InvariantCulture);
                                         }
                                         string tilt = cameras.Select(x => x.Tilt).Distinct().Skip(1).Any() ? DifferentValues :
@@ -426,7 +426,7 @@ namespace DALVORIX
                                         // "resolution##res1$$res2...##focal##range##tilt##recognition".
                                         // The choice lists and range are taken from the first
                                         // camera.
-                                        cameraLabels = $"{resol}##{string.Join("$$", resols)}##{fleng}##{cameras.First().FocuseLengthRange}##{tilt}##{recogn}";
+                                        cameraLabels = $"{resol}##{string.Join("$$", resols)}##{focusLength}##{cameras.First().FocuseLengthRange}##{tilt}##{recogn}";
                                     }
                                     var lsLabels = string.Empty;
                                     var lsEquip = eqps.Where(x => x.PositType == PositionTypes.NOADDRESS).ToList();

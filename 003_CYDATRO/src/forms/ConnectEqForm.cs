@@ -271,11 +271,11 @@ namespace CYDATRO.forms
 
                                 if (!isSegmentExistsInLimitsLsSegms)
                                 {
-                                    string decriptorName = keyValuePair.Value[1];
+                                    string descriptorName = keyValuePair.Value[1];
                                     // The exclusion list joins names proposed earlier in this loop
                                     // with names already in the limits list, so two free ports
                                     // never receive the same proposed line name.
-                                    var gFL = GenLsHelper.GetFreeLsNameEquip(decriptorName, keyValuePair.Key,
+                                    var freeLsName = GenLsHelper.GetFreeLsNameEquip(descriptorName, keyValuePair.Key,
                                         this.PpkNum, "", false,
                                         createdLsNameList
                                             .Concat(this.LimitsLsSegms
@@ -284,13 +284,13 @@ namespace CYDATRO.forms
                                     // If no free name can be generated the method returns at once,
                                     // leaving the combo with only the items added so far and any
                                     // earlier selection.
-                                    if (gFL == null)
+                                    if (freeLsName == null)
                                     {
                                         return;
                                     }
 
-                                    fullInfo.LsName = gFL;
-                                    createdLsNameList.Add(gFL);
+                                    fullInfo.LsName = freeLsName;
+                                    createdLsNameList.Add(freeLsName);
                                     List<string> itemsUserLsName = new List<string>();
                                     foreach (object obj in this.cbUserLsName.Items)
                                     {
@@ -304,8 +304,8 @@ namespace CYDATRO.forms
                                     // The display name is generated separately from the line name,
                                     // excluding names already in the combo and user names in the
                                     // limits list, so the shown label is unique as well.
-                                    var freeUserLsNameEquip = GenLsHelper.GetFreeLsNameEquip(decriptorName,
-                                        keyValuePair.Key, this.PpkNum, gFL, false,
+                                    var freeUserLsNameEquip = GenLsHelper.GetFreeLsNameEquip(descriptorName,
+                                        keyValuePair.Key, this.PpkNum, freeLsName, false,
                                         itemsUserLsName
                                             .Concat(this.LimitsLsSegms
                                                 .Select(x => x.UserLsName)).ToList(), null);

@@ -1299,11 +1299,11 @@ namespace PELTATO.Misc
                                 // Backup power boxes are flagged when any other device on the line
                                 // is neither a power source nor a box. Every box on such a line is
                                 // reported.
-                                var bfos = lsEquips.Where(x => x.IsPowerBr);
-                                if (bfos.Any())
+                                var powerBoxes = lsEquips.Where(x => x.IsPowerBr);
+                                if (powerBoxes.Any())
                                     if (lsEquips.Any(x => !x.IsPowerSourse && !x.IsPowerBr))
                                     {
-                                        foreach (var equip in bfos)
+                                        foreach (var equip in powerBoxes)
                                         {
                                             var currentProjDWG1 = projDWGs.First(x => x.Id == equip.DwgId);
                                             listtocheck.Add(new BlockError

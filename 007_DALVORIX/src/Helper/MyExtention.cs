@@ -41,19 +41,19 @@ namespace DALVORIX.Helper
     {
       if (lsTabItems.Any())
       {
-        var f = new Dictionary<string, string>();
+        var reserveByLsName = new Dictionary<string, string>();
         foreach (var lsTabItem in lsTabItems)
         {
           // The loop's reserve is parsed from the edited text and written back before being turned
           // into text again, so the store gets the normalized form.
           lsTabItem.Ls.AddressReserve = lsTabItem.AddressReserve.Value.StrRangeToInt();
           // Add throws if two tabs share a loop Name.
-          f.Add(lsTabItem.Ls.Name, lsTabItem.Ls.AddressReserve.IntRangeToStr());
+          reserveByLsName.Add(lsTabItem.Ls.Name, lsTabItem.Ls.AddressReserve.IntRangeToStr());
         }
 
         // Writes one addressReserve attribute per CommunicLine, keyed by lsName. With no tabs,
         // nothing is written.
-        GenXmlHelper.SetGroupAttrByKey(GlobalNames.LsDbFilePath, "lsName", "addressReserve", f,
+        GenXmlHelper.SetGroupAttrByKey(GlobalNames.LsDbFilePath, "lsName", "addressReserve", reserveByLsName,
           "CommunicLines", "CommunicLine",
           true);
       }

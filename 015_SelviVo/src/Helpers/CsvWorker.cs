@@ -24,11 +24,11 @@ namespace SelviVo.Helpers
 			List<string> list = GetItemList(specificationItems, ref fakePosition, true);
             // Code page 1251 keeps the Cyrillic text readable by the routine that reads the file.
             File.WriteAllLines(Path.Combine(progFileFolderPath, fileName), list.ToArray(), Encoding.GetEncoding(1251));
-            var fNmane = Path.Combine(progFileFolderPath, fileName);
+            var filePath = Path.Combine(progFileFolderPath, fileName);
             // Backslashes are doubled because the path is embedded in a quoted string inside the
             // AutoLISP command.
-            fNmane = Regex.Replace(fNmane, @"\\", @"\\");
-			return Common.Helpers.AutoCad.AutocadCommand.Execute(string.Format("(rc-ops-spec \"{0}\") ", fNmane));
+            filePath = Regex.Replace(filePath, @"\\", @"\\");
+			return Common.Helpers.AutoCad.AutocadCommand.Execute(string.Format("(rc-ops-spec \"{0}\") ", filePath));
 		}
 
 		/// <summary>
