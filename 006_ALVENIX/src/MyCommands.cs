@@ -435,18 +435,18 @@ namespace ALVENIX
 						// The outer list-begin (5016) and list-end (5017) codes wrap one inner
 						// list per block holding page number, symbol name and insertion point, so
 						// the caller gets a list of lists.
-						result = new ResultBuffer { new TypedValue(5016) };
+						result = new ResultBuffer { new TypedValue((int)LispDataType.ListBegin) };
 
 						foreach (var block in blocks)
 						{
-							result.Add(new TypedValue(5016));
-							result.Add(new TypedValue(5005, block.PageNum.ToString()));
-							result.Add(new TypedValue(5005, block.UgoName));
-							result.Add(new TypedValue(5009, new Point3d(block.Position.X, block.Position.Y, 0)));
-							result.Add(new TypedValue(5017));
+							result.Add(new TypedValue((int)LispDataType.ListBegin));
+							result.Add(new TypedValue((int)LispDataType.Text, block.PageNum.ToString()));
+							result.Add(new TypedValue((int)LispDataType.Text, block.UgoName));
+							result.Add(new TypedValue((int)LispDataType.Point3d, new Point3d(block.Position.X, block.Position.Y, 0)));
+							result.Add(new TypedValue((int)LispDataType.ListEnd));
 						}
 
-						result.Add(new TypedValue(5017));
+						result.Add(new TypedValue((int)LispDataType.ListEnd));
 					}
 				}
 

@@ -48,9 +48,9 @@ namespace FENDEVEL_FLOOR_MANAGER
                     var buildingNameArg = args.AsArray()[0];
                     var addRemoveArg = args.AsArray()[1];
 
-                    // 5005 is the type code the checks in this file accept for string arguments.
+                    // LispDataType.Text (5005) is the type code the checks in this file accept for string arguments.
                     // Both the building name and the mode flag must arrive as strings.
-                    if (buildingNameArg.TypeCode == 5005 && addRemoveArg.TypeCode == 5005)
+                    if (buildingNameArg.TypeCode == (int)LispDataType.Text && addRemoveArg.TypeCode == (int)LispDataType.Text)
                     {
                         string curBuildName = buildingNameArg.Value.ToString();
                         // A mode string of exactly "0" means the dialog adds areas. Any other
@@ -97,7 +97,7 @@ namespace FENDEVEL_FLOOR_MANAGER
                     {
                         var arg0 = args.AsArray()[0];
 
-                        if (arg0.TypeCode == 5005)
+                        if (arg0.TypeCode == (int)LispDataType.Text)
                         {//текст/строка
                             // The building name goes into a static property before the view is
                             // constructed. That way the view model can read it when the window
@@ -214,7 +214,7 @@ namespace FENDEVEL_FLOOR_MANAGER
                         var floorIndexArg = args.AsArray()[9];
 
 
-                        if (filePathArg.TypeCode == 5005 && buildNameArg.TypeCode == 5005 && typAreaNameArg.TypeCode == 5005 && typFloorNumArg.TypeCode == 5005 && curBuildNameArg.TypeCode == 5005 && curTypAreaNameArg.TypeCode == 5005 && floorNameArg.TypeCode == 5005 && floorTotalNameArg.TypeCode == 5005 && typFloorElevArg.TypeCode == 5005 && floorIndexArg.TypeCode == 5005)
+                        if (filePathArg.TypeCode == (int)LispDataType.Text && buildNameArg.TypeCode == (int)LispDataType.Text && typAreaNameArg.TypeCode == (int)LispDataType.Text && typFloorNumArg.TypeCode == (int)LispDataType.Text && curBuildNameArg.TypeCode == (int)LispDataType.Text && curTypAreaNameArg.TypeCode == (int)LispDataType.Text && floorNameArg.TypeCode == (int)LispDataType.Text && floorTotalNameArg.TypeCode == (int)LispDataType.Text && typFloorElevArg.TypeCode == (int)LispDataType.Text && floorIndexArg.TypeCode == (int)LispDataType.Text)
                         {
                             string typBuildName = buildNameArg.Value.ToString();
                             string typAreaName = typAreaNameArg.Value.ToString();
@@ -420,7 +420,7 @@ namespace FENDEVEL_FLOOR_MANAGER
                         var buildNameArg = args.AsArray()[0];
                         var typAreaNameArg = args.AsArray()[1];
 
-                        if (buildNameArg.TypeCode == 5005 && typAreaNameArg.TypeCode == 5005)
+                        if (buildNameArg.TypeCode == (int)LispDataType.Text && typAreaNameArg.TypeCode == (int)LispDataType.Text)
                         {
                             string buildingName = buildNameArg.Value.ToString();
                             string typicalAreaName = typAreaNameArg.Value.ToString();
@@ -638,7 +638,7 @@ namespace FENDEVEL_FLOOR_MANAGER
                         var buildNameArg = args.AsArray()[0];
                         var typAreaNameArg = args.AsArray()[1];
 
-                        if (buildNameArg.TypeCode == 5005 && typAreaNameArg.TypeCode == 5005)
+                        if (buildNameArg.TypeCode == (int)LispDataType.Text && typAreaNameArg.TypeCode == (int)LispDataType.Text)
                         {
                             string currentDwgPath = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Name;
                             string buildingName = buildNameArg.Value.ToString();
