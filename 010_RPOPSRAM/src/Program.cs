@@ -29,23 +29,12 @@ namespace RP_OPS_RAM
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application
                 .DocumentManager.MdiActiveDocument.Editor;
 
-            // ShowModalDialog blocks until MainForm closes, so the version read and the nil return
-            // happen only after the dialog is dismissed.
+            // ShowModalDialog blocks until MainForm closes, so the nil return happens only after
+            // the dialog is dismissed.
             Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(new MainForm());
 
-
-            {
-                ResultBuffer resultBuffer1 = new ResultBuffer();
-                string FullPath = "";
-                resultBuffer1.Add(new TypedValue(5005, (object)FullPath));
-
-                string strVersion = Convert.ToString(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("ACADVER"));// AutoCAD version
-
-                // The LISP caller always gets nil; resultBuffer1 and strVersion are never
-                // returned.
-                return new TypedValue(RTNIL);
-
-            }
+            // The LISP caller always gets nil.
+            return new TypedValue(RTNIL);
         }
     }
 }
