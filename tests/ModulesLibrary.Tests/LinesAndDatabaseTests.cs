@@ -27,6 +27,17 @@ namespace ModulesLibraryTests
                 _line = new LineSegment3d(new Point3d(0, 0, 0), new Point3d(length, 0, 0))
             };
 
+        /// <summary>Line НШС1 holding the given segments, added to the backup database.</summary>
+        private static void AppendLine(params LsSegment[] segments) =>
+            GenXmlHelper.AppendToDb(new List<Ls> { new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", segments.ToList(), false) });
+
+        /// <summary>Line НШС1 with a segment on this drawing and one on drawing "2", saved from this drawing.</summary>
+        private static void SaveSharedLine()
+        {
+            AppendLine(Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3, "2"));
+            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
+        }
+
         [Fact]
         public void LinesSortByConfiguredTypeThenNaturalNumber()
         {
@@ -57,8 +68,7 @@ namespace ModulesLibraryTests
         [Fact]
         public void LinesAreEditedInBackupAndMergedIntoMainFileOnSave()
         {
-            var ls = new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3) }, false);
-            GenXmlHelper.AppendToDb(new List<Ls> { ls });
+            AppendLine(Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3));
             string MainLines() => string.Join(",", XDocument.Load(GlobalNames.LsDbFilePath).Root.Elements().Select(x => (string)x.Attribute("lsName")));
 
             Assert.Equal("", MainLines());
@@ -83,9 +93,7 @@ namespace ModulesLibraryTests
         [Fact]
         public void SavingOneDrawingKeepsOtherDrawingsSegmentsOfSharedLine()
         {
-            var ls = new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3, "2") }, false);
-            GenXmlHelper.AppendToDb(new List<Ls> { ls });
-            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
+            SaveSharedLine();
 
             GenXmlHelper.DeleteSegmemntLsDb(GlobalNames.LsDbFilePath, "НШС1", "10#1");
             GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
@@ -95,9 +103,8 @@ namespace ModulesLibraryTests
         [Fact]
         public void ClosingDrawingWithoutSaveKeepsOtherDrawingsUnsavedSegments()
         {
-            GenXmlHelper.AppendToDb(new List<Ls> { new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "10#1", 5), Segment("НШС1", "11#2", 3, "2") }, false) });
-            GenXmlHelper.SaveDbChanges(GlobalNames.LsDbFilePath, TestProject.DwgId, true);
-            GenXmlHelper.AppendToDb(new List<Ls> { new Ls("НШС1", "НШС1", LsTypes.Noaddress, "", "", new List<LsSegment> { Segment("НШС1", "12#2", 4, "2") }, false) });
+            SaveSharedLine();
+            AppendLine(Segment("НШС1", "12#2", 4, "2"));
 
             using (var db = new Database(true, true))
                 db.SaveAs(TestProject.DwgPath, DwgVersion.Current);
