@@ -173,20 +173,8 @@ namespace BRATENIX.ViewModels
 
                     if (!isOpen)
                     {
-                        if (MessageBox.Show($"Для получения объектов требуется открытие чертежа {IO.Path.GetFileName(dwgPath)}. \n Открыть чертеж?", "Внимание", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK)
-                        {
-                            try
-                            {
-                                DocumentCollectionExtension.Open(acDocMgr, dwgPath, false);
-                            }
-                            catch (System.Exception e)
-                            {
-                                failedOpenDwgNames.Add(dwgPath);
-                                MessageBox.Show("Ошибка открытия dwg файла: \n" + e.Message + "\n", "Внимание", MessageBoxButton.OK, MessageBoxImage.Hand);
-                                Logger.Error(e, "Ошибка открытия dwg файла");
-                            }
-                        }
-                        else
+                        if (MessageBox.Show($"Для получения объектов требуется открытие чертежа {IO.Path.GetFileName(dwgPath)}. \n Открыть чертеж?", "Внимание", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) != MessageBoxResult.OK
+                            || !OpenDwg(acDocMgr, dwgPath))
                         {
                             failedOpenDwgNames.Add(dwgPath);
                         }
@@ -234,20 +222,12 @@ namespace BRATENIX.ViewModels
 
                         if (!isOpen)
                         {
-                            if (MessageBox.Show($"Для получения объектов из области \"{area.Name}\" требуется открытие чертежа {IO.Path.GetFileName(area.DwgPath)}. \n Открыть чертеж?", "Внимание", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK)
+                            // As in the drawing branch, a failure to open is reported and the area
+                            // is left out.
+                            if (MessageBox.Show($"Для получения объектов из области \"{area.Name}\" требуется открытие чертежа {IO.Path.GetFileName(area.DwgPath)}. \n Открыть чертеж?", "Внимание", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK
+                                && OpenDwg(acDocMgr, area.DwgPath))
                             {
-                                // As in the drawing branch, a failure to open is reported and the
-                                // area is left out.
-                                try
-                                {
-                                    DocumentCollectionExtension.Open(acDocMgr, area.DwgPath, false);
-                                    areas.Add(IO.Path.GetFileName(area.DwgPath) + "$$" + area.Name);
-                                }
-                                catch (System.Exception e)
-                                {
-                                    MessageBox.Show("Ошибка открытия dwg файла: \n" + e.Message + "\n", "Внимание", MessageBoxButton.OK, MessageBoxImage.Hand);
-                                    Logger.Error(e, "Ошибка открытия dwg файла");
-                                }
+                                areas.Add(IO.Path.GetFileName(area.DwgPath) + "$$" + area.Name);
                             }
                         }
                         else
@@ -274,6 +254,22 @@ namespace BRATENIX.ViewModels
 
             DialResult = result;
             window?.Close();
+        }
+
+        /// <summary>Opens a closed drawing; a failure is shown and logged, and false is returned.</summary>
+        private static bool OpenDwg(DocumentCollection acDocMgr, string dwgPath)
+        {
+            try
+            {
+                DocumentCollectionExtension.Open(acDocMgr, dwgPath, false);
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                MessageBox.Show("Ошибка открытия dwg файла: \n" + e.Message + "\n", "Внимание", MessageBoxButton.OK, MessageBoxImage.Hand);
+                Logger.Error(e, "Ошибка открытия dwg файла");
+                return false;
+            }
         }
         private void OnClose(Window window)
         {

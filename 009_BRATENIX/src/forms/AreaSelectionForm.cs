@@ -156,23 +156,7 @@ namespace BRATENIX.forms
                     {
                         var res = MessageBox.Show($"Для получения объектов требуется открытие чертежа {Path.GetFileName(dwg)}. \n Открыть чертеж?",
                                                    "Внимание", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning);
-                        if (res == System.Windows.Forms.DialogResult.OK)
-                        {
-                            try
-                            {
-                                docs.Open(dwg, false);
-                            }
-                            catch (System.Exception ex)
-                            {
-                                errorDwgs.Add(dwg);
-                                MessageBox.Show($"Ошибка открытия dwg файла: \n" +
-                                    $"{ex.Message}\n",
-                                     "Внимание", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                                Logger.Error(ex, "Ошибка открытия dwg файла");
-                                continue;
-                            }
-                        }
-                        else
+                        if (res != System.Windows.Forms.DialogResult.OK || !OpenDwg(docs, dwg))
                         {
                             errorDwgs.Add(dwg);
                         }
@@ -214,20 +198,8 @@ namespace BRATENIX.forms
                             {
                                 var res = MessageBox.Show($"Для получения объектов из области \"{area.Name}\" требуется открытие чертежа {Path.GetFileName(area.DwgPath)}. \n Открыть чертеж?",
                                     "Внимание", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning);
-                                if (res == System.Windows.Forms.DialogResult.OK)
+                                if (res == System.Windows.Forms.DialogResult.OK && OpenDwg(docs, area.DwgPath))
                                 {
-                                    try
-                                    {
-                                        docs.Open(area.DwgPath, false);
-                                    }
-                                    catch (System.Exception ex)
-                                    {
-                                        MessageBox.Show($"Ошибка открытия dwg файла: \n" +
-                                            $"{ex.Message}\n",
-                                             "Внимание", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                                        Logger.Error(ex, "Ошибка открытия dwg файла");
-                                        continue;
-                                    }
                                     // The entry is built from the file name and the area name, for
                                     // example "plan.dwg$$Zone A". Declined areas are left out.
                                     checkedAreaDataNames.Add(Path.GetFileName(area.DwgPath) + "$$" + area.Name);
@@ -260,6 +232,24 @@ namespace BRATENIX.forms
             this.Close();
             // Reset after Close so a later close that does not come from OK reports "exit" again.
             IsAnyAction = false;
+        }
+
+        /// <summary>Opens a closed drawing; a failure is shown and logged, and false is returned.</summary>
+        private static bool OpenDwg(DocumentCollection docs, string dwgPath)
+        {
+            try
+            {
+                docs.Open(dwgPath, false);
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show($"Ошибка открытия dwg файла: \n" +
+                    $"{ex.Message}\n",
+                     "Внимание", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                Logger.Error(ex, "Ошибка открытия dwg файла");
+                return false;
+            }
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
