@@ -1,5 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
 using DALVORIX.ViewModels;
 using ModulesLibrary.Items.Equip;
 using ModulesLibrary.Names;
@@ -29,11 +32,21 @@ namespace DALVORIX.Tests
             }
         }
 
-        [Fact]
-        public void ChoosingOneRecognitionForCamerasThatDifferWritesItToEach()
+        /// <param name="imageMates">the two cameras are images of one device (one ImageId)</param>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ChoosingOneRecognitionForCamerasThatDifferWritesItToEach(bool imageMates)
         {
             using (var p = new TestProject())
             {
+                if (imageMates)
+                {
+                    var db = XDocument.Load(p.DbPath("db_proj_equip.xml"));
+                    foreach (var camera in db.Root.Elements().Where(x => (string)x.Attribute("article") == "CAM-01"))
+                        camera.SetAttributeValue("ImageId", "img1");
+                    db.Save(p.DbPath("db_proj_equip.xml"));
+                }
                 EditCameras(p);
                 var vm = new EditBlockMainWindowViewModel();
                 Assert.Equal(MyCommands.DifferentValues, vm.Recognition.Value);
@@ -42,6 +55,29 @@ namespace DALVORIX.Tests
 
                 Assert.Equal(new[] { "100", "100" }, new[] { "ВК1", "ВК2" }.Select(x => (string)p.Equip(x).Attribute("recognition")));
                 Assert.Equal(2, File.ReadAllLines(GlobalNames.DocTempFilePath, System.Text.Encoding.GetEncoding(1251))[2].Split(new[] { "||" }, System.StringSplitOptions.None).Count(x => x.EndsWith("##100")));
+            }
+        }
+
+        // A comma typed on a system whose decimal separator is a comma still gives the camera figures.
+        [Fact]
+        public void CameraFiguresAreWorkedOutForACommaInACommaCulture()
+        {
+            using (var p = new TestProject())
+            {
+                EditCameras(p);
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+                try
+                {
+                    var vm = new EditBlockMainWindowViewModel();
+                    vm.Recognition.Value = "Распознавание (100 пикс./м)";
+                    vm.FocusLength.Value = "2,8";
+                    Assert.DoesNotContain("-", vm.CameraDistanceToFarEdge + vm.CameraHorizontalAngle);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
             }
         }
 

@@ -517,9 +517,8 @@ namespace DALVORIX.ViewModels
         string focusLengthText = FocusLength.Value.Trim().Replace(',', '.');
         string tiltText = Tilt.Value.Trim().Replace(',', '.');
         string mountingHeightText = MountingHeight.Value.Trim().Replace(',', '.');
-        // These TryParse calls use the current culture while Validate uses the invariant one, so
-        // whether "1.5" parses can depend on the system settings.
-        if (double.TryParse(focusLengthText, out double _) && Resolution.Value != MyCommands.DifferentValues && Resolution.Value != string.Empty && double.TryParse(tiltText, out double _) && double.TryParse(mountingHeightText, out double _) && Recognition.Value != MyCommands.DifferentValues)
+        // Commas are turned into dots above, so these parse with the invariant culture, as Validate does.
+        if (double.TryParse(focusLengthText, NumberStyles.Any, CultureInfo.InvariantCulture, out double _) && Resolution.Value != MyCommands.DifferentValues && Resolution.Value != string.Empty && double.TryParse(tiltText, NumberStyles.Any, CultureInfo.InvariantCulture, out double _) && double.TryParse(mountingHeightText, NumberStyles.Any, CultureInfo.InvariantCulture, out double _) && Recognition.Value != MyCommands.DifferentValues)
         {
           result = Utils.GetCameraParameters(new Utils.CameraInputParameters()
           {
@@ -834,7 +833,7 @@ namespace DALVORIX.ViewModels
               equipList.Add(curEquip);
               foreach (BaseItemDb imageMate in imageMates.Concat(equipList))
               {
-                changedBrand.Add(imageMate.Handle, value);
+                changedBrand[imageMate.Handle] = value;
               }
             }
             // "id" changes are written to the project data only after the address checks below.
