@@ -52,6 +52,8 @@ namespace FENDEVEL_FLOOR_MANAGER.Tests
                     vm.LinesNamePrefix.Value, vm.LinesNameSuffix.Value, vm.FloorHeight.Value));
                 Assert.False(vm.FloorHeight.IsEnabled);
                 Assert.DoesNotContain(vm.TypicalFloorsNumbers, x => x.Number == "1" || x.Number == "2");
+                vm.ValidateTypicalAreaNameCommand.Execute(); // the view's text-changed: the existing area is no new name
+                Assert.False(vm.CurrentTypicalAreaName.HasErrors);
 
                 vm.FloorNumberCheckedChangedCommand.Execute();
                 Assert.True(vm.SelectedFloorsError.HasErrors);

@@ -758,9 +758,9 @@ namespace FENDEVEL_FLOOR_MANAGER.wpf.ViewModels
 
 
 			// The duplicate check runs only for the new-area slot, or when that slot is the only
-			// entry. It compares trimmed names, ignoring case, against areas of this building
-			// across all project drawings.
-			if (CurrentTypicalAreaName.Value == TypicalAreaNames[0] || TypicalAreaNames.Count == 1)
+			// entry; slot 0 is a new area only when no tooltip says one can't be made. It compares
+			// trimmed names, ignoring case, against areas of this building across all project drawings.
+			if (!CreateTypicFloorTooltipIsVisible && (CurrentTypicalAreaName.Value == TypicalAreaNames[0] || TypicalAreaNames.Count == 1))
 			{
 				var typicalAreaNames = Floors
 					.Where(x => x.Location.BuildingName == CurrentBuildingName.Value &&
