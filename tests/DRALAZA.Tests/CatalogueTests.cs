@@ -99,8 +99,14 @@ namespace DRALAZA.Tests
             Select("BOX-01");
             _vm.Condition.UpperNote = "А1";
             _vm.Condition.LowerNote = "Б2";
+            _vm.Condition.FittingsLowerText = "В3";
             _vm.SaveParamsAndValidate.Execute(bool.FalseString);
-            Assert.Equal(new[] { "900", "RC-UGO-BOX-01", "0", "А1###Б2", "box", $"BOX-01###{GlobalNames.FittingsLibFilePath}###0###XD", "0" }, Insert());
+            Assert.Equal(new[] { "900", "RC-UGO-BOX-01", "0", "А1###Б2", "box", $"BOX-01###{GlobalNames.FittingsLibFilePath}###В3###XD", "0" }, Insert());
+
+            // selected again, the box shows the lower text it was given
+            Select("PPK-01");
+            Select("BOX-01");
+            Assert.Equal(("А1", "В3"), (_vm.Condition.UpperNote, _vm.Condition.FittingsLowerText));
         }
     }
 }

@@ -142,8 +142,7 @@ namespace DRALAZA.Models.DatabaseModels
             condition.PositionText = this.PositText;
             condition.RemoveDesignations = this.RemoveDesignations;
             condition.ConsiderFloorsAndSections = this.ConsiderFloorsAndSections;
-            // This value is replaced by "0" at the end of the method, so the saved lower text is
-            // never shown.
+            // Without a saved lower text, "0" is set at the end of the method.
             condition.FittingsLowerText = this.FittingsLowerText;
             condition.UpperNote = this.UpperNote;
             condition.LowerNote = this.LowerNote;
@@ -154,7 +153,7 @@ namespace DRALAZA.Models.DatabaseModels
             condition.FittingsComboBox?.Clear();
             condition.GroupNumbers?.Clear();
 
-            condition.FittingsLowerText = "0";
+            condition.FittingsLowerText = this.FittingsLowerText ?? "0";
         }
 
         /// <inheritdoc/>
