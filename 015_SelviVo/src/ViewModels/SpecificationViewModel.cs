@@ -87,9 +87,9 @@ namespace SelviVo.ViewModels
             }
 
             SpecificationsViewModel.Current.Specifications.Remove(this);
-            index = Math.Min(index, SpecificationsViewModel.Current.Specifications.Count - 1);
             foreach (var item in Children)
                 SpecificationsViewModel.Current.Specifications.Remove(item);
+            index = Math.Min(index, SpecificationsViewModel.Current.Specifications.Count - 1);
             SpecificationsViewModel.Current.SelectedSpecificationViewModel = index >= 0 ? SpecificationsViewModel.Current.Specifications[index] : null;
         }
 
