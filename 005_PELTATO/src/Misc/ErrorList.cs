@@ -1608,9 +1608,8 @@ namespace PELTATO.Misc
 
                                         if (sk != null)
                                         {
-                                            // This removes from the teleport's own list, so the
-                                            // teleport objects are changed for the later lines and
-                                            // checks in this run that share them.
+                                            // This removes from the teleport's own list; the next
+                                            // line's GetTeleports resets it and reads it again.
                                             telep2.ConnectedLsSegments.Remove(sk);
                                         }
                                         else
